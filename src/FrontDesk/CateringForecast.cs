@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using DatabaseHandlers;
+using SBase;
+using TorteBex.ReportConverter;
+using GarletorUtils;
+using GarletorUtils.Structs;
+using HorizontalAlignment = System.Windows.Forms.HorizontalAlignment;
+
+
+namespace TorteBex.FrontDesk 
+{
+    /// <summary>
+    /// Builds the daily catering forecast sheet: one row per day with arrivals, departures,
+    /// in-house count, vacant rooms and a count per active meal category, followed by a totals row.
+    /// </summary>
+    public class CateringForecast
+    {
+        #region Member Variables
+        // Member variables
+        private ClosedXML mExcelView;
+        private int mCol= 0;
+        private int mRow= 0;
+        private DateTime mStartDate;
+        private DateTime mEndDate;
+        #endregion
+
+        #region Catering and Forecast Report
+
+        /// <summary>
+        /// Fills a fresh sheet on every call, but mRow is never reset, so a second call on the same
+        /// instance starts further down the page.
+        /// </summary>
+        public Report CateringForecastReport(DateTime pStartDate, DateTime pEndDate)
+        {
+            string reportTitle;
+            List<string> reportDescription = new List<string>();
+
+            reportTitle = "Catering Forecast";
+
+            reportDescription.Add(
+                "This report shows a breakdown of arrivals, departures, inhouse guests, vacant rooms and products sold per meal category per day inbetween the user selected period.");
+            reportDescription.Add("Items are sorted according to the all transactions effective dates.");
+
+            mExcelView = new ClosedXML(@"Catering Forecast");
+            CateringAndForecast(pStartDate, pEndDate);
+            return TorteBex.ReportConverter.Converter.ConvertFromExcel(mExcelView, reportTitle, reportDescription, pStartDate, pEndDate);
+        }
+        #endregion
+
+        #region Catering and Forecast
+        /// <summary>
+        /// The header's meal-category columns and the per-category subqueries in the SQL are both
+        /// built from active entries in GarletorCache.MealCategories in the same order, so the
+        /// header lines up with the result columns.
+        /// </summary>
+        private void CateringAndForecast(DateTime pStartDate, DateTime pEndDate)
+        {
+            DateTime effDate = DateTime.Today;
+
+            int days;
+            int Achv = 0;
+            int Achd = 0;
+            int Acha = 0;
+            List<int> productsarray;
+            DataSet dt = null;
+            int Avail = 0;
+            int TotArrivals = 0;
+            int TotDepatures = 0;
+            int TotInhouse = 0;
+            int MealCatID = 0;
+            int noMealCategories = 0;
+
+            // Only columns 1 to 8 get widths and alignment; any meal-category columns past the
+            // eighth keep the sheet defaults.
+            mExcelView.setPageOrientation(false);
+
+            mCol = 1;
+            mExcelView.setColFormat(mCol, "dd/MM/yyyy");
+            mExcelView.setColWidth(mCol, 15);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+            mExcelView.setColWidth(mCol, 10);
+            mExcelView.setColAlignment(mCol++, HorizontalAlignment.Left);
+
+            mRow++;
+            mCol = 1;
+            mExcelView.setRowFontBold(mRow);
+            mExcelView.setCellValue(mRow, mCol++, "Effective Date");
+            mExcelView.setCellValue(mRow, mCol++, "Arrivals");
+            mExcelView.setCellValue(mRow, mCol++, "Departures");
+            mExcelView.setCellValue(mRow, mCol++, "Inhouse");
+            mExcelView.setCellValue(mRow, mCol++, "Vacant");
+
+            foreach (GarletorMealCategory i in GarletorCache.MealCategories)
+            {
+                if (i.IsActive)
+                {
+                    mExcelView.setCellValue(mRow, mCol++, i.Description.ToString());
+                    noMealCategories++;
+                }
+            }
+
+            // rowTotals records the first data row so the sum formulas below can span from here to
+            // the last day.
+            mRow++;
+
+            int rowTotals = mRow;
+
+            try
+            {
+                // The batch runs a WHILE loop that issues one SELECT per day, so each day comes
+                // back as its own result table. The outer loops walk every table and every row in
+                // each.
+                string sqlString =
+                    @"DECLARE @count AS int SET @count=0 WHILE (@count < @tempDaysCount) BEGIN SELECT @Date1,(select COUNT(*) FROM SdReservations (NOLOCK) WHERE SdReservations.IsActive= " +
+                    DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) +
+                    " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID +
+                    " AND SdReservations.DateArrival=@Date1 AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled + ") AS Arrivals"
+                    + ", (select COUNT(*) FROM SdReservations (NOLOCK) WHERE SdReservations.IsActive= " +
+                    DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) +
+                    " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID +
+                    " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled +
+                    " AND SdReservations.DateDepart=@Date1) AS Depatures" +
+                    @", (select COUNT(*) FROM SdReservations (NOLOCK) WHERE SdReservations.IsActive= " +
+                    DatabaseHandler.SQLBoolean(true) + " AND SdReservations.NoShow= " + DatabaseHandler.SQLBoolean(false) +
+                    " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID +
+                    " AND SdReservations.DateDepart>@Date1 AND SdReservations.DateArrival < @Date1 AND SdReservations.ReservationStatusID<>" +
+                    (int)ReservationStatusTypes.Cancelled + ") AS Inhouse,";
+
+                foreach (GarletorMealCategory i in GarletorCache.MealCategories)
+                {
+                    if (i.IsActive)
+                    {
+                        // Both bounds compare against the same @Date1, so only transactions whose
+                        // DateEffective equals the midnight value exactly are counted; later times
+                        // that day fall outside.
+                        sqlString += " (select COUNT(*) FROM SdTransactions INNER JOIN GarletorProducts (NOLOCK) ON (SdTransactions.ProductID = GarletorProducts.ProductID) " +
+                             "WHERE SdTransactions.DateEffective>=@Date1 " +
+                             "AND SdTransactions.DateEffective<=@Date1 AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.Cancel_TransactionID IS NULL " +
+                             "AND GarletorProducts.MealCategoryID IS NOT NULL AND GarletorProducts.MealCategoryID = " +
+                             i.MealCategoryID + " ),";
+                    }
+                }
+                // Drops the trailing comma left either by the last meal subquery or, with no
+                // active categories, by the text after "AS Inhouse".
+                sqlString = sqlString.Remove(sqlString.Length - 1);
+                // @Date2 is reassigned each pass but no subquery reads it.
+                sqlString += " SET @count = @count + 1; set @Date1 = DATEADD(DAY,1,@Date1) set @Date2 = DATEADD(DAY,1,@Date1) END";
+
+                // Counts whole days between the two dates, with a minimum of 1. For 1 to 4 March
+                // this gives 3, so the end date itself gets no row unless start and end fall on
+                // the same day.
+                days = (pEndDate - pStartDate).Days == 0 ? 1 : (pEndDate - pStartDate).Days;
+
+                mStartDate = pStartDate.Date;
+                // mEndDate is the last second of the end day; for 4 March it is 4 March 23:59:59.
+                mEndDate = pEndDate.Date.AddDays(1).AddSeconds(-1);
+
+                List<DBParam> dbParams = new List<DBParam>();
+                DBParam dbParam;
+                dbParam = new DBParam();
+                dbParam.Name = "@tempDaysCount";
+                dbParam.DBType = DbType.Int32;
+                dbParam.Value = days;
+                dbParams.Add(dbParam);
+
+                dbParam = new DBParam();
+                dbParam.Name = "@Date1";
+                dbParam.DBType = DbType.DateTime;
+                dbParam.Value = mStartDate;
+                dbParams.Add(dbParam);
+
+                dbParam = new DBParam();
+                dbParam.Name = "@Date2";
+                dbParam.DBType = DbType.DateTime;
+                dbParam.Value = mEndDate;
+                dbParams.Add(dbParam);
+
+                dt = HelperClass.GetDataSet2(sqlString, dbParams);
+
+                if (dt != null)
+                {
+                    if (dt.Tables.Count > 0)
+                    {
+                        foreach (DataTable i in dt.Tables)
+                        {
+                            foreach (System.Data.DataRow dr in i.Rows)
+                            {
+                                int oarry = 0;
+
+                                // Column order follows the SELECT: date, arrivals, departures,
+                                // in-house, then one count per active meal category.
+                                effDate = (DateTime) Utils.SQLObjectGetDateTime(dr[oarry++]);
+                                Achv = (int) Utils.SQLObjectGetId(dr[oarry++]);
+                                Achd = (int) Utils.SQLObjectGetId(dr[oarry++]);
+                                Acha = (int) Utils.SQLObjectGetId(dr[oarry++]);
+
+                                TotArrivals += Achv;
+                                TotDepatures += Achd;
+                                TotInhouse += Acha;
+
+                                // The returned list is read by position against
+                                // GarletorCache.Products, so the two must share the same order;
+                                // entries beyond the product cache are ignored.
+                                productsarray =
+                                    GarletorCache.ActiveVenue.CountReservationsOnAllProducts(effDate, effDate.AddDays(1), "",
+                                        "", -1);
+                                if (productsarray != null)
+                                {
+                                    for (int i2 = 0; i2 < productsarray.Count; i2++)
+                                    {
+                                        if (i2 < GarletorCache.Products.Count)
+                                        {
+                                            int prodid = GarletorCache.Products[i2].ProductID;
+                                            // A room counts as vacant for the day when it has no
+                                            // reservations, is an accommodation product and is
+                                            // active.
+                                            if (productsarray[i2] == 0 &&
+                                                GarletorCache.IsAccommodation(prodid) == true &&
+                                                GarletorCache.Products[i2].IsActive)
+                                            {
+                                                Avail++;
+                                            }
+                                        }
+                                    }
+                                }
+
+                                mCol = 1;
+                                mExcelView.setRowWrapText(mRow);
+
+                                // effDate.ToString() writes culture-formatted text, including the
+                                // time of day, not a date value.
+                                mExcelView.setCellValue(mRow, mCol++, effDate.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, Achv.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, Achd.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, Acha.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, Avail.ToString());
+
+                                for (int i2 = 0; i2 < noMealCategories; i2++)
+                                {
+                                    MealCatID = (int) Utils.SQLObjectGetId(dr[oarry++].ToString());
+                                    mExcelView.setCellValue(mRow, mCol++, MealCatID);
+                                }
+                                // Avail is cleared after each row, so the vacant count is per day
+                                // and does not accumulate.
+                                Avail = 0;
+                                mRow++;
+                            }
+                        }
+                        // The vacant column gets no total. Meal totals are sum formulas from the
+                        // first data row to the last; meal columns start at 6, after the five
+                        // fixed columns.
+                        mExcelView.setRowFontBold(mRow);
+                        mExcelView.setCellValue(mRow, 1, "Totals");
+                        mExcelView.setCellValue(mRow, 2, TotArrivals);
+                        mExcelView.setCellValue(mRow, 3, TotDepatures);
+                        mExcelView.setCellValue(mRow, 4, TotInhouse);
+
+                        for (int i2 = 0; i2 < noMealCategories; i2++)
+                        {
+                            mExcelView.setCellSumFormula(mRow, 6 + i2, rowTotals, 6 + i2, mRow - 1, 6 + i2, 0);
+                        }
+
+                        mRow++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message, ex);
+            }
+        }
+        #endregion
+    }
+}
