@@ -1,4 +1,3 @@
-using SdlUtils;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GarletorUtils;
+using DayEndAnalysisClass = GarletorUtils.DayEndAnalysisClass;
 using TorteBex;
-using DatabaseHandlers;
-using SHDClasses;
 using Newtonsoft.Json;
-using Base;
 
 using System.Linq.Expressions;
 
