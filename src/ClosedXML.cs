@@ -91,6 +91,12 @@ namespace TorteBex
         public void setRowAlignment(int pRow, HorizontalAlignment pAlignment) { mSheet.Row(pRow).Style.Alignment.Horizontal = ToXL(pAlignment); }
         public void setRowFormat(int pRow, string pNumberFormat) { mSheet.Row(pRow).Style.NumberFormat.Format = pNumberFormat; }
 
+        /// <summary>The number format for amounts, with the active venue's currency symbol.</summary>
+        public string getCurrencyFormat()
+        {
+            return "\"" + GarletorUtils.GarletorCache.ActiveVenue.CurrencySymbol + "\" #,##0.00";
+        }
+
         public void setPageOrientation(bool pLandscape)
         {
             mSheet.PageSetup.PageOrientation = pLandscape ? XLPageOrientation.Landscape : XLPageOrientation.Portrait;

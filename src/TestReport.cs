@@ -1,4 +1,4 @@
-using SdlUtils;
+using GarletorUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -95,16 +95,16 @@ namespace TorteBex
             // of year is later than @End's, as with a window that wraps past the year end, BETWEEN
             // matches nothing. Leap years shift the day numbers by one after February.
             string tSQL = "SELECT Firstname,Lastname,Birthdate,EmailAddress,ContactID" +
-                " FROM " + SdlCache.GetSharedTableName("SdContacts") +
+                " FROM " + GarletorCache.GetSharedTableName("SdContacts") +
                     " WHERE Birthdate IS NOT NULL" +
                     " AND (DATEPART(dayofyear, Birthdate) between DATEPART(dayofyear, @Start) and DATEPART(dayofyear, @End))";
             try
             {
                 // Create sql parameters
-                List<SdlUtils.Structs.DBParam> tSQLParams = new List<SdlUtils.Structs.DBParam>
+                List<GarletorUtils.Structs.DBParam> tSQLParams = new List<GarletorUtils.Structs.DBParam>
                 {
-                  new SdlUtils.Structs.DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStartdate.Date },
-                  new SdlUtils.Structs.DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEndDate.Date }
+                  new GarletorUtils.Structs.DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStartdate.Date },
+                  new GarletorUtils.Structs.DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEndDate.Date }
                 };
 
                 // Create sql command
@@ -156,13 +156,13 @@ namespace TorteBex
                 // The RedFlag, latest arrival and active reservation count columns (5 and 6) are
                 // selected but never read. Only columns 0 to 3 and 7 are used.
                 string tSQL = "SELECT Firstname,Lastname,AnniversaryDate,EmailAddress," +
-                    SdlCache.GetSharedTableName("SdContacts") + ".RedFlag," +
+                    GarletorCache.GetSharedTableName("SdContacts") + ".RedFlag," +
                     "(SELECT TOP 1 DateArrival FROM SdReservations WHERE SdReservations.ContactID=" +
-                    SdlCache.GetSharedTableName("SdContacts") + ".ContactID ORDER BY DateArrival Desc)," +
+                    GarletorCache.GetSharedTableName("SdContacts") + ".ContactID ORDER BY DateArrival Desc)," +
                     "(SELECT COUNT(*) FROM SdReservations WHERE SdReservations.ContactID=" +
-                    SdlCache.GetSharedTableName("SdContacts") + ".ContactID AND SdReservations.IsActive= " +
+                    GarletorCache.GetSharedTableName("SdContacts") + ".ContactID AND SdReservations.IsActive= " +
                     DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")," +
-                    "ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") +
+                    "ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") +
                     " WHERE AnniversaryDate IS NOT NULL" +
                   " AND DATEADD(year, DATEDIFF(year,  AnniversaryDate, @Start), AnniversaryDate) BETWEEN @Start AND @End" +
                   " OR DATEADD(year, DATEDIFF(year,  AnniversaryDate, @End), AnniversaryDate) BETWEEN @Start AND @End" +
@@ -170,10 +170,10 @@ namespace TorteBex
                   " DATEPART(month, AnniversaryDate), DATEPART(day, AnniversaryDate)";
 
                 // Create sql parameters
-                List<SdlUtils.Structs.DBParam> tSQLParams = new List<SdlUtils.Structs.DBParam>
+                List<GarletorUtils.Structs.DBParam> tSQLParams = new List<GarletorUtils.Structs.DBParam>
                 {
-                    new SdlUtils.Structs.DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStartdate.Date },
-                    new SdlUtils.Structs.DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEndDate.AddDays(1).Date }
+                    new GarletorUtils.Structs.DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStartdate.Date },
+                    new GarletorUtils.Structs.DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEndDate.AddDays(1).Date }
                 };
 
                 // Create sql command

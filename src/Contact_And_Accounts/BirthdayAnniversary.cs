@@ -1,4 +1,5 @@
 using DatabaseHandlers;
+using DatabaseInterface = DatabaseHandlers.DatabaseInterface;
 using SBase;
 using TorteBex.ReportConverter;
 using GarletorUtils;
