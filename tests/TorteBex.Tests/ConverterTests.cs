@@ -77,9 +77,9 @@ namespace TorteBex.Tests
             Report.Row lRow = Assert.Single(lSection.Rows);
             Assert.Equal("101", lRow.Cells[0].Text);
             Assert.Equal("right", lRow.Cells[1].Style.Alignment);
-            Assert.Equal("Red", lRow.Cells[0].Style.FontColor);
-            Assert.Equal("Yellow", lRow.Cells[0].Style.BackColor);
-            Assert.Equal("Black", lRow.Cells[1].Style.FontColor);
+            Assert.Equal(Color.Red.ToArgb(), ColorTranslator.FromHtml(lRow.Cells[0].Style.FontColor).ToArgb());
+            Assert.Equal(Color.Yellow.ToArgb(), ColorTranslator.FromHtml(lRow.Cells[0].Style.BackColor).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), ColorTranslator.FromHtml(lRow.Cells[1].Style.FontColor).ToArgb());
         }
 
         [Fact]
