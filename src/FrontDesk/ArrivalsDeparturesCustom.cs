@@ -17,8 +17,6 @@ namespace TorteBex.FrontDesk
         private ClosedXML mExcelView;
         private int mCol;
         private int mRow;
-        private int lastRow;
-        private int lastCol;
 
         public Report ArrivalsDeparturesCustomReport(DateTime pStartDate, DateTime pEndDate, bool pResStatus, bool pArrivals, bool pDepartures)
         {
@@ -60,9 +58,9 @@ namespace TorteBex.FrontDesk
                 this.printHouseListHeader();
                 this.getReservations(pStartDate, pEndDate, true, str, order);
 
-                // When rows were written, getReservations leaves mRow two rows past the last data
-                // row, and this step steps back one. Totals then sit directly under the data. For
-                // example, data on rows 4–6 leaves mRow at 8, and the totals go on row 7.
+                // getReservations leaves mRow two rows past the last data row (or past the header
+                // when there are none), and this step steps back one. Totals then sit directly under
+                // the data. For example, data on rows 4–6 leaves mRow at 8, and the totals go on row 7.
                 this.mRow--;
                 this.mExcelView.setRowFontBold(this.mRow);
                 // Columns 5, 6 and 7 are Mobile, Adults and Children in the header layout. The
@@ -247,15 +245,7 @@ namespace TorteBex.FrontDesk
                     this.mRow = mCol;
                     this.mCol = 1;
                 }
-                if (re)
-                {
-                    this.mExcelView.setRowFontBold(this.lastRow);
-                    this.mExcelView.setCellValue(this.lastRow, this.lastCol - 2, "Totals:");
-                    this.mExcelView.setCellValue(this.lastRow, this.lastCol - 1, this.tmpNights);
-                    this.mExcelView.setCellValue(this.lastRow, this.lastCol, this.tmpAdults);
-                    this.mExcelView.setCellValue(this.lastRow, this.lastCol + 1, this.tmpChildren);
-                    this.mRow++;
-                }
+                this.mRow++;
             }
             catch (Exception ex)
             {
