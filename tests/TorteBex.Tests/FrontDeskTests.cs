@@ -46,5 +46,25 @@ namespace TorteBex.Tests
             Assert.Equal(2, lRows.Count(r => r.Contains("Mobile") && r.Contains("Adults") && r.Contains("Children")));
             Assert.Equal(2, lRows.Count(r => r.Contains("Totals")));
         }
+    
+        [Fact]
+        public void BookingsAndCancellations_PutsACancelledBookingUnderCancellationsWithItsReason()
+        {
+            TestDatabase.Execute("INSERT INTO SdContacts (ContactID, Firstname, Lastname) VALUES (1, 'Anna', 'Smith')");
+            TestDatabase.Execute("INSERT INTO GarletorReferals (ReferalID, Name) VALUES (1, 'Website')");
+            foreach (int lID in new[] { 1, 2, 3 })
+                TestDatabase.Execute("INSERT INTO SdReservations (ReservationID, ContactID, DateArrival, DateDepart, Adults, DateCreated, VenueID, ReservationStatusID, ReferalID, IsActive, CancelDate, CancelReason)" +
+                                     " VALUES (@p0, 1, @p1, @p2, 2, @p1, 1, @p3, 1, @p4, @p5, @p6)", lID, new DateTime(2024, 3, 1), new DateTime(2024, 3, 3),
+                                     lID == 3 ? 4 : 1, lID == 2 ? 0 : 1, lID == 2 ? (object)new DateTime(2024, 3, 2) : null, lID == 2 ? "Flight cancelled" : null);
+
+            Report lReport = new BookingsAndCancellations().BookingsAndCancellationsReport(new DateTime(2024, 3, 1), new DateTime(2024, 3, 5), false);
+
+            string[][] lRows = Texts(lReport);
+            int lCancellations = Array.FindIndex(lRows, r => r.Contains("Cancellations"));
+            Assert.True(lCancellations > 0);
+            Assert.Contains(lRows.Skip(lCancellations), r => r.Contains("Flight cancelled"));
+            Assert.DoesNotContain(lRows.Take(lCancellations), r => r.Contains("Flight cancelled"));
+            Assert.Equal(2, lRows.Take(lCancellations).Count(r => r.Contains("Website")));
+        }
     }
 }

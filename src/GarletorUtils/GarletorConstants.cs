@@ -1,0 +1,17 @@
+namespace GarletorUtils
+{
+    /// <summary>The kinds of product type: the values of GarletorProductTypes.ProductTypeType.</summary>
+    public class GarletorProductType
+    {
+        public enum ProductTypes { PT_ACCOMM = 1, PT_CONFERENCE = 2, PT_ADDITIONS = 3 }
+    }
+
+    /// <summary>
+    /// Values of SdReservations.ReservationStatusID beside the literals the SQL uses (below 2 not yet
+    /// arrived, 2 in house, 5 cancelled): a closed reservation is 4.
+    /// </summary>
+    public class GarletorConstants
+    {
+        public enum ReservationStatus { RESERVATION_CLOSED = 4 }
+    }
+}
