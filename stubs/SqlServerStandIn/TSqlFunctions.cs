@@ -8,16 +8,13 @@ namespace SqlServerStandIn
 {
     internal static class TSqlFunctions
     {
-        private static bool mRegistered;
-
+        // Called once, from StandInConnection's static constructor.
         public static void Register()
         {
-            if (mRegistered) return;
             SqliteFunction.RegisterFunction(typeof(Add));
             SqliteFunction.RegisterFunction(typeof(DatePart));
             SqliteFunction.RegisterFunction(typeof(DateAdd));
             SqliteFunction.RegisterFunction(typeof(DateDiff));
-            mRegistered = true;
         }
 
         private static bool IsNull(object pValue) { return pValue == null || pValue is DBNull; }
