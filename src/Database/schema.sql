@@ -182,7 +182,21 @@ CREATE TABLE GarletorProducts (
 CREATE TABLE GarletorProductTypes (
   ProductTypeID int NOT NULL PRIMARY KEY,
   ProductTypeType int NOT NULL,
-  MaxPax int NULL
+  MaxPax int NULL,
+  Name nvarchar(50) NULL,
+  Description nvarchar(255) NULL,
+  IsActive bit NOT NULL DEFAULT 1
+);
+
+CREATE TABLE GarletorMealCategories (
+  MealCategoryID int NOT NULL PRIMARY KEY,
+  Description nvarchar(100) NULL,
+  IsActive bit NOT NULL DEFAULT 1
+);
+
+CREATE TABLE GarletorRateNames (
+  RateNameID int NOT NULL PRIMARY KEY,
+  Name nvarchar(100) NULL
 );
 
 CREATE TABLE GarletorProductStatuses (
@@ -267,7 +281,11 @@ CREATE TABLE SdContacts (
   RedFlag bit NULL,
   CountryID int NULL,
   TelNumberCell nvarchar(30) NULL,
-  MarketCategoryID int NULL
+  MarketCategoryID int NULL,
+  Title nvarchar(20) NULL,
+  TelNumberHome nvarchar(30) NULL,
+  ContactText1 nvarchar(100) NULL,
+  ContactText2 nvarchar(100) NULL
 );
 
 CREATE TABLE SdAccounts (

@@ -1,6 +1,7 @@
 using SBase;
 using GarletorUtils;
 using GarletorUtils.Structs;
+using Enums = GarletorUtils.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -197,7 +198,7 @@ namespace TorteBex.FrontDesk
             detailedDescription.Add("The report is based on reservation statuses.");
             this.mExcelView = new ClosedXML("Sumarised Housekeeping");
             this.mRow = 1;
-            this.mCol = 1;
+            this.mCol = 2;
             this.mExcelView.setColWidth(1, 20);
             this.mExcelView.setRowFontBold(this.mRow);
             if (pRespUsers != null)

@@ -1,6 +1,7 @@
 using ClosedXML.Excel;
 using SBase;
 using SdlUtils;
+using GarletorUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -351,22 +352,22 @@ namespace TorteBex.FrontDesk
                 // Guest, BookedBy, PayResp and UserName come from correlated subqueries. A
                 // reservation with no matching contact, account or user still appears, with that
                 // column null.
-                string mQuery = "SELECT SdReservations.ReservationID,SdReservations.ProductID,(SELECT (" + SdlCache.GetSharedTableName("SdContacts") + ".Lastname + ' ' + "
-                            + SdlCache.GetSharedTableName("SdContacts") + ".Firstname) FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".Contactid=SdReservations.ContactID) AS Guest ,SdReservations.DateArrival,SdReservations.DateDepart,"
-                            + "SdReservations.Adults,SdReservations.Child1,SdReservations.Child2,SdReservations.Child3,SdReservations.RateNameID,(SELECT " + SdlCache.GetSharedTableName("SdAccounts") + ".Name FROM "  + SdlCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=SdReservations.Other_AccountID) AS BookedBy ,"
-                            + "(SELECT " + SdlCache.GetSharedTableName("SdAccounts") + ".Name FROM " + SdlCache.GetSharedTableName("SdAccounts") +" (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=SdReservations.Agent_AccountID) AS PayResp ," +
+                string mQuery = "SELECT SdReservations.ReservationID,SdReservations.ProductID,(SELECT (" + GarletorCache.GetSharedTableName("SdContacts") + ".Lastname + ' ' + "
+                            + GarletorCache.GetSharedTableName("SdContacts") + ".Firstname) FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".Contactid=SdReservations.ContactID) AS Guest ,SdReservations.DateArrival,SdReservations.DateDepart,"
+                            + "SdReservations.Adults,SdReservations.Child1,SdReservations.Child2,SdReservations.Child3,SdReservations.RateNameID,(SELECT " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name FROM "  + GarletorCache.GetSharedTableName("SdAccounts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID=SdReservations.Other_AccountID) AS BookedBy ,"
+                            + "(SELECT " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") +" (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID=SdReservations.Agent_AccountID) AS PayResp ," +
                             "(SELECT (SdUsers.Lastname + ' ' + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID=SdReservations.UserID) AS UserName " +
                             "FROM SdReservations (NOLOCK) " +
                             " LEFT OUTER JOIN SdlProducts (NOLOCK) ON SdReservations.ProductID = SdlProducts.ProductID " +
-                            "WHERE  SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.VenueID= " + SdlUtils.SdlCache.ActiveVenue.VenueID + pWhereStr + pOrderByStr;
+                            "WHERE  SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.VenueID= " + GarletorUtils.GarletorCache.ActiveVenue.VenueID + pWhereStr + pOrderByStr;
 
-                List<SdlUtils.Structs.DBParam> mDBParameters = new List<SdlUtils.Structs.DBParam>();
-                SdlUtils.Structs.DBParam mParam = new SdlUtils.Structs.DBParam();
+                List<GarletorUtils.Structs.DBParam> mDBParameters = new List<GarletorUtils.Structs.DBParam>();
+                GarletorUtils.Structs.DBParam mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@Date1";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pDate1;
                 mDBParameters.Add(mParam);
-                mParam = new SdlUtils.Structs.DBParam();
+                mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@Date2";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pDate2;
@@ -436,7 +437,7 @@ namespace TorteBex.FrontDesk
         {
             if (pRateNameID <= 0)
                 return "Unspecified";
-            foreach (SdhRateName mRateName in SdlCache.RateNames)
+            foreach (SdhRateName mRateName in GarletorCache.RateNames)
             {
                 if (mRateName.RateNameID == pRateNameID)
                 {
@@ -470,22 +471,22 @@ namespace TorteBex.FrontDesk
             mCol = 1;
             try
             {
-                string mQuery = "SELECT SdReservations.ReservationID,SdReservations.ProductID,(SELECT (" + SdlCache.GetSharedTableName("SdContacts") + ".Lastname + ' ' + "
-                            + SdlCache.GetSharedTableName("SdContacts") + ".Firstname) FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".Contactid=SdReservations.ContactID) AS Guest ,SdReservations.DateArrival,SdReservations.DateDepart,"
-                            + "SdReservations.Adults,SdReservations.Child1,SdReservations.Child2,SdReservations.Child3,SdReservations.RateNameID,(SELECT " + SdlCache.GetSharedTableName("SdAccounts") +".Name FROM " + SdlCache.GetSharedTableName("SdAccounts") +" (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") +".AccountID=SdReservations.Other_AccountID) AS BookedBy ,"
-                            + "(SELECT " + SdlCache.GetSharedTableName("SdAccounts") + ".Name FROM " + SdlCache.GetSharedTableName("SdAccounts") +" (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID=SdReservations.Agent_AccountID) AS PayResp ," +
+                string mQuery = "SELECT SdReservations.ReservationID,SdReservations.ProductID,(SELECT (" + GarletorCache.GetSharedTableName("SdContacts") + ".Lastname + ' ' + "
+                            + GarletorCache.GetSharedTableName("SdContacts") + ".Firstname) FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".Contactid=SdReservations.ContactID) AS Guest ,SdReservations.DateArrival,SdReservations.DateDepart,"
+                            + "SdReservations.Adults,SdReservations.Child1,SdReservations.Child2,SdReservations.Child3,SdReservations.RateNameID,(SELECT " + GarletorCache.GetSharedTableName("SdAccounts") +".Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") +" (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") +".AccountID=SdReservations.Other_AccountID) AS BookedBy ,"
+                            + "(SELECT " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") +" (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID=SdReservations.Agent_AccountID) AS PayResp ," +
                             "(SELECT (SdUsers.Lastname + ' ' + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID=SdReservations.Cancel_UserID) AS UserName,SdReservations.CancelReason " +
                             "FROM SdReservations (NOLOCK) " +
                             " LEFT OUTER JOIN SdlProducts (NOLOCK) ON SdReservations.ProductID = SdlProducts.ProductID " +
-                            "WHERE  SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.VenueID= " + SdlUtils.SdlCache.ActiveVenue.VenueID + pWhereStr + pOrderByStr;
+                            "WHERE  SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.VenueID= " + GarletorUtils.GarletorCache.ActiveVenue.VenueID + pWhereStr + pOrderByStr;
 
-                List<SdlUtils.Structs.DBParam> mDBParameters = new List<SdlUtils.Structs.DBParam>();
-                SdlUtils.Structs.DBParam mParam = new SdlUtils.Structs.DBParam();
+                List<GarletorUtils.Structs.DBParam> mDBParameters = new List<GarletorUtils.Structs.DBParam>();
+                GarletorUtils.Structs.DBParam mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@Date1";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pDate1;
                 mDBParameters.Add(mParam);
-                mParam = new SdlUtils.Structs.DBParam();
+                mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@Date2";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pDate2;
@@ -631,15 +632,15 @@ namespace TorteBex.FrontDesk
                               " SdTransactions.Amount, (SELECT (SdUsers.Lastname + ' ' + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID=SdTransactions.UserID) AS UserName " +
                               "FROM SdTransactions " +
                               "LEFT OUTER JOIN SdlProducts (NOLOCK) ON SdTransactions.ProductID = SdlProducts.ProductID " +
-                              "WHERE     SdTransactions.DateCreated >= @StartDate AND SdTransactions.DateCreated <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlUtils.SdlCache.ActiveVenue.VenueID+ pWhereStr;
+                              "WHERE     SdTransactions.DateCreated >= @StartDate AND SdTransactions.DateCreated <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorUtils.GarletorCache.ActiveVenue.VenueID+ pWhereStr;
 
-                List<SdlUtils.Structs.DBParam> mDBParameters = new List<SdlUtils.Structs.DBParam>();
-                SdlUtils.Structs.DBParam mParam = new SdlUtils.Structs.DBParam();
+                List<GarletorUtils.Structs.DBParam> mDBParameters = new List<GarletorUtils.Structs.DBParam>();
+                GarletorUtils.Structs.DBParam mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@StartDate";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pStartDate;
                 mDBParameters.Add(mParam);
-                mParam = new SdlUtils.Structs.DBParam();
+                mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@EndDate";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pEndDate;
@@ -743,15 +744,15 @@ namespace TorteBex.FrontDesk
                               " SdTransactions.Amount, (SELECT (SdUsers.Lastname + ' ' + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID=SdTransactions.Change_UserID) AS UserName, SdTransactions.ChangeReason " +
                               "FROM SdTransactions (NOLOCK) " +
                               "LEFT OUTER JOIN SdlProducts (NOLOCK) ON SdTransactions.ProductID = SdlProducts.ProductID " +
-                              "WHERE     SdTransactions.DateChanged >= @StartDate AND SdTransactions.DateChanged <= @EndDate AND SdTransactions.Cancel_TransactionID IS NOT NULL AND SdTransactions.VenueID=" + SdlUtils.SdlCache.ActiveVenue.VenueID + pWhereStr;
+                              "WHERE     SdTransactions.DateChanged >= @StartDate AND SdTransactions.DateChanged <= @EndDate AND SdTransactions.Cancel_TransactionID IS NOT NULL AND SdTransactions.VenueID=" + GarletorUtils.GarletorCache.ActiveVenue.VenueID + pWhereStr;
 
-                List<SdlUtils.Structs.DBParam> mDBParameters = new List<SdlUtils.Structs.DBParam>();
-                SdlUtils.Structs.DBParam mParam = new SdlUtils.Structs.DBParam();
+                List<GarletorUtils.Structs.DBParam> mDBParameters = new List<GarletorUtils.Structs.DBParam>();
+                GarletorUtils.Structs.DBParam mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@StartDate";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pStartDate;
                 mDBParameters.Add(mParam);
-                mParam = new SdlUtils.Structs.DBParam();
+                mParam = new GarletorUtils.Structs.DBParam();
                 mParam.Name = "@EndDate";
                 mParam.DBType = DbType.DateTime;
                 mParam.Value = pEndDate;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using GarletorUtils.Structs;
 using SBase;
 using TorteBex;
 
@@ -34,10 +35,133 @@ namespace GarletorUtils
             return (ConfigurationManager.AppSettings["SharedDatabasePrefix"] ?? "") + pTableName;
         }
 
+        private static List<SdhProduct> mProducts;
+        private static List<SdhProductType> mProductTypes;
+        private static List<GarletorMealCategory> mMealCategories;
+        private static List<GarletorUser> mUsers;
+        private static List<SdhRateName> mRateNames;
+        private static List<GarletorReservationStatus> mReservationStatuses;
+
+        /// <summary>The products in display order.</summary>
+        public static List<SdhProduct> Products
+        {
+            get
+            {
+                return mProducts ?? (mProducts = LoadList("SELECT ProductID, ProductTypeID, IsActive, Name, Description FROM GarletorProducts ORDER BY DispSequence, ProductID",
+                    r => new SdhProduct { ProductID = Utils.SQLObjectGetId(r[0]), ProductTypeID = Utils.SQLObjectGetId(r[1]), IsActive = Utils.SQLGetObjectBoolean(r[2]),
+                                          Name = Utils.SQLObjectGetString(r[3]), Description = Utils.SQLObjectGetString(r[4]) }));
+            }
+        }
+
+        public static List<SdhProductType> ProductTypes
+        {
+            get
+            {
+                return mProductTypes ?? (mProductTypes = LoadList("SELECT ProductTypeID, ProductTypeType, IsActive, Name, Description FROM GarletorProductTypes ORDER BY ProductTypeID",
+                    r => new SdhProductType { ProductTypeID = Utils.SQLObjectGetId(r[0]), ProductTypeType = (Enums.ProductTypeTypes)Utils.SQLObjectGetId(r[1]),
+                                              IsActive = Utils.SQLGetObjectBoolean(r[2]), Name = Utils.SQLObjectGetString(r[3]), Description = Utils.SQLObjectGetString(r[4]) }));
+            }
+        }
+
+        public static List<GarletorMealCategory> MealCategories
+        {
+            get
+            {
+                return mMealCategories ?? (mMealCategories = LoadList("SELECT MealCategoryID, Description, IsActive FROM GarletorMealCategories ORDER BY MealCategoryID",
+                    r => new GarletorMealCategory { MealCategoryID = Utils.SQLObjectGetId(r[0]), Description = Utils.SQLObjectGetString(r[1]), IsActive = Utils.SQLGetObjectBoolean(r[2]) }));
+            }
+        }
+
+        public static List<GarletorUser> Users
+        {
+            get
+            {
+                return mUsers ?? (mUsers = LoadList("SELECT UserID, Firstname, Lastname FROM SdUsers ORDER BY UserID",
+                    r => new GarletorUser { UserID = Utils.SQLObjectGetId(r[0]), Firstname = Utils.SQLObjectGetString(r[1]), Lastname = Utils.SQLObjectGetString(r[2]) }));
+            }
+        }
+
+        public static List<SdhRateName> RateNames
+        {
+            get
+            {
+                return mRateNames ?? (mRateNames = LoadList("SELECT RateNameID, Name FROM GarletorRateNames ORDER BY RateNameID",
+                    r => new SdhRateName { RateNameID = Utils.SQLObjectGetId(r[0]), Name = Utils.SQLObjectGetString(r[1]) }));
+            }
+        }
+
+        /// <summary>The user's first name and last name, or "" for a user who is not in SdUsers.</summary>
+        public static string UserDisplayName(int pUserID)
+        {
+            GarletorUser lUser = Users.Find(u => u.UserID == pUserID);
+            return lUser == null ? "" : (lUser.Firstname + " " + lUser.Lastname).Trim();
+        }
+
+        /// <summary>Whether the product's type is an accommodation type.</summary>
+        public static bool IsAccommodation(int pProductID)
+        {
+            SdhProduct lProduct = SdhProducts.GetProduct(pProductID);
+            return lProduct != null && !IsTypeNonAccommodation(lProduct.ProductTypeID);
+        }
+
+        public static bool IsTypeNonAccommodation(int pProductTypeID)
+        {
+            SdhProductType lType = ProductTypes.Find(t => t.ProductTypeID == pProductTypeID);
+            return lType == null || lType.ProductTypeType != Enums.ProductTypeTypes.Accommodation;
+        }
+
+        public static bool ListIsNullOrEmpty<T>(List<T> pList)
+        {
+            return pList == null || pList.Count == 0;
+        }
+
+        /// <summary>The GarletorReservationStatuses row of the ID.</summary>
+        public static GarletorReservationStatus GetReservationStatus(int pReservationStatusID)
+        {
+            if (mReservationStatuses == null)
+                mReservationStatuses = LoadList("SELECT ReservationStatusID, Description FROM GarletorReservationStatuses",
+                    r => new GarletorReservationStatus { ReservationStatusID = Utils.SQLObjectGetId(r[0]), Description = Utils.SQLObjectGetString(r[1]) });
+            return mReservationStatuses.Find(s => s.ReservationStatusID == pReservationStatusID);
+        }
+
         internal static DataTable Load(string pSql, params Structs.DBParam[] pParameters)
         {
             return HelperClass.GetDataSetTable(HelperClass.GetDataSet2(pSql, new List<Structs.DBParam>(pParameters)));
         }
+
+        internal static List<T> LoadList<T>(string pSql, Func<DataRow, T> pRead, params Structs.DBParam[] pParameters)
+        {
+            List<T> lList = new List<T>();
+            foreach (DataRow lRow in Load(pSql, pParameters).Rows)
+                lList.Add(pRead(lRow));
+            return lList;
+        }
+    }
+
+    public class GarletorMealCategory
+    {
+        public int MealCategoryID { get; set; }
+        public string Description { get; set; }
+        public bool IsActive { get; set; }
+    }
+
+    public class GarletorUser
+    {
+        public int UserID { get; set; }
+        public string Firstname { get; set; }
+        public string Lastname { get; set; }
+    }
+
+    public class SdhRateName
+    {
+        public int RateNameID { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class GarletorReservationStatus
+    {
+        public int ReservationStatusID { get; set; }
+        public string Description { get; set; }
     }
 
     public class GarletorVenueInfo
@@ -51,11 +175,60 @@ namespace GarletorUtils
         public string ContactText1 { get; set; }
         public string ContactText2 { get; set; }
 
+        public List<int> CountReservationsOnAllProducts(DateTime pStart, DateTime pEnd, string pProductIDs, string pProductTypeIDs, int pExcludeReservationID)
+        {
+            return GetReservationsOnAllProducts(pStart, pEnd, pProductIDs, pProductTypeIDs, pExcludeReservationID, "").ConvertAll(a => a.Count);
+        }
+
+        /// <summary>
+        /// For each product, in GarletorCache.Products order, its ID and the number of this venue's
+        /// reservations that occupy it between pStart and pEnd (active, no no-show, arriving before
+        /// pEnd and departing after pStart). The comma-separated pProductIDs and pProductTypeIDs narrow
+        /// the products listed, pExcludeReservationID (-1 for none) is left out of the counts, and the
+        /// comma-separated pReservationStatusIDs are the statuses counted ("" for all but cancelled).
+        /// </summary>
+        public List<AvailableProductType> GetReservationsOnAllProducts(DateTime pStart, DateTime pEnd, string pProductIDs, string pProductTypeIDs,
+                                                                       int pExcludeReservationID, string pReservationStatusIDs)
+        {
+            DataTable lReservations = GarletorCache.Load("SELECT ProductID, ReservationStatusID FROM SdReservations WHERE IsActive=1 AND NoShow=0 AND VenueID=@VenueID" +
+                                                         " AND ProductID IS NOT NULL AND DateArrival<@End AND DateDepart>@Start AND ReservationID<>@ExcludeID",
+                                                         new DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = VenueID },
+                                                         new DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStart },
+                                                         new DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEnd },
+                                                         new DBParam { Name = "@ExcludeID", DBType = DbType.Int32, Value = pExcludeReservationID });
+            List<int> lProductIDs = IDList(pProductIDs), lProductTypeIDs = IDList(pProductTypeIDs), lStatusIDs = IDList(pReservationStatusIDs);
+            List<AvailableProductType> lResult = new List<AvailableProductType>();
+            foreach (SdhProduct lProduct in GarletorCache.Products)
+            {
+                if ((lProductIDs.Count > 0 && !lProductIDs.Contains(lProduct.ProductID)) || (lProductTypeIDs.Count > 0 && !lProductTypeIDs.Contains(lProduct.ProductTypeID)))
+                    continue;
+                int lCount = 0;
+                foreach (DataRow lRow in lReservations.Rows)
+                {
+                    int lStatusID = Utils.SQLObjectGetId(lRow[1]);
+                    if (Utils.SQLObjectGetId(lRow[0]) == lProduct.ProductID &&
+                        (lStatusIDs.Count > 0 ? lStatusIDs.Contains(lStatusID) : lStatusID != (int)ReservationStatusTypes.Cancelled))
+                        lCount++;
+                }
+                lResult.Add(new AvailableProductType { ProductID = new List<int> { lProduct.ProductID }, Count = lCount });
+            }
+            return lResult;
+        }
+
+        private static List<int> IDList(string pIDs)
+        {
+            List<int> lIDs = new List<int>();
+            foreach (string lID in (pIDs ?? "").Split(','))
+                if (lID.Trim().Length > 0)
+                    lIDs.Add(int.Parse(lID.Trim()));
+            return lIDs;
+        }
+
         internal static GarletorVenueInfo Load(int pVenueID)
         {
             DataTable lTable = GarletorCache.Load("SELECT VenueID, Name, ExportPath, CurrencySymbol, ReservationText1, ReservationText4," +
                                                   " ContactText1, ContactText2 FROM GarletorVenues WHERE VenueID=@VenueID",
-                                                  new Structs.DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = pVenueID });
+                                                  new DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = pVenueID });
             if (lTable.Rows.Count == 0)
                 throw new InvalidOperationException("No venue " + pVenueID + " in GarletorVenues (the .config setting VenueID)");
             DataRow lRow = lTable.Rows[0];

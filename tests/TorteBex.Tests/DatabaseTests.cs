@@ -80,7 +80,6 @@ namespace TorteBex.Tests
         public void GuestOnlineComments_ListsTheCommentsOfTheRangeWithGuestAndRoom()
         {
             AddContact(1, "Anna", "Smith", null, null);
-            TestDatabase.Execute("INSERT INTO GarletorProducts (ProductID, Name, Description) VALUES (4, '101', 'Sea view')");
             AddReservation(10, 1, new DateTime(2024, 3, 1), new DateTime(2024, 3, 3), 2, 0, null, null, 4);
             TestDatabase.Execute("INSERT INTO GuestOnlineComments (DateCreated, ContactID, ReservationID, Comments) VALUES (@p0, 1, 10, 'Lovely stay')", new DateTime(2024, 3, 2, 9, 30, 0));
             TestDatabase.Execute("INSERT INTO GuestOnlineComments (DateCreated, ContactID, ReservationID, Comments) VALUES (@p0, 1, 10, 'Too late')", new DateTime(2024, 4, 2));

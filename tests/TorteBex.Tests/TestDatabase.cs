@@ -10,7 +10,7 @@ namespace TorteBex.Tests
 {
     /// <summary>
     /// The tests' database: a fresh file made from schema.sql through the SQL Server stand-in that
-    /// App.config names, with venue 1, "Hotel Torte", in it.
+    /// App.config names, with venue 1, "Hotel Torte", and the look-ups in it.
     /// </summary>
     public static class TestDatabase
     {
@@ -23,6 +23,14 @@ namespace TorteBex.Tests
                     Execute(lStatement);
             Execute("INSERT INTO GarletorVenues (VenueID, Name, CurrencySymbol, ExportPath) VALUES (1, 'Hotel Torte', 'R', @p0)",
                     Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "export"));
+            // The look-ups GarletorCache loads once per process, the same in every test.
+            Execute("INSERT INTO GarletorProductTypes (ProductTypeID, ProductTypeType, Name, MaxPax) VALUES (1, 1, 'Rooms', 2), (2, 2, 'Conference', 50), (3, 3, 'Restaurant', 0)");
+            Execute("INSERT INTO GarletorProducts (ProductID, Name, Description, ProductTypeID, Responsible_UserID, DispSequence, MealCategoryID)" +
+                    " VALUES (4, '101', 'Sea view', 1, 1, 1, NULL), (5, '102', 'Garden', 1, 2, 2, NULL), (6, 'Hall', 'Main hall', 2, NULL, 3, NULL), (7, 'Breakfast', 'Buffet', 3, NULL, 4, 1)");
+            Execute("INSERT INTO SdUsers (UserID, Firstname, Lastname) VALUES (1, 'Jane', 'Doe'), (2, 'Tom', 'Brown')");
+            Execute("INSERT INTO GarletorMealCategories (MealCategoryID, Description) VALUES (1, 'Breakfast'), (2, 'Dinner')");
+            Execute("INSERT INTO GarletorRateNames (RateNameID, Name) VALUES (1, 'Rack')");
+            Execute("INSERT INTO GarletorReservationStatuses (ReservationStatusID, Description) VALUES (1, 'Confirmed'), (2, 'In House')");
         }
 
         /// <summary>Runs one statement; @p0, @p1, ... take the values in order.</summary>
