@@ -119,8 +119,11 @@ namespace TorteBex
         public void collapseRows() { mSheet.CollapseRows(); }
         public void adjustToContents() { mSheet.Columns().AdjustToContents(); }
 
+        /// <summary>Sorts the rows of the range by one of its columns; a range with no rows is left as it is.</summary>
         public void Sort(int pFromRow, int pFromCol, int pToRow, int pToCol, int pSortCol, bool pAscending)
         {
+            if (pToRow < pFromRow)
+                return;
             mSheet.Range(pFromRow, pFromCol, pToRow, pToCol).Sort(pSortCol, pAscending ? XLSortOrder.Ascending : XLSortOrder.Descending);
         }
 

@@ -19,6 +19,9 @@ namespace TorteBex.Companies
         private int mRow = 1;
         private ClosedXML mExcelView;
 
+        /// <summary>The sheet that Generate filled, as a Report.</summary>
+        public Report Report { get; private set; }
+
         /// <summary>
         /// Returns true only when the transaction query and its output complete; a failure
         /// propagates as an exception instead of returning false.
@@ -79,6 +82,7 @@ namespace TorteBex.Companies
             // out.
             lAccountFilter = " AND SdInvoices.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + 2 + " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + 7;
             lReturn = getInvTransactions(pStartDate, pEndDate, lAccountFilter, lJoinStr, false, pByEffective);
+            Report = ReportConverter.Converter.ConvertFromExcel(mExcelView, "Active Company Invoices", new List<string>(), pStartDate, pEndDate);
 
             return lReturn;
         }

@@ -6,7 +6,8 @@ using System.Windows.Forms;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils;
-using SdlUtils.Structs;
+using GarletorUtils;
+using GarletorUtils.Structs;
 
 namespace TorteBex.Companies
 {
@@ -145,8 +146,8 @@ namespace TorteBex.Companies
             // Extends the end date to 23:59:59 of that day so a whole end day is covered, e.g.
             // 12/03 becomes 12/03 23:59:59.
             pEndDate = pEndDate.Date.AddDays(1).AddSeconds(-1);
-            string sqlString = "SELECT (SELECT " + SdlCache.GetSharedTableName("SdAccounts") + ".Name FROM " + SdlCache.GetSharedTableName("SdAccounts");
-            sqlString += " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountID = SdTransactions.AccountID), ";
+            string sqlString = "SELECT (SELECT " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name FROM " + GarletorCache.GetSharedTableName("SdAccounts");
+            sqlString += " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID = SdTransactions.AccountID), ";
             sqlString += "(SELECT TOP 1 SdInvoices.InvoiceID FROM SdInvoices INNER JOIN SxInvoiceTransaction (NOLOCK) ON ";
             sqlString += "SdInvoices.InvoiceID=SxInvoiceTransaction.InvoiceID WHERE SxInvoiceTransaction.TransactionID=SdTransactions.TransactionID AND SxInvoiceTransaction.IsCancelled=";
             sqlString += DatabaseHandler.SQLBoolean(false) + "), ";
@@ -156,8 +157,8 @@ namespace TorteBex.Companies
             sqlString += "FROM SdReservations (NOLOCK) WHERE SdReservations.ReservationID = SdTransactions.ReservationID ";
             sqlString += "AND SdTransactions.ReservationID IS NOT NULL), (SELECT DateDepart  FROM SdReservations (NOLOCK) ";
             sqlString += "WHERE SdReservations.ReservationID = SdTransactions.ReservationID AND SdTransactions.ReservationID IS NOT NULL), ";
-            sqlString += "(SELECT (" + SdlCache.GetSharedTableName("SdContacts") + ".Firstname + ' ' + " + SdlCache.GetSharedTableName("SdContacts") + ".Lastname) FROM ";
-            sqlString += SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".ContactID = ";
+            sqlString += "(SELECT (" + GarletorCache.GetSharedTableName("SdContacts") + ".Firstname + ' ' + " + GarletorCache.GetSharedTableName("SdContacts") + ".Lastname) FROM ";
+            sqlString += GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = ";
             sqlString += "(SELECT SdReservations.ContactID FROM SdReservations (NOLOCK) WHERE SdReservations.ReservationID = SdTransactions.ReservationID)), ";
             sqlString += "(SdTransactions.Tax1), SdTransactions.Amount, (SELECT (SdUsers.Firstname + ' ' + SdUsers.Lastname) FROM SdUsers (NOLOCK) ";
             sqlString += "WHERE SdUsers.UserID = SdTransactions.UserID ) AS UserName, (SELECT T.ExpenseTypeID from SdTransactions T (NOLOCK) where T.Comm_TransactionID=SdTransactions.TransactionID AND T.Cancel_TransactionID is null) AS ExpenseTypeID ";
@@ -165,7 +166,7 @@ namespace TorteBex.Companies
             sqlString += "FROM SdTransactions (NOLOCK) LEFT OUTER JOIN SdReservations (NOLOCK) ON SdTransactions.ReservationID = ";
             // Rows whose reservation has a Conf_ReservationID are left out; transactions with no
             // reservation still pass because the join is outer and the column is then null.
-            sqlString += "SdReservations.ReservationID WHERE  SdTransactions.VenueID = " + SdlCache.ActiveVenue.VenueID+" AND SdReservations.Conf_ReservationID IS NULL";
+            sqlString += "SdReservations.ReservationID WHERE  SdTransactions.VenueID = " + GarletorCache.ActiveVenue.VenueID+" AND SdReservations.Conf_ReservationID IS NULL";
             if (pIsCancelled)
                 sqlString += " AND SdTransactions.Cancel_TransactionID IS NOT NULL";
             else

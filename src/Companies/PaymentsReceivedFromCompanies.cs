@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using SBase;
 using SdlUtils;
 using SdlUtils.Structs;
+using GarletorUtils;
+using GarletorUtils.Structs;
 
 namespace TorteBex.Companies
 {
@@ -39,18 +41,18 @@ namespace TorteBex.Companies
             string orderByStr = "";
             string joinStr = "";
             string whereStr = "";
-            joinStr = " LEFT OUTER JOIN " + SdlCache.GetSharedTableName("SdAccounts") + " (NOLOCK) ON " + SdlCache.GetSharedTableName("SdAccounts") +
-                      ".AccountID = SdTransactions.AccountID  LEFT OUTER JOIN SdlAccountTypes (NOLOCK) ON " + SdlCache .GetSharedTableName("SdAccounts") +
+            joinStr = " LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SdAccounts") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdAccounts") +
+                      ".AccountID = SdTransactions.AccountID  LEFT OUTER JOIN SdlAccountTypes (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdAccounts") +
                       ".AccountTypeID = SdlAccountTypes.AccountTypeID ";
             // Despite its name this holds further filters plus the ORDER BY, so it must be
             // appended last to the where text. It leaves out accounts whose type is Company or
             // CompanyInvoice.
-            orderByStr = " AND SdTransactions.AccountID IS NOT NULL  AND " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + SdlAccountTypes.Company.GetHashCode();
-            orderByStr += " AND " + SdlCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <>  " + SdlAccountTypes.CompanyInvoice.GetHashCode() + " ORDER BY " + SdlCache.GetSharedTableName("SdAccounts") + ".Name ";
+            orderByStr = " AND SdTransactions.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + SdlAccountTypes.Company.GetHashCode();
+            orderByStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <>  " + SdlAccountTypes.CompanyInvoice.GetHashCode() + " ORDER BY " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name ";
 
             //goes through every payment type
-            if (SdlCache.PaymentTypes != null)
-                foreach (SdlPaymentType paymentTypes in SdlCache.PaymentTypes)
+            if (GarletorCache.PaymentTypes != null)
+                foreach (GarletorPaymentType paymentTypes in GarletorCache.PaymentTypes)
                 {
                     // Each payment type is queried on its own so that each gets its own header,
                     // rows and subtotal block.
@@ -97,15 +99,15 @@ namespace TorteBex.Companies
             {
                                 
                 string sqlString = "SELECT  SdTransactions.ReservationID, SdTransactions.DateEffective, SdTransactions.DateCreated, SdTransactions.BankDate, (SELECT ";
-                sqlString += SdlCache.GetSharedTableName("SdAccounts") + ".Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE ";
-                sqlString += SdlCache.GetSharedTableName("SdAccounts") + ".AccountID = SdTransactions.AccountID) AS AccountName, ";
+                sqlString += GarletorCache.GetSharedTableName("SdAccounts") + ".Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE ";
+                sqlString += GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID = SdTransactions.AccountID) AS AccountName, ";
                 sqlString += "SdTransactions.Comments, SdTransactions.Amount, (SELECT (SdUsers.Firstname + ' ' + SdUsers.Lastname) FROM SdUsers WITH (NOLOCK) WHERE SdUsers.UserID = SdTransactions.UserID  ) ";
                 sqlString += "AS UserName FROM SdTransactions WITH (NOLOCK) LEFT OUTER JOIN SdlPaymentTypes WITH (NOLOCK) ON SdlPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID ";
                 sqlString += pJoinStr;
                 // Only uncancelled transactions with a payment type, in the active venue and
                 // within the bank date range are selected.
                 sqlString += " WHERE SdTransactions.BankDate >= @StartDate AND SdTransactions.BankDate <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL ";
-                sqlString += "AND SdTransactions.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + " AND SdTransactions.PaymentTypeID IS NOT NULL ";
+                sqlString += "AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdTransactions.PaymentTypeID IS NOT NULL ";
                 sqlString += pWhereStr;                               
                 //creates and starts the array of query parameters
                 List<DBParam> param = new List<DBParam>();

@@ -242,7 +242,10 @@ CREATE TABLE GarletorExpenseTypes (
 
 CREATE TABLE GarletorPaymentTypes (
   PaymentTypeID int NOT NULL PRIMARY KEY,
-  Name nvarchar(100) NULL
+  Name nvarchar(100) NULL,
+  Description nvarchar(255) NULL,
+  IsActive bit NOT NULL DEFAULT 1,
+  IsDeposit bit NOT NULL DEFAULT 0
 );
 
 CREATE TABLE GarletorLevies (
@@ -291,7 +294,15 @@ CREATE TABLE SdContacts (
 CREATE TABLE SdAccounts (
   AccountID int NOT NULL PRIMARY KEY,
   Name nvarchar(100) NULL,
-  AccountTypeID int NULL
+  AccountTypeID int NULL,
+  IsActive bit NOT NULL DEFAULT 1
+);
+
+CREATE TABLE GarletorAccountRates (
+  AccountID int NOT NULL,
+  RateNameID int NOT NULL,
+  Commission decimal(18,2) NOT NULL DEFAULT 0,
+  PRIMARY KEY (AccountID, RateNameID)
 );
 
 CREATE TABLE SlCountries (

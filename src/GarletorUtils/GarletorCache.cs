@@ -41,6 +41,34 @@ namespace GarletorUtils
         private static List<GarletorUser> mUsers;
         private static List<SdhRateName> mRateNames;
         private static List<GarletorReservationStatus> mReservationStatuses;
+        private static List<AccountsStruct> mAccounts;
+        private static List<GarletorPaymentType> mPaymentTypes;
+
+        public static List<AccountsStruct> Accounts
+        {
+            get
+            {
+                return mAccounts ?? (mAccounts = LoadList("SELECT AccountID, Name, AccountTypeID, IsActive FROM " + GetSharedTableName("SdAccounts") + " ORDER BY Name",
+                    r => new AccountsStruct { mAccountID = Utils.SQLObjectGetId(r[0]), mName = Utils.SQLObjectGetString(r[1]), mAccountTypeID = Utils.SQLObjectGetId(r[2]),
+                                              mIsActive = Utils.SQLGetObjectBoolean(r[3]) }));
+            }
+        }
+
+        public static List<GarletorPaymentType> PaymentTypes
+        {
+            get
+            {
+                return mPaymentTypes ?? (mPaymentTypes = LoadList("SELECT PaymentTypeID, Name, Description, IsActive FROM GarletorPaymentTypes ORDER BY PaymentTypeID",
+                    r => new GarletorPaymentType { PaymentTypeID = Utils.SQLObjectGetId(r[0]), Name = Utils.SQLObjectGetString(r[1]),
+                                                   Description = Utils.SQLObjectGetString(r[2]), IsActive = Utils.SQLGetObjectBoolean(r[3]) }));
+            }
+        }
+
+        /// <summary>Whether the amount is nil to the cent.</summary>
+        public static bool IsZero(decimal pValue)
+        {
+            return Math.Round(pValue, 2) == 0;
+        }
 
         /// <summary>The products in display order.</summary>
         public static List<SdhProduct> Products
@@ -156,6 +184,14 @@ namespace GarletorUtils
     {
         public int RateNameID { get; set; }
         public string Name { get; set; }
+    }
+
+    public class GarletorPaymentType
+    {
+        public int PaymentTypeID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool IsActive { get; set; }
     }
 
     public class GarletorReservationStatus

@@ -174,7 +174,6 @@ namespace TorteBex.Tests
         public void UserTracking_GivesOnePagePerListFilteredByTheEmployee()
         {
             TestDatabase.Execute("INSERT INTO SdContacts (ContactID, Title, Firstname, Lastname) VALUES (1, 'Mrs', 'Anna', 'Smith')");
-            TestDatabase.Execute("INSERT INTO SdAccounts (AccountID, Name) VALUES (1, 'Acme Travel')");
             TestDatabase.Execute("INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, DateCreated, VenueID, ReservationStatusID, RateNameID, UserID, Other_AccountID)" +
                                  " VALUES (1, 1, 4, @p0, @p1, 2, @p0, 1, 1, 1, 1, 1), (2, 1, 5, @p0, @p1, 1, @p0, 1, 1, NULL, 2, NULL)", new DateTime(2024, 3, 1), new DateTime(2024, 3, 3));
             TestDatabase.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, AccountID, Comments, Amount, Tax1, DateEffective, DateCreated, VenueID, UserID)" +

@@ -30,6 +30,8 @@ namespace TorteBex.Tests
             Execute("INSERT INTO SdUsers (UserID, Firstname, Lastname) VALUES (1, 'Jane', 'Doe'), (2, 'Tom', 'Brown')");
             Execute("INSERT INTO GarletorMealCategories (MealCategoryID, Description) VALUES (1, 'Breakfast'), (2, 'Dinner')");
             Execute("INSERT INTO GarletorRateNames (RateNameID, Name) VALUES (1, 'Rack')");
+            Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (1, 'Acme Travel', 3), (2, 'Bolt Tours', 4), (3, 'Hotel Group', 2)");
+            Execute("INSERT INTO GarletorPaymentTypes (PaymentTypeID, Name, IsDeposit) VALUES (1, 'Cash', 0), (2, 'EFT', 0), (3, 'Deposit', 1)");
             Execute("INSERT INTO GarletorReservationStatuses (ReservationStatusID, Description) VALUES (1, 'Confirmed'), (2, 'In House')");
         }
 
