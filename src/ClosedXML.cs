@@ -1,7 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using A = DocumentFormat.OpenXml.Drawing;
+using C = DocumentFormat.OpenXml.Drawing.Charts;
+using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
+using Color = System.Drawing.Color;
 using HorizontalAlignment = System.Windows.Forms.HorizontalAlignment;
 
 namespace TorteBex
@@ -14,6 +23,17 @@ namespace TorteBex
     {
         private readonly XLWorkbook mWorkBook = new XLWorkbook();
         private IXLWorksheet mSheet;
+        private readonly List<Chart> mCharts = new List<Chart>();
+
+        public enum ChartTypes { xlLineStacked100 }
+
+        /// <summary>A chart that CreateChart recorded, added to the package when it is saved.</summary>
+        private class Chart
+        {
+            public string SheetName, FirstRow, LastRow, CategoryCol, Title;
+            public string[] SeriesCols;
+            public int Left, Top, Width, Height;
+        }
 
         public ClosedXML(string pSheetName)
         {
@@ -127,14 +147,94 @@ namespace TorteBex
             mSheet.Range(pFromRow, pFromCol, pToRow, pToCol).Sort(pSortCol, pAscending ? XLSortOrder.Ascending : XLSortOrder.Descending);
         }
 
+        /// <summary>
+        /// A 100% stacked line chart on the current sheet, at pLeft/pTop with the size given (in
+        /// pixels): the categories are column pCategoryCol and each series one of the two series
+        /// columns, from row pFirstRow to pLastRow, named by the cell above its first row.
+        /// ClosedXML has no charts, so it is added to the package when the workbook is saved.
+        /// </summary>
+        public void CreateChart(int pLeft, int pTop, int pWidth, int pHeight, string pFirstRow, string pLastRow, string pCategoryCol,
+                                string pSeriesCol1, string pSeriesCol2, string pTitle, ChartTypes pChartType)
+        {
+            mCharts.Add(new Chart { SheetName = mSheet.Name, FirstRow = pFirstRow, LastRow = pLastRow, CategoryCol = pCategoryCol, Title = pTitle,
+                                    SeriesCols = new[] { pSeriesCol1, pSeriesCol2 }, Left = pLeft, Top = pTop, Width = pWidth, Height = pHeight });
+        }
+
         /// <summary>The workbook as .xlsx bytes, saved to a fresh stream each time.</summary>
         public byte[] GetAsStreamBytes()
         {
             using (MemoryStream lStream = new MemoryStream())
             {
                 mWorkBook.SaveAs(lStream);
+                if (mCharts.Count > 0)
+                    using (SpreadsheetDocument lDocument = SpreadsheetDocument.Open(lStream, true))
+                        foreach (Chart lChart in mCharts)
+                            AddChart(lDocument.WorkbookPart, lChart);
                 return lStream.ToArray();
             }
+        }
+
+        private static void AddChart(WorkbookPart pWorkbookPart, Chart pChart)
+        {
+            Sheet lSheet = pWorkbookPart.Workbook.Descendants<Sheet>().First(s => s.Name == pChart.SheetName);
+            WorksheetPart lWorksheetPart = (WorksheetPart)pWorkbookPart.GetPartById(lSheet.Id);
+            DrawingsPart lDrawingsPart = lWorksheetPart.DrawingsPart;
+            if (lDrawingsPart == null)
+            {
+                lDrawingsPart = lWorksheetPart.AddNewPart<DrawingsPart>();
+                lDrawingsPart.WorksheetDrawing = new Xdr.WorksheetDrawing();
+                // The drawing goes before the elements that the schema puts after it.
+                OpenXmlElement lAfter = lWorksheetPart.Worksheet.ChildElements.FirstOrDefault(e => e is LegacyDrawing || e is LegacyDrawingHeaderFooter || e is Picture ||
+                                                                                                  e is OleObjects || e is Controls || e is WebPublishItems || e is TableParts || e is WorksheetExtensionList);
+                Drawing lDrawing = new Drawing { Id = lWorksheetPart.GetIdOfPart(lDrawingsPart) };
+                if (lAfter == null)
+                    lWorksheetPart.Worksheet.Append(lDrawing);
+                else
+                    lWorksheetPart.Worksheet.InsertBefore(lDrawing, lAfter);
+            }
+
+            string lSheetRef = "'" + pChart.SheetName.Replace("'", "''") + "'!$";
+            C.LineChart lLineChart = new C.LineChart(new C.Grouping { Val = C.GroupingValues.PercentStacked }, new C.VaryColors { Val = false });
+            for (uint i = 0; i < pChart.SeriesCols.Length; i++)
+            {
+                string lCol = pChart.SeriesCols[i];
+                C.LineChartSeries lSeries = new C.LineChartSeries(new C.Index { Val = i }, new C.Order { Val = i });
+                if (int.Parse(pChart.FirstRow) > 1)
+                    lSeries.Append(new C.SeriesText(new C.StringReference(new C.Formula(lSheetRef + lCol + "$" + (int.Parse(pChart.FirstRow) - 1)))));
+                lSeries.Append(new C.CategoryAxisData(new C.StringReference(new C.Formula(lSheetRef + pChart.CategoryCol + "$" + pChart.FirstRow + ":$" + pChart.CategoryCol + "$" + pChart.LastRow))),
+                               new C.Values(new C.NumberReference(new C.Formula(lSheetRef + lCol + "$" + pChart.FirstRow + ":$" + lCol + "$" + pChart.LastRow))),
+                               new C.Smooth { Val = false });
+                lLineChart.Append(lSeries);
+            }
+            lLineChart.Append(new C.ShowMarker { Val = true }, new C.AxisId { Val = 1 }, new C.AxisId { Val = 2 });
+
+            ChartPart lChartPart = lDrawingsPart.AddNewPart<ChartPart>();
+            lChartPart.ChartSpace = new C.ChartSpace(new C.Chart(
+                new C.Title(new C.ChartText(new C.RichText(new A.BodyProperties(), new A.ListStyle(), new A.Paragraph(new A.Run(new A.Text(pChart.Title))))), new C.Overlay { Val = false }),
+                new C.AutoTitleDeleted { Val = false },
+                new C.PlotArea(new C.Layout(), lLineChart,
+                    new C.CategoryAxis(new C.AxisId { Val = 1 }, new C.Scaling(new C.Orientation { Val = C.OrientationValues.MinMax }), new C.Delete { Val = false },
+                                       new C.AxisPosition { Val = C.AxisPositionValues.Bottom }, new C.TickLabelPosition { Val = C.TickLabelPositionValues.NextTo },
+                                       new C.CrossingAxis { Val = 2 }, new C.Crosses { Val = C.CrossesValues.AutoZero }, new C.AutoLabeled { Val = true },
+                                       new C.LabelAlignment { Val = C.LabelAlignmentValues.Center }, new C.LabelOffset { Val = 100 }),
+                    new C.ValueAxis(new C.AxisId { Val = 2 }, new C.Scaling(new C.Orientation { Val = C.OrientationValues.MinMax }), new C.Delete { Val = false },
+                                    new C.AxisPosition { Val = C.AxisPositionValues.Left }, new C.MajorGridlines(), new C.NumberingFormat { FormatCode = "0%", SourceLinked = false },
+                                    new C.TickLabelPosition { Val = C.TickLabelPositionValues.NextTo }, new C.CrossingAxis { Val = 1 },
+                                    new C.Crosses { Val = C.CrossesValues.AutoZero }, new C.CrossBetween { Val = C.CrossBetweenValues.Between })),
+                new C.Legend(new C.LegendPosition { Val = C.LegendPositionValues.Bottom }, new C.Overlay { Val = false }),
+                new C.PlotVisibleOnly { Val = true }));
+
+            uint lID = (uint)lDrawingsPart.WorksheetDrawing.ChildElements.Count + 2;
+            const long EmuPerPixel = 9525;
+            lDrawingsPart.WorksheetDrawing.Append(new Xdr.AbsoluteAnchor(
+                new Xdr.Position { X = pChart.Left * EmuPerPixel, Y = pChart.Top * EmuPerPixel },
+                new Xdr.Extent { Cx = pChart.Width * EmuPerPixel, Cy = pChart.Height * EmuPerPixel },
+                new Xdr.GraphicFrame(new Xdr.NonVisualGraphicFrameProperties(new Xdr.NonVisualDrawingProperties { Id = lID, Name = "Chart " + lID },
+                                                                             new Xdr.NonVisualGraphicFrameDrawingProperties()),
+                                     new Xdr.Transform(new A.Offset { X = 0, Y = 0 }, new A.Extents { Cx = 0, Cy = 0 }),
+                                     new A.Graphic(new A.GraphicData(new C.ChartReference { Id = lDrawingsPart.GetIdOfPart(lChartPart) })
+                                                   { Uri = "http://schemas.openxmlformats.org/drawingml/2006/chart" })) { Macro = "" },
+                new Xdr.ClientData()));
         }
     }
 }

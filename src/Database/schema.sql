@@ -10,7 +10,8 @@ CREATE TABLE GarletorVenues (
   ReservationText1 nvarchar(50) NULL,
   ReservationText4 nvarchar(50) NULL,
   ContactText1 nvarchar(50) NULL,
-  ContactText2 nvarchar(50) NULL
+  ContactText2 nvarchar(50) NULL,
+  YearEnd int NOT NULL DEFAULT 2
 );
 
 CREATE TABLE SdReservations (
@@ -105,7 +106,8 @@ CREATE TABLE SdTransactions (
   Conf_ReservationID int NULL,
   SalesReconID int NULL,
   Reversed_SalesReconID int NULL,
-  MonthEndID int NULL
+  MonthEndID int NULL,
+  TipPaidDate datetime NULL
 );
 
 CREATE TABLE SdUsers (
@@ -176,7 +178,8 @@ CREATE TABLE GarletorProducts (
   DispSequence int NULL,
   ProductStatusID int NULL,
   MealCategoryID int NULL,
-  Postings bit NULL
+  Postings bit NULL,
+  IsHidden bit NOT NULL DEFAULT 0
 );
 
 CREATE TABLE GarletorProductTypes (
@@ -236,6 +239,7 @@ CREATE TABLE GarletorAccountTypes (
 CREATE TABLE GarletorExpenseTypes (
   ExpenseTypeID int NOT NULL PRIMARY KEY,
   Name nvarchar(100) NULL,
+  Description nvarchar(255) NULL,
   IsActive bit NOT NULL DEFAULT 1,
   ShowRefund bit NOT NULL DEFAULT 0
 );
@@ -250,7 +254,9 @@ CREATE TABLE GarletorPaymentTypes (
 
 CREATE TABLE GarletorLevies (
   LevyID int NOT NULL PRIMARY KEY,
-  Name nvarchar(100) NULL
+  Name nvarchar(100) NULL,
+  Description nvarchar(255) NULL,
+  IsActive bit NOT NULL DEFAULT 1
 );
 
 CREATE TABLE GarletorGLCodes (

@@ -43,6 +43,48 @@ namespace GarletorUtils
         private static List<GarletorReservationStatus> mReservationStatuses;
         private static List<AccountsStruct> mAccounts;
         private static List<GarletorPaymentType> mPaymentTypes;
+        private static List<GarletorExpenseType> mExpenseTypes;
+        private static List<LevyInfo> mLevies;
+
+        public static List<GarletorExpenseType> ExpenseTypes
+        {
+            get
+            {
+                return mExpenseTypes ?? (mExpenseTypes = LoadList("SELECT ExpenseTypeID, Name, Description, IsActive, ShowRefund FROM GarletorExpenseTypes ORDER BY ExpenseTypeID",
+                    r => new GarletorExpenseType { ExpenseTypeID = Utils.SQLObjectGetId(r[0]), Name = Utils.SQLObjectGetString(r[1]), Description = Utils.SQLObjectGetString(r[2]),
+                                                   IsActive = Utils.SQLGetObjectBoolean(r[3]), ShowAsRefund = Utils.SQLGetObjectBoolean(r[4]) }));
+            }
+        }
+
+        public static List<LevyInfo> Levies
+        {
+            get
+            {
+                return mLevies ?? (mLevies = LoadList("SELECT LevyID, Name, Description, IsActive FROM GarletorLevies ORDER BY LevyID",
+                    r => new LevyInfo { mLevyID = Utils.SQLObjectGetId(r[0]), mName = Utils.SQLObjectGetString(r[1]), mDescription = Utils.SQLObjectGetString(r[2]),
+                                        mIsActive = Utils.SQLGetObjectBoolean(r[3]) }));
+            }
+        }
+
+        /// <summary>The payment type's name, or "" for an unknown one.</summary>
+        public static string GetPaymentTypeName(int pPaymentTypeID)
+        {
+            GarletorPaymentType lType = PaymentTypes.Find(t => t.PaymentTypeID == pPaymentTypeID);
+            return lType == null ? "" : lType.Name;
+        }
+
+        /// <summary>The expense type's description, or "" for an unknown one.</summary>
+        public static string GetExpenseTypeDescription(int pExpenseTypeID)
+        {
+            GarletorExpenseType lType = ExpenseTypes.Find(t => t.ExpenseTypeID == pExpenseTypeID);
+            return lType == null ? "" : lType.Description;
+        }
+
+        /// <summary>The condition that a row of the table is a deposit: a payment whose payment type is a deposit type.</summary>
+        public static string GetIsDepositString(string pTableName)
+        {
+            return pTableName + ".PaymentTypeID IN (SELECT PaymentTypeID FROM GarletorPaymentTypes WHERE IsDeposit = 1)";
+        }
 
         public static List<AccountsStruct> Accounts
         {
@@ -75,9 +117,9 @@ namespace GarletorUtils
         {
             get
             {
-                return mProducts ?? (mProducts = LoadList("SELECT ProductID, ProductTypeID, IsActive, Name, Description FROM GarletorProducts ORDER BY DispSequence, ProductID",
+                return mProducts ?? (mProducts = LoadList("SELECT ProductID, ProductTypeID, IsActive, Name, Description, IsHidden FROM GarletorProducts ORDER BY DispSequence, ProductID",
                     r => new SdhProduct { ProductID = Utils.SQLObjectGetId(r[0]), ProductTypeID = Utils.SQLObjectGetId(r[1]), IsActive = Utils.SQLGetObjectBoolean(r[2]),
-                                          Name = Utils.SQLObjectGetString(r[3]), Description = Utils.SQLObjectGetString(r[4]) }));
+                                          Name = Utils.SQLObjectGetString(r[3]), Description = Utils.SQLObjectGetString(r[4]), IsHidden = Utils.SQLGetObjectBoolean(r[5]) }));
             }
         }
 
@@ -85,9 +127,10 @@ namespace GarletorUtils
         {
             get
             {
-                return mProductTypes ?? (mProductTypes = LoadList("SELECT ProductTypeID, ProductTypeType, IsActive, Name, Description FROM GarletorProductTypes ORDER BY ProductTypeID",
+                return mProductTypes ?? (mProductTypes = LoadList("SELECT ProductTypeID, ProductTypeType, IsActive, Name, Description, MaxPax FROM GarletorProductTypes ORDER BY ProductTypeID",
                     r => new SdhProductType { ProductTypeID = Utils.SQLObjectGetId(r[0]), ProductTypeType = (Enums.ProductTypeTypes)Utils.SQLObjectGetId(r[1]),
-                                              IsActive = Utils.SQLGetObjectBoolean(r[2]), Name = Utils.SQLObjectGetString(r[3]), Description = Utils.SQLObjectGetString(r[4]) }));
+                                              IsActive = Utils.SQLGetObjectBoolean(r[2]), Name = Utils.SQLObjectGetString(r[3]), Description = Utils.SQLObjectGetString(r[4]),
+                                              MaxPax = Utils.SQLObjectGetId(r[5]) }));
             }
         }
 
@@ -194,6 +237,15 @@ namespace GarletorUtils
         public bool IsActive { get; set; }
     }
 
+    public class GarletorExpenseType
+    {
+        public int ExpenseTypeID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool IsActive { get; set; }
+        public bool ShowAsRefund { get; set; }
+    }
+
     public class GarletorReservationStatus
     {
         public int ReservationStatusID { get; set; }
@@ -206,6 +258,8 @@ namespace GarletorUtils
         public string Name { get; set; }
         public string ExportPath { get; set; }
         public string CurrencySymbol { get; set; }
+        /// <summary>The month (1 to 12) whose last day ends the financial year.</summary>
+        public int YearEnd { get; set; }
         public string ReservationText1 { get; set; }
         public string ReservationText4 { get; set; }
         public string ContactText1 { get; set; }
@@ -263,7 +317,7 @@ namespace GarletorUtils
         internal static GarletorVenueInfo Load(int pVenueID)
         {
             DataTable lTable = GarletorCache.Load("SELECT VenueID, Name, ExportPath, CurrencySymbol, ReservationText1, ReservationText4," +
-                                                  " ContactText1, ContactText2 FROM GarletorVenues WHERE VenueID=@VenueID",
+                                                  " ContactText1, ContactText2, YearEnd FROM GarletorVenues WHERE VenueID=@VenueID",
                                                   new DBParam { Name = "@VenueID", DBType = DbType.Int32, Value = pVenueID });
             if (lTable.Rows.Count == 0)
                 throw new InvalidOperationException("No venue " + pVenueID + " in GarletorVenues (the .config setting VenueID)");
@@ -277,7 +331,8 @@ namespace GarletorUtils
                 ReservationText1 = Utils.SQLObjectGetString(lRow[4]),
                 ReservationText4 = Utils.SQLObjectGetString(lRow[5]),
                 ContactText1 = Utils.SQLObjectGetString(lRow[6]),
-                ContactText2 = Utils.SQLObjectGetString(lRow[7])
+                ContactText2 = Utils.SQLObjectGetString(lRow[7]),
+                YearEnd = Utils.SQLObjectGetId(lRow[8])
             };
         }
     }

@@ -9,12 +9,14 @@ namespace GarletorUtils
         public bool IsActive { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
+        public bool IsHidden { get; set; }
     }
 
     public class SdhProductType
     {
         public int ProductTypeID { get; set; }
         public ProductTypeTypes ProductTypeType { get; set; }
+        public int MaxPax { get; set; }
         public bool IsActive { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }

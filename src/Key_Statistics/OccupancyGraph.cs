@@ -1,7 +1,7 @@
 using DatabaseHandlers;
 using SBase;
-using TorteBex.Classes;
-using SdlUtils;
+using GarletorUtils;
+using GarletorUtils.Structs;
 using SdlUtils.Structs;
 using System;
 using System.Collections.Generic;
@@ -165,7 +165,7 @@ namespace TorteBex.Key_Statistics
                     // A value of -1 or below means no filter for this field.
                     if (Nationality > -1)
                     {
-                        lWhereStr1 += " SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + SdlCache.GetSharedTableName("SlCountries") + ".CountryID WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + Nationality.ToString() + " )";
+                        lWhereStr1 += " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + Nationality.ToString() + " )";
                     }
 
                     if (ResType > -1)
@@ -192,7 +192,7 @@ namespace TorteBex.Key_Statistics
                         {
                             lWhereStr1 += " AND";
                         }
-                        lWhereStr1 += " SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + UserCat.ToString() + " )";
+                        lWhereStr1 += " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + UserCat.ToString() + " )";
                     }
 
                     if (Business > -1)
@@ -252,16 +252,16 @@ namespace TorteBex.Key_Statistics
                     // the number of complimentary reservations and the sum of their room types'
                     // MaxPax for the day, and line 260 reads them only in that case.
                     if (!checkBoxInclCompTypes)
-                        lQuery = lQuery + ",(SELECT COUNT(*) FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + 5 + pResWhereStr.Replace("SdReservations.", "subR.")
+                        lQuery = lQuery + ",(SELECT COUNT(*) FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + 5 + pResWhereStr.Replace("SdReservations.", "subR.")
                             + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")),"
                             + "(SELECT SUM(maxBN) FROM (SELECT (SELECT MaxPax FROM SdlProductTypes (NOLOCK) WHERE ProductTypeID = (SELECT p.ProductTypeID FROM SdlProducts AS p (NOLOCK) WHERE p.ProductID = subR.ProductID)) AS maxBN "
-                            + " FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + 5 + pResWhereStr.Replace("SdReservations.", "subR.")
+                            + " FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + 5 + pResWhereStr.Replace("SdReservations.", "subR.")
                             + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")) AS bedsData)";
 
                     // A reservation occupies the day when it arrived on or before it and departs
                     // after it. A same-day stay, where arrival and departure both equal the day,
                     // also counts. Status 5 and no-shows are always left out.
-                    lQuery = lQuery + " FROM SdReservations (NOLOCK) WHERE ((SdReservations.DateDepart>@Date AND SdReservations.DateArrival<=@Date) OR (SdReservations.DateDepart=@Date AND SdReservations.DateArrival=@Date)) AND SdReservations.VenueID=" + SdlCache.ActiveVenue.VenueID + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID<>" + 5 + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + pResWhereStr;
+                    lQuery = lQuery + " FROM SdReservations (NOLOCK) WHERE ((SdReservations.DateDepart>@Date AND SdReservations.DateArrival<=@Date) OR (SdReservations.DateDepart=@Date AND SdReservations.DateArrival=@Date)) AND SdReservations.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND SdReservations.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND SdReservations.ReservationStatusID<>" + 5 + " AND SdReservations.NoShow=" + DatabaseHandler.SQLBoolean(false) + pResWhereStr;
 
                     // When complimentary types are excluded, only reservation types flagged as not
                     // complimentary and active are counted here.
@@ -346,7 +346,7 @@ namespace TorteBex.Key_Statistics
             string lWhereStr = "";
             if (Nationality > -1)
             {
-                lWhereStr += " AND SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + SdlCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + SdlCache.GetSharedTableName("SlCountries") + ".CountryID WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".CountryID = " + Nationality.ToString() + " )";
+                lWhereStr += " AND SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + Nationality.ToString() + " )";
             }
 
             if (ResType > -1)
@@ -361,7 +361,7 @@ namespace TorteBex.Key_Statistics
 
             if (UserCat > -1)
             {
-                lWhereStr += " AND SdReservations.ContactID IN (SELECT ContactID FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID WHERE " + SdlCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + UserCat.ToString() + " )";
+                lWhereStr += " AND SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + UserCat.ToString() + " )";
             }
 
             if (Business > -1)
@@ -493,16 +493,16 @@ namespace TorteBex.Key_Statistics
             totalRooms = 0;
             totalMaxPax = 0;
 
-            if (SdlCache.Products != null){
-                foreach (SdhProduct P in SdlCache.Products){
-                    if (P.IsActive && SdlCache.IsAccommodation(P.ProductID) && !P.IsHidden){
+            if (GarletorCache.Products != null){
+                foreach (SdhProduct P in GarletorCache.Products){
+                    if (P.IsActive && GarletorCache.IsAccommodation(P.ProductID) && !P.IsHidden){
                         // The second condition keeps only products whose type appears in the list
                         // with a TypeID above zero.
                         if ((ProductCheckBox && (Product <= -1 || P.ProductID == Product)) || (!ProductCheckBox && pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0)){
                             totalRooms++;
                             // Beds come from the first active matching type. A product whose type
                             // is inactive still counts as a room but adds no beds.
-                            foreach (SdhProductType PT in SdlCache.ProductTypes){
+                            foreach (SdhProductType PT in GarletorCache.ProductTypes){
                                 if (PT.ProductTypeID == P.ProductTypeID && PT.IsActive){
                                     totalMaxPax += PT.MaxPax;
                                     break;

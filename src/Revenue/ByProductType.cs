@@ -1,18 +1,13 @@
 using GarletorUtils;
 using GarletorUtils.Structs;
-using SdhCls;
 using System;
 using System.Data.SqlClient;
 using System.Data;
-using Base.Garletor.Reporting.Utils;
-using SBase.Views;
 using System.Windows.Forms;
-using HelperClasses;
 using System.Security.Cryptography;
 using System.Collections.Generic;
 using SBase;
 using static GarletorUtils.GarletorCache;
-using GarletorUtils.Interfaces;
 
 namespace TorteBex.Revenue
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using ClosedXML;
-using GarletorUtils.Extensions;
 using System.Windows.Forms;
 using GarletorUtils.Structs;
 using DatabaseHandlers;

@@ -18,3 +18,9 @@ namespace SdlUtils.Structs
         public int TypeID;
     }
 }
+
+namespace SdlUtils.Enums
+{
+    /// <summary>Which kind of transaction a list holds: products, payment types or expense types.</summary>
+    public enum TypeSelectionConsts { TP_PRODUCT = 1, TP_PAYMENTTYPE = 2, TP_EXPENSETYPE = 3 }
+}

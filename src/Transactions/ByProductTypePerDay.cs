@@ -48,15 +48,15 @@ namespace TorteBex.Transactions
 			// Reallocated on every call so totals from an earlier report don't carry over. An
 			// array stays null when its cache list is null, and the matching print method then
 			// skips that group.
-			if (SdlUtils.SdlCache.ProductTypes != null) { mProductTypeTotals = new decimal [SdlUtils.SdlCache.ProductTypes.Count + 1] ; }
-			if (SdlUtils.SdlCache.Levies != null) { mLeviesTotals = new decimal [SdlUtils.SdlCache.Levies.Count + 1] ; }
-			if (SdlUtils.SdlCache.PaymentTypes != null) { mPaymentTotals = new decimal [SdlUtils.SdlCache.PaymentTypes.Count + 1] ; }
-			if (SdlUtils.SdlCache.ExpenseTypes != null) { mExpenseTotals = new decimal [SdlUtils.SdlCache.ExpenseTypes.Count + 1] ; }
+			if (GarletorUtils.GarletorCache.ProductTypes != null) { mProductTypeTotals = new decimal [GarletorUtils.GarletorCache.ProductTypes.Count + 1] ; }
+			if (GarletorUtils.GarletorCache.Levies != null) { mLeviesTotals = new decimal [GarletorUtils.GarletorCache.Levies.Count + 1] ; }
+			if (GarletorUtils.GarletorCache.PaymentTypes != null) { mPaymentTotals = new decimal [GarletorUtils.GarletorCache.PaymentTypes.Count + 1] ; }
+			if (GarletorUtils.GarletorCache.ExpenseTypes != null) { mExpenseTotals = new decimal [GarletorUtils.GarletorCache.ExpenseTypes.Count + 1] ; }
 			
 			mRow = 1;
 			mCol=2;
 
-			mExcelView.setRowFontBold(5);
+			mExcelView.setRowFontBold(mRow);
 			mExcelView.setColFontBold(1);
 			mExcelView.setColFormat(1, "@");
 			mExcelView.setColWidth(1, 22);
@@ -116,7 +116,7 @@ namespace TorteBex.Transactions
 
 		private void printProductTypesPerDay(System.DateTime pStartDate , System.DateTime pEndDate , bool pIncludeInActive, bool pMainCategory)
 		{ 
-			if (SdlUtils.SdlCache.ProductTypes != null && SdlUtils.SdlCache.Products != null)
+			if (GarletorUtils.GarletorCache.ProductTypes != null && GarletorUtils.GarletorCache.Products != null)
 			{
 				int wCounter = 0;
 				//gets starting row, so that the totals row can sum the rows printed after it
@@ -127,7 +127,7 @@ namespace TorteBex.Transactions
 				decimal wTotalAmount2 = 0;
 				decimal wTotalAmountPerDay = 0;
 				System.Collections.Generic.List<decimal> wAmountList = new System.Collections.Generic.List<decimal>() ;
-				foreach (SdlUtils.SdhProductType wSdlPT in SdlUtils.SdlCache.ProductTypes)
+				foreach (GarletorUtils.SdhProductType wSdlPT in GarletorUtils.GarletorCache.ProductTypes)
 				{
 					// Inactive types are skipped unless asked for. Inactive products inside active
 					// types are filtered separately in the SQL below.
@@ -240,9 +240,9 @@ namespace TorteBex.Transactions
 			decimal wTotalAmount2 = 0;
 			decimal wTotalAmountPerDay = 0;
 			System.Collections.Generic.List<decimal> wAmountList = new System.Collections.Generic.List<decimal>() ;
-			if (SdlUtils.SdlCache.Levies != null)
+			if (GarletorUtils.GarletorCache.Levies != null)
 			{
-				foreach (SdlUtils.Structs.LevyInfo wSdlL in SdlUtils.SdlCache.Levies)
+				foreach (GarletorUtils.Structs.LevyInfo wSdlL in GarletorUtils.GarletorCache.Levies)
 				{
 					wTotalAmount2 = 0;
 					for (System.DateTime wDate = pStartDate ; wDate <= pEndDate ; wDate = wDate.AddDays(1))
@@ -313,9 +313,9 @@ namespace TorteBex.Transactions
 			decimal wTotalAmount2 = 0;
 			decimal wTotalAmountPerDay = 0;
 			System.Collections.Generic.List<decimal> wAmountList = new System.Collections.Generic.List<decimal>() ;
-			if (SdlUtils.SdlCache.PaymentTypes != null)
+			if (GarletorUtils.GarletorCache.PaymentTypes != null)
 			{
-				foreach (SdlUtils.SdlPaymentType wSdlP in SdlUtils.SdlCache.PaymentTypes)
+				foreach (GarletorUtils.GarletorPaymentType wSdlP in GarletorUtils.GarletorCache.PaymentTypes)
 				{
 					wTotalAmount2 = 0;
 					//Gets total amount for the day 
@@ -383,9 +383,9 @@ namespace TorteBex.Transactions
 			decimal wTotalAmount2 = 0;
 			decimal wTotalAmountPerDay = 0;
 			System.Collections.Generic.List<decimal> wAmountList = new System.Collections.Generic.List<decimal>() ;
-			if (SdlUtils.SdlCache.ExpenseTypes != null)
+			if (GarletorUtils.GarletorCache.ExpenseTypes != null)
 			{
-				foreach (SdlUtils.SdlExpenseType wSdlE in SdlUtils.SdlCache.ExpenseTypes)
+				foreach (GarletorUtils.GarletorExpenseType wSdlE in GarletorUtils.GarletorCache.ExpenseTypes)
 				{
 					wTotalAmount2 = 0;
 					for (System.DateTime wDate = pStartDate ; wDate <= pEndDate ; wDate = wDate.AddDays(1))
@@ -458,9 +458,9 @@ namespace TorteBex.Transactions
 				// Sums amounts by effective date for the active venue only, leaving out cancelled
 				// transactions. pWhere must begin with a space or " AND " because it is appended
 				// straight onto this clause.
-				string wSql = "SELECT SUM(Amount) FROM SdTransactions (NOLOCK)  WHERE SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + SdlUtils.SdlCache.ActiveVenue.VenueID.ToString() +" " + pWhere ;
-				System.Collections.Generic.List<SdlUtils.Structs.DBParam> wParams  = new System.Collections.Generic.List<SdlUtils.Structs.DBParam>();
-				SdlUtils.Structs.DBParam wDBParam = new SdlUtils.Structs.DBParam();
+				string wSql = "SELECT SUM(Amount) FROM SdTransactions (NOLOCK)  WHERE SdTransactions.DateEffective >= @StartDate AND SdTransactions.DateEffective <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.VenueID=" + GarletorUtils.GarletorCache.ActiveVenue.VenueID.ToString() +" " + pWhere ;
+				System.Collections.Generic.List<GarletorUtils.Structs.DBParam> wParams  = new System.Collections.Generic.List<GarletorUtils.Structs.DBParam>();
+				GarletorUtils.Structs.DBParam wDBParam = new GarletorUtils.Structs.DBParam();
 				wDBParam.Name ="@StartDate"; 
 				wDBParam.DBType  = System.Data.DbType.DateTime ;
 				wDBParam.Value = pStartDate.Date;
@@ -494,7 +494,7 @@ namespace TorteBex.Transactions
 			{
 				decimal wDepositAmount = new decimal();
 				// Limits the sum to deposit transactions, counted on their effective date.
-				string wWhere = " AND " + SdlUtils.SdlCache.GetIsDepositString("SdTransactions") ;
+				string wWhere = " AND " + GarletorUtils.GarletorCache.GetIsDepositString("SdTransactions") ;
 				wDepositAmount = getEffectiveDateAmount(wDate, wDate, wWhere);
 				wAmountList.Add(wDepositAmount);
 			}
@@ -533,7 +533,7 @@ namespace TorteBex.Transactions
 			for (System.DateTime wDate = pStartDate ; wDate <= pEndDate ; wDate = wDate.AddDays(1))
 			{
 				decimal wDepositAmount = new decimal();
-				string wWhere = " AND " + SdlUtils.SdlCache.GetIsDepositString("SdTransactions") ;
+				string wWhere = " AND " + GarletorUtils.GarletorCache.GetIsDepositString("SdTransactions") ;
 				// Received deposits are counted by the date they were created, unlike applied
 				// deposits, which use the effective date.
 				wDepositAmount = getDateCreatedAmount(wDate, wDate, wWhere);
@@ -578,9 +578,9 @@ namespace TorteBex.Transactions
 
 			try
 			{
-				string wSql = "SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.DateCreated >= @StartDate AND SdTransactions.DateCreated <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND VenueID=" + SdlUtils.SdlCache.ActiveVenue.VenueID.ToString() + pWhere;
-				System.Collections.Generic.List<SdlUtils.Structs.DBParam> wParams  = new System.Collections.Generic.List<SdlUtils.Structs.DBParam>();
-				SdlUtils.Structs.DBParam wDBParam = new SdlUtils.Structs.DBParam();
+				string wSql = "SELECT SUM(Amount) FROM SdTransactions WITH (NOLOCK) WHERE SdTransactions.DateCreated >= @StartDate AND SdTransactions.DateCreated <= @EndDate AND SdTransactions.Cancel_TransactionID IS NULL AND VenueID=" + GarletorUtils.GarletorCache.ActiveVenue.VenueID.ToString() + pWhere;
+				System.Collections.Generic.List<GarletorUtils.Structs.DBParam> wParams  = new System.Collections.Generic.List<GarletorUtils.Structs.DBParam>();
+				GarletorUtils.Structs.DBParam wDBParam = new GarletorUtils.Structs.DBParam();
 				wDBParam.Name ="@StartDate"; 
 				wDBParam.DBType  = System.Data.DbType.DateTime ;
 				wDBParam.Value = pStartDate;

@@ -2,11 +2,11 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using SdlUtils;
+using GarletorUtils;
 using SBase;
 using DatabaseHandlers;
 using SdlUtils.Enums;
-using SdlUtils.Structs;
+using GarletorUtils.Structs;
 
 namespace TorteBex.Transactions
 {
@@ -49,7 +49,7 @@ namespace TorteBex.Transactions
 
             //Products ***************************************************************************************************************************************
 
-            if (SdlCache.Products != null)
+            if (GarletorCache.Products != null)
             {
                 selectStr = " T.ProductID, ";
                 // Product sales are fetched in one query, sorted by ProductID. Payment and expense
@@ -61,10 +61,10 @@ namespace TorteBex.Transactions
                 GetEffCasualSalesDetails(pStartDate, pEndDate, selectStr, whereStr, TypeSelectionConsts.TP_PRODUCT);
             }
             //Payment method ***************************************************************************************************************************************
-            if (SdlCache.PaymentTypes != null)
+            if (GarletorCache.PaymentTypes != null)
             {
                 selectStr = " T.PaymentTypeID, ";
-                foreach (SdlPaymentType paymentType in SdlCache.PaymentTypes)
+                foreach (GarletorPaymentType paymentType in GarletorCache.PaymentTypes)
                 {
                     // ProductID IS NULL keeps these rows apart from the product section, so a sale
                     // is not listed twice.
@@ -75,10 +75,10 @@ namespace TorteBex.Transactions
                 }
             }
             //Expense method ***************************************************************************************************************************************
-            if (SdlCache.ExpenseTypes != null)
+            if (GarletorCache.ExpenseTypes != null)
             {
                 selectStr = " T.ExpenseTypeID, ";
-                foreach (SdlExpenseType expenseType in SdlCache.ExpenseTypes)
+                foreach (GarletorExpenseType expenseType in GarletorCache.ExpenseTypes)
                 {
                     // Expense types 27, 28 and 29 never get a section of their own, and their cash
                     // sales do not appear anywhere in this report.
@@ -120,7 +120,7 @@ namespace TorteBex.Transactions
                 " FROM SdTransactions T WHERE " +
                     "     T.DateEffective >= @StartDate AND " +
                     "     T.DateEffective <= @EndDate AND " +
-                    "     T.Cancel_TransactionID IS NULL AND T.VenueID=" + SdlCache.ActiveVenue.VenueID.ToString() + " " +
+                    "     T.Cancel_TransactionID IS NULL AND T.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + " " +
                 pWhereStr;
 
                 DBParam dbParam;
@@ -153,15 +153,15 @@ namespace TorteBex.Transactions
                     {
                         // Find returns null if the ProductID is not in the cache, and reading
                         // .Name then throws.
-                        mExcelView.setCellValue(mRow, mCol++, SdlCache.Products.Find(delegate(SdhProduct P) { return (P.ProductID == Utils.SQLObjectGetId(row[2])); }).Name);
+                        mExcelView.setCellValue(mRow, mCol++, GarletorCache.Products.Find(delegate(SdhProduct P) { return (P.ProductID == Utils.SQLObjectGetId(row[2])); }).Name);
                     }
                     else if (pTypeSelection == TypeSelectionConsts.TP_PAYMENTTYPE)
                     {
-                        mExcelView.setCellValue(mRow, mCol++, SdlCache.GetPaymentTypeName(Utils.SQLObjectGetId(row[2])));
+                        mExcelView.setCellValue(mRow, mCol++, GarletorCache.GetPaymentTypeName(Utils.SQLObjectGetId(row[2])));
                     }
                     else if (pTypeSelection == TypeSelectionConsts.TP_EXPENSETYPE)
                     {
-                        mExcelView.setCellValue(mRow, mCol++, SdlCache.GetExpenseTypeDescription(Utils.SQLObjectGetId(row[2])));
+                        mExcelView.setCellValue(mRow, mCol++, GarletorCache.GetExpenseTypeDescription(Utils.SQLObjectGetId(row[2])));
                     }
 
                     mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(row[3]).Trim());
@@ -170,7 +170,7 @@ namespace TorteBex.Transactions
                     // currency format.
                     mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
                     mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetDecimal(row[4]));
-                    mExcelView.setCellValue(mRow, mCol++, SdlCache.UserDisplayName(Utils.SQLObjectGetId(row[5])));
+                    mExcelView.setCellValue(mRow, mCol++, GarletorCache.UserDisplayName(Utils.SQLObjectGetId(row[5])));
                     mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(row[6]).Trim());
                     
                     mRow++;

@@ -128,7 +128,7 @@ namespace TorteBex.Transactions
                         mCol = 1;
                         mExcelView.setCellValue(mRow, mCol++, tipInfo.StaffMember);
                         // A ReservationID of 0 or less means there is no folio.
-                        mExcelView.setCellValue(mRow, mCol++, (tipInfo.ReservationID > 0) ? tipInfo.ReservationID.ToString() : "n\\a");
+                        mExcelView.setCellValue(mRow, mCol++, (tipInfo.ReservationID > 0) ? tipInfo.ReservationID.ToString() : "n/a");
                         mExcelView.setCellValue(mRow, mCol++, tipInfo.TransactionID);
                         // This sets the format for the whole column 4 again on every row,
                         // replacing the header's format that included the time.

@@ -2,10 +2,10 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using SdlUtils;
+using GarletorUtils;
 using DatabaseHandlers;
 using SBase;
-using SdlUtils.Structs;
+using GarletorUtils.Structs;
 using SdlUtils.Enums;
 
 namespace TorteBex.Transactions
@@ -80,7 +80,7 @@ namespace TorteBex.Transactions
                 "SELECT T.DateCreated," +
                 "ISNULL((SELECT P.Closed_Date FROM SdPosTabs P (NOLOCK) WHERE P.PosTabID = T.POSTabID),T.DateCreated)," +//GNX-356/GEN-5082: Show close date of the tab if the transaction belongs to a tab otherwise show created date
                 " T.POSTerminalIds," +
-                " (SELECT A.Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) WHERE A.AccountID = T.AccountID)," +
+                " (SELECT A.Name FROM " + GarletorCache.GetSharedTableName("SdAccounts") + " A WITH (NOLOCK) WHERE A.AccountID = T.AccountID)," +
                 " T.Comments,T.Quantity,T.Amount,(SELECT ISNULL(U.FirstName,'') + ' ' + ISNULL(U.LastName,'') FROM SdUsers U WITH (NOLOCK) WHERE U.UserID = ISNULL(T.Originator_UserID, T.UserID))," +
                 " ISNULL((SELECT P.Name FROM SdPosTabs P (NOLOCK) WHERE P.PosTabID = T.POSTabID),T.POSReceipt) FROM SdTransactions T WITH (NOLOCK) " +
                 " WHERE T.Cancel_TransactionID IS NULL AND ((T.AccountID IS NOT NULL AND T.ReservationID IS NULL AND (T.POSReceipt IS NOT NULL OR T.POSTabID IS NOT NULL)) " +

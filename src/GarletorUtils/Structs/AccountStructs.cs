@@ -16,6 +16,15 @@ namespace GarletorUtils.Structs
         public decimal mCommission;
     }
 
+    /// <summary>One row of GarletorLevies.</summary>
+    public struct LevyInfo
+    {
+        public int mLevyID;
+        public string mName;
+        public string mDescription;
+        public bool mIsActive;
+    }
+
     /// <summary>
     /// A debtor's balance at a date split by age: an account (accountID above 0) or a guest's
     /// reservation without an account (accountID -1).
