@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using DatabaseHandlers;
 using GarletorUtils;
 using GarletorUtils.DayEndAnalysisClass;
-using SHDClasses;
-using BaseClasses;
 
 namespace TorteBex.Accounting_Close_and_Post
 {

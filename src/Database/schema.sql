@@ -316,6 +316,26 @@ CREATE TABLE SlCountries (
   Name nvarchar(100) NULL
 );
 
+CREATE TABLE GarletorAccountingExports (
+  ExportID int NOT NULL PRIMARY KEY,
+  ClosedDate datetime NOT NULL
+);
+
+CREATE TABLE GarletorAppSecurities (
+  AppSecurityID int NOT NULL PRIMARY KEY,
+  Name nvarchar(100) NULL,
+  Description nvarchar(255) NULL
+);
+
+CREATE TABLE GarletorActivityLog (
+  ActivityID int NOT NULL PRIMARY KEY,
+  UserID int NULL,
+  ActionDate datetime NOT NULL,
+  Category int NOT NULL,
+  Tag int NULL,
+  Description nvarchar(4000) NULL
+);
+
 CREATE VIEW SdlMonthEnds AS SELECT * FROM GarletorMonthEnds;
 CREATE VIEW SdlProducts AS SELECT * FROM GarletorProducts;
 CREATE VIEW SdlProductTypes AS SELECT * FROM GarletorProductTypes;

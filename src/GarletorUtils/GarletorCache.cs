@@ -45,6 +45,17 @@ namespace GarletorUtils
         private static List<GarletorPaymentType> mPaymentTypes;
         private static List<GarletorExpenseType> mExpenseTypes;
         private static List<LevyInfo> mLevies;
+        private static List<AppSecurityInfo> mAppSecurities;
+
+        /// <summary>The permissions an employee can be granted (GarletorAppSecurities).</summary>
+        public static List<AppSecurityInfo> AppSecurities
+        {
+            get
+            {
+                return mAppSecurities ?? (mAppSecurities = LoadList("SELECT AppSecurityID, Name, Description FROM GarletorAppSecurities ORDER BY AppSecurityID",
+                    r => new AppSecurityInfo { mAppSecuretyID = Utils.SQLObjectGetId(r[0]), mName = Utils.SQLObjectGetString(r[1]), mDescription = Utils.SQLObjectGetString(r[2]) }));
+            }
+        }
 
         public static List<GarletorExpenseType> ExpenseTypes
         {

@@ -43,9 +43,3 @@ namespace GarletorUtils
         }
     }
 }
-
-namespace GarletorUtils.Enums
-{
-    /// <summary>The values of GarletorProductTypes.ProductTypeType (as GarletorProductType.ProductTypes).</summary>
-    public enum ProductTypeTypes { Accommodation = 1, Conferencing = 2, Conference = Conferencing, POS = 3 }
-}

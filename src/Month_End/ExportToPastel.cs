@@ -1,12 +1,9 @@
-using Base;
 using SBase;
-using SdlUtils;
-using SHDClasses;
+using GarletorUtils;
 using System;
 using System.Data;
 using System.IO;
 using System.IO.Compression;
-using DatabaseExtension;
 using System.Runtime.CompilerServices;
 
 
@@ -21,7 +18,7 @@ namespace TorteBex.Month_End
             int        pMonthEndFilter)
         {
             // The export runs entirely from the constructor.
-            SdlPastelExport SdlPastelExport = new SdlPastelExport(
+            GarletorPastelExport SdlPastelExport = new GarletorPastelExport(
                 pMonthEndID,
                 getMonthEndDate(pMonthEndID),
                 false);
@@ -55,12 +52,12 @@ namespace TorteBex.Month_End
         public byte[] DownloadZipFile() {
             byte[] l_return = null;
 
-            if (String.IsNullOrEmpty(SdlCache.ActiveVenue.ExportPath))
+            if (String.IsNullOrEmpty(GarletorCache.ActiveVenue.ExportPath))
             {
                 return null;
             }
 
-            string l_fullPath = SdlCache.ActiveVenue.ExportPath;
+            string l_fullPath = GarletorCache.ActiveVenue.ExportPath;
             // The zip goes in the parent of the export folder, so it is never inside the folder
             // being archived; packing it into the source folder would make CreateFromDirectory
             // read its own output.

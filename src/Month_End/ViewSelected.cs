@@ -1170,25 +1170,26 @@ namespace TorteBex.Month_End
                         // The Bank Date and GL Code columns are left empty for reversals.
                         mCol++;
                         mCol++;
+                        // The item is the product, levy, payment or expense name, whichever is set.
                         if (tRow[3] != null)
                         {
-                            mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[3]).Trim());
+                            mExcelView.setCellValue(mRow, mCol++, (Utils.SQLObjectGetString(tRow[3]) + Utils.SQLObjectGetString(tRow[4]) + Utils.SQLObjectGetString(tRow[5]) + Utils.SQLObjectGetString(tRow[6])).Trim());
                         }
-                        if (tRow[4] != null)
+                        if (tRow[7] != null)
                         {
                             mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[7]).Trim());
                         }
-                        if (tRow[5] != null)
+                        if (tRow[9] != null)
                         {
                             mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[9]).Trim());
                         }
-                        if (tRow[6] != null)
+                        if (tRow[10] != null)
                         {
                             mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[10]).Trim());
                         }
                         mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[11]).Trim());
-                        mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[12]).Trim());
-                        mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[13]).Trim());
+                        mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetDecimal(tRow[12]));
+                        mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetDecimal(tRow[13]));
                         mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[14]).Trim());
                         mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[15]));
                         mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(tRow[16]));

@@ -33,6 +33,7 @@ namespace TorteBex.Tests
             Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (1, 'Acme Travel', 3), (2, 'Bolt Tours', 4), (3, 'Hotel Group', 2)");
             Execute("INSERT INTO GarletorPaymentTypes (PaymentTypeID, Name, IsDeposit) VALUES (1, 'Cash', 0), (2, 'EFT', 0), (3, 'Deposit', 1)");
             Execute("INSERT INTO GarletorExpenseTypes (ExpenseTypeID, Name) VALUES (2, 'Commission'), (26, 'Gratuity')");
+            Execute("INSERT INTO GarletorAppSecurities (AppSecurityID, Name, Description) VALUES (1, 'Reservations', 'Make bookings'), (2, 'Month end', 'Close the month')");
             Execute("INSERT INTO GarletorReservationStatuses (ReservationStatusID, Description) VALUES (1, 'Confirmed'), (2, 'In House')");
         }
 
