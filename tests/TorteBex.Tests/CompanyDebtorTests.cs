@@ -6,6 +6,7 @@ using GarletorUtils.Structs;
 using TorteBex.Companies;
 using TorteBex.Debtors;
 using Xunit;
+using static TorteBex.Tests.ReportTexts;
 
 namespace TorteBex.Tests
 {
@@ -38,11 +39,6 @@ namespace TorteBex.Tests
             foreach (int lID in pTransactionIDs)
                 TestDatabase.Execute("INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, Amount, IsCancelled) SELECT @p0, TransactionID, Amount, @p1 FROM SdTransactions WHERE TransactionID = @p2",
                                      pInvoiceID, pCancelled, lID);
-        }
-
-        private static string[][] Texts(Report pReport)
-        {
-            return pReport.Sections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using TorteBex.FrontDesk;
 using Xunit;
+using static TorteBex.Tests.ReportTexts;
 
 namespace TorteBex.Tests
 {
@@ -37,11 +38,6 @@ namespace TorteBex.Tests
         {
             int lTitle = Array.FindIndex(pRows, r => r.Contains(pTitle));
             return Array.FindIndex(pRows, lTitle + 1, r => r.Contains(pText)) - lTitle;
-        }
-
-        private static string[][] Texts(Report pReport)
-        {
-            return pReport.Sections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
         }
 
         [Fact]
@@ -182,11 +178,11 @@ namespace TorteBex.Tests
             Report lReport = new UserTracking().UserTrackingReport(new DateTime(2024, 3, 1), new DateTime(2024, 3, 2), 1, true, true, false, false);
 
             Assert.Equal(new[] { "New Reservations", "New Transactions" }, lReport.Pages.Select(p => p.Name));
-            string[][] lReservations = lReport.Pages[0].Sections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
+            string[][] lReservations = Texts(lReport.Pages[0].Sections);
             Assert.Equal(new[] { "1", "101", "Sea view", "Smith Anna", "01/03/2024", "03/03/2024", "2", "0", "Rack", "Acme Travel", "Guest", "Doe Jane" },
                          Assert.Single(lReservations, r => r[0] == "1"));
             Assert.DoesNotContain(lReservations, r => r[0] == "2");
-            string[][] lTransactions = lReport.Pages[1].Sections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
+            string[][] lTransactions = Texts(lReport.Pages[1].Sections);
             string[] lTransaction = Assert.Single(lTransactions, r => r.Contains("Breakfast"));
             Assert.Contains("Acme Travel", lTransaction);
             Assert.Contains("Mrs Smith", lTransaction);

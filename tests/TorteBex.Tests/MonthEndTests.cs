@@ -11,6 +11,7 @@ using TorteBex.Month_End;
 using TorteBex.Other;
 using TorteBex.SystemReports;
 using Xunit;
+using static TorteBex.Tests.ReportTexts;
 
 namespace TorteBex.Tests
 {
@@ -46,11 +47,6 @@ namespace TorteBex.Tests
             AddTransaction(4, "PaymentTypeID", 2, 145, 0, 6, "EFT payment");
             AddTransaction(5, "ProductID", 4, 999, 0, 5, "May stay");
             AddTransaction(6, "LevyID", 1, 30, 0, 5, "May levy", 60, new DateTime(2024, 6, 15));
-        }
-
-        private static string[][] Texts(Report pReport)
-        {
-            return pReport.Sections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using TorteBex.Key_Statistics;
 using TorteBex.Revenue;
 using TorteBex.Transactions;
 using Xunit;
+using static TorteBex.Tests.ReportTexts;
 
 namespace TorteBex.Tests
 {
@@ -27,11 +28,6 @@ namespace TorteBex.Tests
             TestDatabase.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, AccountID, " + pKind + ", Amount, Tax1, DateEffective, DateCreated, BankDate, VenueID, Comments, IsIncome, IsCashSale, UserID, Quantity" + pExtra +
                                  ") VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p6, @p6, 1, 'Item ' || @p0, @p7, @p8, 1, 1" + string.Concat(pExtraValues.Select((v, i) => ", @p" + (9 + i))) + ")",
                                  new object[] { pID, pReservationID, pAccountID, pKindID, pAmount, pTax, pDate, pKind == "ProductID", pCashSale }.Concat(pExtraValues).ToArray());
-        }
-
-        private static string[][] Texts(Report pReport)
-        {
-            return pReport.Sections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
         }
 
         private static OccupancyGraph.OccGraphStruct AllRooms()

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Configuration;
 using System.Data.Common;
 using System.IO;
@@ -59,6 +61,20 @@ namespace TorteBex.Tests
                     lCommand.ExecuteNonQuery();
                 }
             }
+        }
+    }
+
+    /// <summary>The cells' texts of a report's rows, row by row.</summary>
+    public static class ReportTexts
+    {
+        public static string[][] Texts(Report pReport)
+        {
+            return Texts(pReport.Sections);
+        }
+
+        public static string[][] Texts(IEnumerable<Report.Section> pSections)
+        {
+            return pSections.SelectMany(s => s.Rows).Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
         }
     }
 }
