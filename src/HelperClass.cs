@@ -1,5 +1,6 @@
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
+using SdlUtils.Structs;
 using GarletorUtils.Structs;
 using System;
 using System.Collections.Generic;

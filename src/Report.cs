@@ -1,3 +1,4 @@
+using SdlUtils;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

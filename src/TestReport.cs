@@ -1,3 +1,4 @@
+using SdlUtils;
 using GarletorUtils;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DatabaseHandlers;
 using SBase;
 using SdlUtils;
+using SdlUtils.Structs;
 using GarletorUtils;
 using GarletorUtils.Structs;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using GarletorUtils;
 using DayEndAnalysisClass = GarletorUtils.DayEndAnalysisClass;
 using TorteBex;
+using DatabaseHandlers;
 using Newtonsoft.Json;
 
 using System.Linq.Expressions;
