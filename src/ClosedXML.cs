@@ -62,9 +62,11 @@ namespace TorteBex
 
         private IXLCell Cell(int pRow, int pCol) { return mSheet.Cell(pRow, pCol); }
 
+        /// <summary>Writes the value; into a cell formatted as text ("@") it writes the value's text.</summary>
         public void setCellValue(int pRow, int pCol, object pValue)
         {
-            Cell(pRow, pCol).Value = XLCellValue.FromObject(pValue);
+            IXLCell lCell = Cell(pRow, pCol);
+            lCell.Value = XLCellValue.FromObject(pValue != null && lCell.Style.NumberFormat.Format == "@" ? pValue.ToString() : pValue);
         }
 
         public void setCellFormat(int pRow, int pCol, string pNumberFormat) { Cell(pRow, pCol).Style.NumberFormat.Format = pNumberFormat; }

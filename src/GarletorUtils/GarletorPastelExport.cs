@@ -11,7 +11,8 @@ namespace GarletorUtils
     /// <summary>
     /// The transactions of a month end, for the month-end reports and the export to the accounting
     /// system. Each filter is a WHERE clause on SdTransactions: the active venue's transactions of
-    /// the month end (MonthEndID; a month end ID of 0 or less means those in no month end yet).
+    /// the month end (MonthEndID) not cancelled by the end of its day; a month end ID of 0 or less
+    /// means those in no month end yet and not cancelled.
     /// </summary>
     public class GarletorPastelExport
     {
@@ -30,7 +31,8 @@ namespace GarletorUtils
         {
             return " WHERE SdTransactions.VenueID = " + GarletorCache.ActiveVenue.VenueID +
                    (mMonthEndID > 0 ? " AND SdTransactions.MonthEndID = " + mMonthEndID : " AND SdTransactions.MonthEndID IS NULL") +
-                   " AND SdTransactions." + pColumn + " IS NOT NULL AND SdTransactions.Cancel_TransactionID IS NULL" +
+                   " AND SdTransactions." + pColumn + " IS NOT NULL AND (SdTransactions.Cancel_TransactionID IS NULL" +
+                   (mMonthEndID > 0 ? " OR SdTransactions.DateChanged >= DATEADD(DAY, 1, (SELECT M.MonthEndDate FROM GarletorMonthEnds M WHERE M.MonthEndID = " + mMonthEndID + ")))" : ")") +
                    (mIncludeZeroAmounts ? "" : " AND SdTransactions.Amount <> 0");
         }
 

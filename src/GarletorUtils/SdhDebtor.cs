@@ -11,8 +11,8 @@ namespace GarletorUtils
         /// <summary>
         /// Each debtor's balance at the end of pDate, from the active venue's transactions that are
         /// not reversed: charges add to it, payments and (with pInclExpenses) expenses take from it.
-        /// A transaction on an invoice that is not cancelled is aged from the invoice's creation
-        /// date, any other from its effective date: under 30 days current, then 30, 60, 90 and 120
+        /// A transaction on an invoice that is not cancelled and was created by the end of pDate is
+        /// aged from the invoice's creation date, any other from its effective date: under 30 days current, then 30, 60, 90 and 120
         /// days. A debtor is an account, or with pInclGuests a reservation without one.
         /// pExcludeDeposits leaves out payments whose payment type is a deposit, and without
         /// pInclRetainCredit debtors in credit are left out.
@@ -23,7 +23,7 @@ namespace GarletorUtils
             DataTable lTable = GarletorCache.Load(
                 "SELECT T.AccountID, T.ReservationID, T.Amount, T.PaymentTypeID, T.ExpenseTypeID, T.DateEffective," +
                 " (SELECT MIN(I.DateCreated) FROM SxInvoiceTransaction X INNER JOIN SdInvoices I ON I.InvoiceID = X.InvoiceID" +
-                " WHERE X.TransactionID = T.TransactionID AND X.IsCancelled = 0 AND I.IsCancelled = 0)," +
+                " WHERE X.TransactionID = T.TransactionID AND X.IsCancelled = 0 AND I.IsCancelled = 0 AND I.DateCreated < @DateEnd)," +
                 " (SELECT P.IsDeposit FROM GarletorPaymentTypes P WHERE P.PaymentTypeID = T.PaymentTypeID)," +
                 " A.Name, C.Firstname + ' ' + C.Lastname" +
                 " FROM SdTransactions T LEFT OUTER JOIN " + lAccounts + " A ON A.AccountID = T.AccountID" +

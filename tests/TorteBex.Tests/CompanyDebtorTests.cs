@@ -134,6 +134,13 @@ namespace TorteBex.Tests
             Assert.Equal(new[] { "Acme Travel", "R 0.00", "R 0.00", "R 0.00", "R 200.00", "-R 50.00", "R 150.00" }, lRows.Single(r => r[0] == "Acme Travel"));
             Assert.Equal(new[] { "Anna Smith (1)", "R 0.00", "R 0.00", "R 0.00", "R 0.00", "R 40.00", "R 40.00" }, lRows.Single(r => r[0].StartsWith("Anna")));
             Assert.Equal(new[] { "R 0.00", "R 0.00", "R 0.00", "R 200.00", "-R 10.00", "R 190.00" }, lRows.Last().Skip(1));
+
+            // On the as-at date the charge was on no invoice yet, so its effective date ages it.
+            TestDatabase.Execute("INSERT INTO SdAccounts (AccountID, Name, AccountTypeID) VALUES (4, 'Juniper Travel', 3)");
+            AddTransaction(4, 4, null, "ProductID", 4, 400, new DateTime(2024, 6, 10));
+            AddInvoice(2, 4, new DateTime(2024, 8, 20), false, 4);
+            lRows = Texts(new AgedAnalysis().AgedAnalysisReport(new DateTime(2024, 8, 1), false, false, false, true, false, false));
+            Assert.Equal(new[] { "Juniper Travel", "R 0.00", "R 0.00", "R 0.00", "R 400.00", "R 0.00", "R 400.00" }, lRows.Single(r => r[0] == "Juniper Travel"));
         }
 
         [Fact]

@@ -91,6 +91,12 @@ namespace TorteBex.Tests
             Assert.Contains("101 - Sea view", lTexts);
             Assert.Contains("Lovely stay", lTexts);
             Assert.DoesNotContain("Too late", lTexts);
+
+            // The Created Date column is text, so its dates are written as text, not as serial numbers.
+            DateTime lLate = new DateTime(2025, 4, 10, 21, 40, 0), lEarly = new DateTime(2025, 4, 9, 8, 15, 0);
+            TestDatabase.Execute("INSERT INTO GuestOnlineComments (DateCreated, ContactID, ReservationID, Comments) VALUES (@p0, 1, 10, 'Late'), (@p1, 1, 10, 'Early')", lLate, lEarly);
+            lReport = new GuestOnlineComments().GuestOnlineCommentsReport(new DateTime(2025, 4, 9), new DateTime(2025, 4, 11));
+            Assert.Equal(new[] { lLate.ToString(), lEarly.ToString() }, lReport.Sections.SelectMany(s => s.Rows).Where(r => r.Cells[4].Text.Length > 0 && r.Cells[4].Text != "Comments").Select(r => r.Cells[0].Text));
         }
 
         [Fact]

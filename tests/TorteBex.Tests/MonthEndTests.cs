@@ -49,6 +49,15 @@ namespace TorteBex.Tests
             AddTransaction(6, "LevyID", 1, 30, 0, 5, "May levy", 60, new DateTime(2024, 6, 15));
         }
 
+        /// <summary>Month end 11's charge and payment cancelled after it closed, and a charge of month end 12 cancelled before its close.</summary>
+        private static void AddCancelledAfterClose()
+        {
+            TestDatabase.Execute("INSERT INTO GarletorMonthEnds (MonthEndID, MonthEndDate) VALUES (11, @p0), (12, @p1)", new DateTime(2025, 3, 31), new DateTime(2025, 4, 30));
+            AddTransaction(11, "ProductID", 4, 172.50m, 0, 11, "March stay", 70, new DateTime(2025, 4, 8));
+            AddTransaction(12, "PaymentTypeID", 2, 236.50m, 0, 11, "Card payment", 71, new DateTime(2025, 4, 8));
+            AddTransaction(13, "ProductID", 4, 99m, 0, 12, "April stay", 72, new DateTime(2025, 4, 4));
+        }
+
         [Fact]
         public void ViewSelected_ShowsTheMonthEndsPostingsPerGLCodeWithTheirTotals()
         {
@@ -73,6 +82,14 @@ namespace TorteBex.Tests
             string[] lReversal = Assert.Single(lRows, r => r[7] == "May levy");
             Assert.Equal("Tourism levy", lReversal[6]);
             Assert.Equal("-R 30.00", lReversal[12]);
+
+            AddCancelledAfterClose();
+            Report lMarch = new ViewSelected().ViewSelectedReport(11, false, false, 0);
+            Assert.Equal(new[] { "R 172.50", "R 236.50" }, Texts(lMarch).Where(r => r[16] == "70" || r[16] == "71").Select(r => r[12]));
+            Assert.Equal(2, lMarch.Sections.SelectMany(x => x.Rows).Count(r => System.Drawing.ColorTranslator.FromHtml(r.Cells[0].Style.FontColor).ToArgb() == System.Drawing.Color.Red.ToArgb()));
+            string[][] lApril = Texts(new ViewSelected().ViewSelectedReport(12, false, false, 0));
+            Assert.Equal(new[] { "-R 236.50", "-R 172.50" }, lApril.Where(r => r[16] == "70" || r[16] == "71").Select(r => r[12]));
+            Assert.DoesNotContain(lApril, r => r[7] == "April stay");
         }
 
         [Fact]
@@ -99,6 +116,10 @@ namespace TorteBex.Tests
             Assert.Equal(new[] { "2024-06-30,1100,Levies,-30.00" }, File.ReadAllLines(Path.Combine(lFolder, "MonthEnd6_Reversals.csv")));
             using (ZipArchive lZip = new ZipArchive(new MemoryStream(lExport.DownloadZipFile())))
                 Assert.Equal(Directory.GetFiles(lFolder).Select(Path.GetFileName).OrderBy(n => n), lZip.Entries.Select(e => e.Name).OrderBy(n => n));
+
+            AddCancelledAfterClose();
+            new ExportToPastel(11, true, false, 0);
+            Assert.Equal(new[] { "2025-03-31,1000,Room revenue,172.50" }, File.ReadAllLines(Path.Combine(lFolder, "MonthEnd11_Charges.csv")));
         }
 
         [Fact]
