@@ -12,8 +12,8 @@ namespace GarletorUtils
         /// Each debtor's balance at the end of pDate, from the active venue's transactions that are
         /// not reversed: charges add to it, payments and (with pInclExpenses) expenses take from it.
         /// A transaction on an invoice that is not cancelled and was created by the end of pDate is
-        /// aged from the invoice's creation date, any other from its effective date: under 30 days current, then 30, 60, 90 and 120
-        /// days. A debtor is an account, or with pInclGuests a reservation without one.
+        /// aged from the invoice's creation date, any other from its effective date: under 30 days
+        /// current, then 30, 60, 90 and 120 days. A debtor is an account, or with pInclGuests a reservation without one.
         /// pExcludeDeposits leaves out payments whose payment type is a deposit, and without
         /// pInclRetainCredit debtors in credit are left out.
         /// </summary>
