@@ -52,8 +52,9 @@ namespace TorteBex
                 }
 
             }
-            catch (Exception)
+            catch (Exception ThrownException)
             {
+                throw new Exception(ThrownException.Message, ThrownException);
             }
             return dsDataSet;
         }

@@ -92,13 +92,14 @@ namespace TorteBex
         private List<Report.Row> loadBirthdays(DateTime pStartdate, DateTime pEndDate)
         {
             List<Report.Row> tRet = new List<Report.Row>();
-            // Matches by day of the year only, so the year of birth is ignored. When @Start's day
-            // of year is later than @End's, as with a window that wraps past the year end, BETWEEN
-            // matches nothing. Leap years shift the day numbers by one after February.
+            // The birthday is moved into the year of @Start and into the year after it and kept if
+            // either copy lands in the window, so the year of birth is ignored and a window that
+            // wraps past the year end is matched as well.
             string tSQL = "SELECT Firstname,Lastname,Birthdate,EmailAddress,ContactID" +
                 " FROM " + GarletorCache.GetSharedTableName("SdContacts") +
                     " WHERE Birthdate IS NOT NULL" +
-                    " AND (DATEPART(dayofyear, Birthdate) between DATEPART(dayofyear, @Start) and DATEPART(dayofyear, @End))";
+                    " AND (DATEADD(year, DATEDIFF(year, Birthdate, @Start), Birthdate) between @Start and @End" +
+                    " OR DATEADD(year, DATEDIFF(year, Birthdate, @Start) + 1, Birthdate) between @Start and @End)";
             try
             {
                 // Create sql parameters
@@ -166,7 +167,7 @@ namespace TorteBex
                     "ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") +
                     " WHERE AnniversaryDate IS NOT NULL" +
                   " AND DATEADD(year, DATEDIFF(year,  AnniversaryDate, @Start), AnniversaryDate) BETWEEN @Start AND @End" +
-                  " OR DATEADD(year, DATEDIFF(year,  AnniversaryDate, @End), AnniversaryDate) BETWEEN @Start AND @End" +
+                  " OR DATEADD(year, DATEDIFF(year,  AnniversaryDate, @Start) + 1, AnniversaryDate) BETWEEN @Start AND @End" +
                   " ORDER BY CASE WHEN DATEADD(YEAR, DATEDIFF(YEAR,  AnniversaryDate, @Start), AnniversaryDate) BETWEEN @Start AND @End THEN 1 ELSE 2 END," +
                   " DATEPART(month, AnniversaryDate), DATEPART(day, AnniversaryDate)";
 
@@ -174,7 +175,7 @@ namespace TorteBex
                 List<GarletorUtils.Structs.DBParam> tSQLParams = new List<GarletorUtils.Structs.DBParam>
                 {
                     new GarletorUtils.Structs.DBParam { Name = "@Start", DBType = DbType.DateTime, Value = pStartdate.Date },
-                    new GarletorUtils.Structs.DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEndDate.AddDays(1).Date }
+                    new GarletorUtils.Structs.DBParam { Name = "@End", DBType = DbType.DateTime, Value = pEndDate.Date }
                 };
 
                 // Create sql command

@@ -32,6 +32,7 @@ namespace TorteBex.Companies
         public Report GetCancelledCompanyInvoicesReport(DateTime pStartDate, DateTime pEndDate, int pDateFilter)
         {
             mExcelView = new ClosedXML("Detailed Cancelled Account Invoices: " + pStartDate.Date.ToString("dd/MM/yyyy") + " to " + pEndDate.Date.ToString("dd/MM/yyyy"));
+            mRow = 1;
             List<string> lStringValues = new List<string> { "This report generates a detailed list of all cancelled invoices created where either the effective date, the cancelled date or the created date falls in between the user specified time period, for all patron and employee accounts only." };
             string lAccountFilter = "";
             string lJoinStr = "";

@@ -35,6 +35,7 @@ namespace TorteBex.Companies
             lParams.Add("This occurs when a company makes a booking (and is entitled to a commission) and the guest pays the account.");
             lParams.Add("Else, when one company makes the booking (and is entitled to the commission) and another company pays the account, this will also show on the report.");
 
+            mRow = 1;
             mCol = 1;
 
             // Keeps unpaid expense lines of type 2 that are not cancelled and not on any live
@@ -133,11 +134,11 @@ namespace TorteBex.Companies
                     mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetId(lRow[2]));
                     // SqlDateTime.MinValue is treated as the marker for a missing date. Any such
                     // value prints as "n/a" instead of the year 1753.
-                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[3]) != SqlDateTime.MinValue.Value) ? Utils.SQLObjectGetDateTime(lRow[3]).ToString() : ("n/a")));
-                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[4]) != SqlDateTime.MinValue.Value) ? Utils.SQLObjectGetDateTime(lRow[4]).ToString() : ("n/a")));
-                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[5]) != SqlDateTime.MinValue.Value) ? Utils.SQLObjectGetDateTime(lRow[5]).ToString() : ("n/a")));
-                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[6]) != SqlDateTime.MinValue.Value) ? Utils.SQLObjectGetDateTime(lRow[6]).ToString() : ("n/a")));
-                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[7]) != SqlDateTime.MinValue.Value) ? Utils.SQLObjectGetDateTime(lRow[7]).ToString() : ("n/a")));
+                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[3]) != SqlDateTime.MinValue.Value) ? (object)Utils.SQLObjectGetDateTime(lRow[3]) : ("n/a")));
+                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[4]) != SqlDateTime.MinValue.Value) ? (object)Utils.SQLObjectGetDateTime(lRow[4]) : ("n/a")));
+                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[5]) != SqlDateTime.MinValue.Value) ? (object)Utils.SQLObjectGetDateTime(lRow[5]) : ("n/a")));
+                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[6]) != SqlDateTime.MinValue.Value) ? (object)Utils.SQLObjectGetDateTime(lRow[6]) : ("n/a")));
+                    mExcelView.setCellValue(mRow, mCol++, ((Utils.SQLObjectGetDateTime(lRow[7]) != SqlDateTime.MinValue.Value) ? (object)Utils.SQLObjectGetDateTime(lRow[7]) : ("n/a")));
                     // A null guest name shows as "Guest", since the contact subquery yields null
                     // when no contact is linked to the reservation.
                     mExcelView.setCellValue(mRow, mCol++, (Utils.SQLObjectGetString(lRow[8]) == null ? "Guest" : Utils.SQLObjectGetString(lRow[8]).Trim()));

@@ -35,6 +35,7 @@ namespace TorteBex.Companies
             notes.Add("This report displays all paid or written off commission transactions up until the "+DateTime.Today.Date.ToString("dd/MM/yyyy"));
             notes.Add("The company that was owed the commission and invoiced you for the amount, has been paid by you using the commission management system in Semper.");
             notes.Add("Total Commission paid off can be viewed on the report, as well as the amounts paid to each company and the guest details.");
+            mRow = 1;
             mCol = 1;
             // Matches either commission paid or a commission write off; the closing bracket is
             // added on the next line so the OR stays grouped inside the AND.
@@ -203,11 +204,11 @@ namespace TorteBex.Companies
                     mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(table[2]));
                     // The minimum SQL date marks a missing value, for example a stay with no
                     // reservation, and shows as n/a.
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[3]) == SqlDateTime.MinValue.Value ? "n/a" : SBase.Utils.SQLObjectGetDateTime(table[3]).ToString());
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[4]) == SqlDateTime.MinValue.Value ? "n/a" : SBase.Utils.SQLObjectGetDateTime(table[4]).ToString());
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[5]) == SqlDateTime.MinValue.Value ? "n/a" : SBase.Utils.SQLObjectGetDateTime(table[5]).ToString());
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[6]) == SqlDateTime.MinValue.Value ? "n/a" : SBase.Utils.SQLObjectGetDateTime(table[6]).ToString());
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[7]) == SqlDateTime.MinValue.Value ? "n/a" : SBase.Utils.SQLObjectGetDateTime(table[7]).ToString());
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[3]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[3]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[4]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[4]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[5]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[5]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[6]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[6]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[7]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[7]));
                     mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[8]) == null ? "Guest" : SBase.Utils.SQLObjectGetString(table[8]).Trim());
                     amount = SBase.Utils.SQLObjectGetDecimal(table[9]);
                     // Tax and amount are added to running totals that printCommTotals writes out

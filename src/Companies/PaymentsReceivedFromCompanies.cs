@@ -36,6 +36,7 @@ namespace TorteBex.Companies
                 "The bank date is used to determine if the payment falls within the period selected.",
                 "The report lists all transactions per payment type for companies only."
             };
+            mRow = 1;
             mCol = 1;
             decimal totalAmount = 0;
             string orderByStr = "";
@@ -196,9 +197,9 @@ namespace TorteBex.Companies
                     else
                         mCol = mCol + 1;
 
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[1]).ToString());
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[1]));
                     mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[2]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[3]).ToString());
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[3]));
                     // An empty account name is shown as Guest.
                     mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[4]) == "" ? "Guest" : SBase.Utils.SQLObjectGetString(table[4]).Trim());
                     mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[5]).Trim());

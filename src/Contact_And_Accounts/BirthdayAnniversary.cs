@@ -70,18 +70,17 @@ namespace TorteBex.Contact_And_Accounts
         private List<Report.Row> loadBirthdays(DateTime pStartdate, DateTime pEndDate)
         {
             List<Report.Row> lReturn = new List<Report.Row>();
-            // Matching is by day of year, so the year of Birthdate is ignored. A range that wraps
-            // past 31 December (start day 350, end day 10) matches nothing, because BETWEEN needs
-            // start <= end. In leap years day numbers after February shift by one, e.g. 1 March is
-            // day 61 instead of 60.
+            // The birthday is moved into the year of @Start, or into the year after it when it falls
+            // before @Start there, and kept if that date lies in the range, so the year of
+            // Birthdate is ignored and a range that crosses 31 December is matched as well.
             string lSql = "SELECT " +
                                             "Firstname,Lastname,Birthdate,EmailAddress,ContactID " +
                                       "FROM " +
                                             GarletorCache.GetSharedTableName("SdContacts") + 
                                       " WHERE " +
-                                      "Birthdate IS NOT NULL AND (DATEPART(dayofyear, Birthdate) between " +
-                                      "DATEPART(dayofyear, @Start) and " +
-                                      "DATEPART(dayofyear, @End))";
+                                      "Birthdate IS NOT NULL AND (DATEADD(year, DATEDIFF(year, Birthdate, @Start), Birthdate) between " +
+                                      "@Start and @End OR " +
+                                      "DATEADD(year, DATEDIFF(year, Birthdate, @Start) + 1, Birthdate) between @Start and @End)";
 
             try
             {
@@ -110,10 +109,8 @@ namespace TorteBex.Contact_And_Accounts
                             Report.Row lRow = mBuilder.NewRow(lDatabase.SQLGetId(lDr,4), Report.EntityTypeEnum.Contact, false, false, "", "", 0, 30);
                             lRow.Cells.Add(mBuilder.NewCell(lDatabase.SQLGetString(lDr, 0) + " " + lDatabase.SQLGetString(lDr, 1), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                             lRow.Cells.Add(mBuilder.NewCell(lDatabase.SQLGetDateTime(lDr, 2).ToShortDateString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                            // Age is the current calendar year minus the birth year. Someone born
-                            // in 1990 shows 34 anywhere in 2024, even before their birthday or
-                            // when the range lies in another year.
-                            lRow.Cells.Add(mBuilder.NewCell((DateTime.Now.Year-(lDatabase.SQLGetDateTime(lDr, 2).Year)).ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                            // Age is the one reached on the birthday that falls in the range.
+                            lRow.Cells.Add(mBuilder.NewCell(yearsOnAnniversary(lDatabase.SQLGetDateTime(lDr, 2), pStartdate).ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
                             lRow.Cells.Add(mBuilder.NewCell(lDatabase.SQLGetString(lDr, 3), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
 
                             lReturn.Add(lRow);
@@ -140,7 +137,7 @@ namespace TorteBex.Contact_And_Accounts
 
             try
             {
-                // Each anniversary is moved into the year of @Start and into the year of @End and
+                // Each anniversary is moved into the year of @Start and into the year after it and
                 // kept if either copy lands in the range, which handles ranges that cross a year
                 // end. Note that AND binds tighter than OR, so the null check only guards the
                 // first test. Rows falling in the start year sort first, then by month and day.
@@ -156,7 +153,7 @@ namespace TorteBex.Contact_And_Accounts
                               "DATEADD(year, DATEDIFF(year,  AnniversaryDate, @Start), " +
                               "AnniversaryDate) BETWEEN " +
                               "@Start AND @End " +
-                              "OR DATEADD(year, DATEDIFF(year,  AnniversaryDate, @End), AnniversaryDate) BETWEEN @Start AND @End " +
+                              "OR DATEADD(year, DATEDIFF(year,  AnniversaryDate, @Start) + 1, AnniversaryDate) BETWEEN @Start AND @End " +
                               "ORDER BY CASE WHEN " +
                               "DATEADD(YEAR, DATEDIFF(YEAR,  AnniversaryDate, @Start), AnniversaryDate) " +
                               "BETWEEN " +
@@ -164,9 +161,8 @@ namespace TorteBex.Contact_And_Accounts
 
                 List<DBParam> lParameters = new List<DBParam>();
                 lParameters.Add(new DBParam { Name = "@Start", DBType = System.Data.DbType.DateTime, Value = pStartdate.Date });
-                // @End is the day after the chosen end date at midnight, so the whole end date is
-                // included; an anniversary exactly on that next day also matches through BETWEEN.
-                lParameters.Add(new DBParam { Name = "@End", DBType = System.Data.DbType.DateTime, Value = pEndDate.AddDays(1).Date });
+                // Only the date part is sent; BETWEEN includes the end date itself.
+                lParameters.Add(new DBParam { Name = "@End", DBType = System.Data.DbType.DateTime, Value = pEndDate.Date });
 
                 using (DatabaseInterface.IDatabase idb = DatabaseHandler.GetDatabaseHandler(""))
                 {
@@ -182,9 +178,8 @@ namespace TorteBex.Contact_And_Accounts
                         {
                             string lName = idb.SQLGetString(ldr, 0) + " " + idb.SQLGetString(ldr, 1);
                             DateTime lAD = idb.SQLGetDateTime(ldr, 2);
-                            // Years uses the same calendar-year subtraction as birthday age and
-                            // does not depend on the chosen range.
-                            int lYears = DateTime.Now.Year - lAD.Year;
+                            // Years are counted to the anniversary that falls in the range.
+                            int lYears = yearsOnAnniversary(lAD, pStartdate);
 
                             // Index 7 is ContactID, the last selected column.
                             Report.Row lRow = mBuilder.NewRow(idb.SQLGetId(ldr, 7), Report.EntityTypeEnum.Contact, false, false, "", "", 0, 30);
@@ -208,6 +203,15 @@ namespace TorteBex.Contact_And_Accounts
             }
 
             return lReturn;
+        }
+
+        /// <summary>
+        /// Years from pDate to its first anniversary on or after pStart, the one the range lists.
+        /// </summary>
+        private static int yearsOnAnniversary(DateTime pDate, DateTime pStart)
+        {
+            int lYears = pStart.Year - pDate.Year;
+            return pDate.AddYears(lYears) < pStart.Date ? lYears + 1 : lYears;
         }
     }
 }

@@ -45,6 +45,7 @@ namespace TorteBex.ReportConverter
                 if (mReport.HideDefaultPage == false)
                 {
                     printSections(mReport.Sections);
+                    autoFitColumnWidths();
                     lDefaultPageUsed = true;
                 }
                 foreach (Report.Page lReportPage in mReport.Pages)
@@ -157,13 +158,13 @@ namespace TorteBex.ReportConverter
                 //check if has subrows, then call print rows again.
                 if (lRow.SubRows != null && lRow.SubRows.Count > 0)
                 {
-                    // Sub-rows begin on the next row. The mRow++ after this block then steps past
-                    // the last sub-row.
+                    // Sub-rows begin on the next row. printRows leaves mRow on the row after the
+                    // last of them, so it steps back onto that row for the mRow++ below.
                     mRow++;
                     printRows(lRow.SubRows);
-                    // The end row is start plus the count of direct sub-rows. If sub-rows have
-                    // their own nested rows, the grouped span does not cover all of them.
-                    mExcelView.group(lStartGroupSection, (lStartGroupSection + lRow.SubRows.Count));
+                    mRow--;
+                    // The group ends on the last sub-row written, nested ones included.
+                    mExcelView.group(lStartGroupSection, mRow);
                     mExcelView.collapseRows();
                 }
                 mRow++;

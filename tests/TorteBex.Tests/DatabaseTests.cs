@@ -40,7 +40,7 @@ namespace TorteBex.Tests
             Assert.Equal("Anna Smith", Assert.Single(lTable.Rows.Cast<DataRow>())[0]);
             Assert.Equal(2, HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT TOP 5 ContactID FROM SdContacts (NOLOCK)", "")).Rows.Count);
 
-            Assert.Empty(HelperClass.GetDataSet2("SELECT FROM WHERE", lParameters).Tables);
+            Assert.Throws<Exception>(() => HelperClass.GetDataSet2("SELECT FROM WHERE", lParameters));
             Assert.Empty(HelperClass.GetDataSetTable(null).Rows);
             Assert.Throws<Exception>(() => HelperClass.GetDataSet1("SELECT Nothing FROM NoSuchTable", ""));
         }
@@ -48,31 +48,42 @@ namespace TorteBex.Tests
         [Fact]
         public void BirthdayAnniversary_ListsOnlyTheDatesInTheRange()
         {
-            AddContact(1, "Anna", "Smith", new DateTime(1980, 3, 10), new DateTime(2001, 3, 20));
+            AddContact(1, "Anna", "Smith", new DateTime(1981, 3, 1), new DateTime(2001, 3, 20));
             AddContact(2, "Ben", "Jones", new DateTime(1980, 5, 10), new DateTime(2001, 7, 1));
+            AddContact(3, "Cara", "Brown", new DateTime(1980, 1, 5), new DateTime(2001, 1, 11));
 
+            // A birthday on the range's first day counts although 2024 is a leap year and 1981 is not.
             Report lReport = new BirthdayAnniversary().BirthdayAnniversaryReport(new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), true, true);
 
             Assert.Equal(2, lReport.Sections.Count);
             Report.Row lBirthday = Assert.Single(lReport.Sections[0].Rows);
-            Assert.Equal("Anna Smith", lBirthday.Cells[0].Text);
+            Assert.Equal(new[] { "Anna Smith", "43" }, new[] { lBirthday.Cells[0].Text, lBirthday.Cells[2].Text });
             Assert.Equal(Report.EntityTypeEnum.Contact, lBirthday.EntityEnum);
             Assert.Equal(1, lBirthday.Tag);
             Report.Row lAnniversary = Assert.Single(lReport.Sections[1].Rows);
             Assert.Equal(new DateTime(2001, 3, 20).ToShortDateString(), lAnniversary.Cells[1].Text);
-            Assert.Equal((DateTime.Now.Year - 2001).ToString(), lAnniversary.Cells[2].Text);
+            Assert.Equal("23", lAnniversary.Cells[2].Text);
+
+            // A range over the year end finds the January birthday, and not the anniversary on the day after it.
+            lReport = new BirthdayAnniversary().BirthdayAnniversaryReport(new DateTime(2024, 12, 15), new DateTime(2025, 1, 10), true, true);
+
+            Assert.Equal("Cara Brown", Assert.Single(lReport.Sections[0].Rows).Cells[0].Text);
+            Assert.Empty(lReport.Sections[1].Rows);
         }
 
         [Fact]
-        public void TestReport_ListsTheAnniversariesOfTheComingMonth()
+        public void TestReport_ListsTheBirthdaysAndAnniversariesOfItsWindow()
         {
-            AddContact(1, "Anna", "Smith", null, DateTime.Today.AddDays(5).AddYears(-10));
+            AddContact(1, "Anna", "Smith", DateTime.Today.AddYears(-30), DateTime.Today.AddDays(5).AddYears(-10));
             AddContact(2, "Ben", "Jones", null, DateTime.Today.AddMonths(2).AddYears(-10));
+            AddContact(3, "Cara", "Brown", null, null);
 
             Report lReport = new TestReport().GetTestReport(DateTime.Today, DateTime.Today);
 
-            Report.Section lAnniversaries = lReport.Sections[1];
-            Assert.Equal("Anna Smith", Assert.Single(lAnniversaries.Rows).Cells[0].Text);
+            // The window runs from a year back to a month ahead, so today's birthday and last year's
+            // anniversary two months on are in it.
+            Assert.Equal("Anna Smith", Assert.Single(lReport.Sections[0].Rows).Cells[0].Text);
+            Assert.Equal(new[] { "Anna Smith", "Ben Jones" }, lReport.Sections[1].Rows.Select(r => r.Cells[0].Text).OrderBy(t => t));
             Assert.Equal("Anniversaries", Assert.Single(lReport.Pages).Name);
         }
 
