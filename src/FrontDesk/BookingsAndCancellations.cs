@@ -43,10 +43,10 @@ namespace TorteBex.FrontDesk
                                "where the reservation created or cancelled date falls between the user specified time period. " +
                                "Start & End dates are inclusive");
 
-            // A new sheet is created for each call, but mRow and mCancelledRow are fields that are
-            // never reset here. Each call therefore writes from wherever the previous call left
-            // them.
+            // A new sheet is created for each call, and mRow starts again above its first row;
+            // mCancelledRow is set from mRow as the sections are written.
             mExcelView = new ClosedXML("Bookings And Cancellations");
+            mRow = 0;
 
             // The header must be written before the data. BookingsCancellations starts its first
             // data row at the row after the column titles that this method leaves in mRow.
@@ -63,8 +63,8 @@ namespace TorteBex.FrontDesk
         private void printBookingsHeaderInfo()
         {
             mCol = 1;
-            // mRow starts at 0 on a fresh instance, so the title lands on row 1 and the column
-            // titles on row 2.
+            // mRow starts at 0 on each call, so the title lands on row 1 and the column titles on
+            // row 2.
             mRow++;
             mExcelView.setRowFontBold(mRow);
             mExcelView.setCellBordersThin(mRow, mCol, Color.Black);

@@ -30,8 +30,7 @@ namespace TorteBex.FrontDesk
         #region Catering and Forecast Report
 
         /// <summary>
-        /// Fills a fresh sheet on every call, but mRow is never reset, so a second call on the same
-        /// instance starts further down the page.
+        /// Fills a fresh sheet on every call, starting again at its top.
         /// </summary>
         public Report CateringForecastReport(DateTime pStartDate, DateTime pEndDate)
         {
@@ -45,6 +44,7 @@ namespace TorteBex.FrontDesk
             reportDescription.Add("Items are sorted according to the all transactions effective dates.");
 
             mExcelView = new ClosedXML(@"Catering Forecast");
+            mRow = 0;
             CateringAndForecast(pStartDate, pEndDate);
             return TorteBex.ReportConverter.Converter.ConvertFromExcel(mExcelView, reportTitle, reportDescription, pStartDate, pEndDate);
         }
@@ -161,10 +161,9 @@ namespace TorteBex.FrontDesk
                 // @Date2 is reassigned each pass but no subquery reads it.
                 sqlString += " SET @count = @count + 1; set @Date1 = DATEADD(DAY,1,@Date1) set @Date2 = DATEADD(DAY,1,@Date1) END";
 
-                // Counts whole days between the two dates, with a minimum of 1. For 1 to 4 March
-                // this gives 3, so the end date itself gets no row unless start and end fall on
-                // the same day.
-                days = (pEndDate - pStartDate).Days == 0 ? 1 : (pEndDate - pStartDate).Days;
+                // Counts the days from the start date to the end date, both included: 1 to 4 March
+                // gives 4.
+                days = (pEndDate.Date - pStartDate.Date).Days + 1;
 
                 mStartDate = pStartDate.Date;
                 // mEndDate is the last second of the end day; for 4 March it is 4 March 23:59:59.
@@ -242,9 +241,7 @@ namespace TorteBex.FrontDesk
                                 mCol = 1;
                                 mExcelView.setRowWrapText(mRow);
 
-                                // effDate.ToString() writes culture-formatted text, including the
-                                // time of day, not a date value.
-                                mExcelView.setCellValue(mRow, mCol++, effDate.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, effDate);
                                 mExcelView.setCellValue(mRow, mCol++, Achv.ToString());
                                 mExcelView.setCellValue(mRow, mCol++, Achd.ToString());
                                 mExcelView.setCellValue(mRow, mCol++, Acha.ToString());

@@ -140,9 +140,7 @@ namespace TorteBex.FrontDesk
                 mExcelView.setCellValue(mRow, mCol, "Available Products");
                 mRow++;
 
-                // The list is matched by position against GarletorCache.Products to print names,
-                // while the product check uses the list's own ProductID. Both depend on the two
-                // lists sharing the same order.
+                // The product checked and printed is the one of each entry's own ProductID.
                 availableProds = GarletorCache.ActiveVenue.GetReservationsOnAllProducts(pStartDate, mEndDate.AddDays(1), "", "", -1, "");
 
                 if (availableProds != null)
@@ -158,8 +156,8 @@ namespace TorteBex.FrontDesk
                                 oProdTemp.IsActive)
                             {
                                 mCol = 1;
-                                mExcelView.setCellValue(mRow, mCol++, GarletorCache.Products[i2].Name);
-                                mExcelView.setCellValue(mRow, mCol, GarletorCache.Products[i2].Description);
+                                mExcelView.setCellValue(mRow, mCol++, oProdTemp.Name);
+                                mExcelView.setCellValue(mRow, mCol, oProdTemp.Description);
                                 mRow++;
                             }
                         }
@@ -345,8 +343,8 @@ namespace TorteBex.FrontDesk
                     mCol++;
                     mCol++;
 
-                    // endRow is the row after the last contact. If a reservation has no contacts,
-                    // it equals mRow, so the next reservation overwrites this row.
+                    // endRow is the row after the last contact; it equals mRow when a reservation
+                    // has no contacts.
                     int endRow = startRow;
 
                     // Children is the sum of the three child columns. Convert.ToInt16 throws on
@@ -368,9 +366,9 @@ namespace TorteBex.FrontDesk
                         mExcelView.setCellValue(mRow, mCol++, Utils.SQLObjectGetString(dr[10]).Trim());
                     }
 
-                    // Moves to the row after the last contact so the next reservation starts below
-                    // this whole block.
-                    mRow = endRow;
+                    // Moves to the row after the last contact, or after the reservation's own row when
+                    // it has none, so the next reservation starts below this whole block.
+                    mRow = Math.Max(endRow, mRow + 1);
                     mCol = 1;
                 }
 

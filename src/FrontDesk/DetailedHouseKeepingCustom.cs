@@ -130,7 +130,7 @@ namespace TorteBex.FrontDesk
                                 // Free rooms go in column 2, under Room, and leave the Guest
                                 // column empty.
                                 mCol = 2;
-                                mExcelView.setCellValue(mRow, mCol, GarletorCache.Products[i].Description);
+                                mExcelView.setCellValue(mRow, mCol, product.Description);
                                 mRow++;
                             }
                         }

@@ -150,8 +150,8 @@ namespace TorteBex.FrontDesk
                                 // Name goes in column 1 and Description in column 2, matching the
                                 // first two header columns.
                                 mCol = 1;
-                                mExcelView.setCellValue(mRow, mCol++, GarletorCache.Products[i].Name);
-                                mExcelView.setCellValue(mRow, mCol, GarletorCache.Products[i].Description);
+                                mExcelView.setCellValue(mRow, mCol++, product.Name);
+                                mExcelView.setCellValue(mRow, mCol, product.Description);
                                 mRow++;
                             }
                         }

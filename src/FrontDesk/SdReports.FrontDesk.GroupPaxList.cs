@@ -149,19 +149,21 @@ namespace TorteBex.FrontDesk
 
                 }
                 // The loop only writes a subtotal when the date changes, so the last day's
-                // subtotal is written here. If there were no rows, this still prints a row with
-                // the SQL minimum date and zeros.
-                Report.Row row3 = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
+                // subtotal is written here, when there were any rows.
+                if (!firstrecord)
+                {
+                    Report.Row row3 = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
 
-                row3.Cells.Add(this.mBuilder.NewCell(mCurretDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                row3.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                row3.Cells.Add(this.mBuilder.NewCell(subtotalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
-                row3.Cells.Add(this.mBuilder.NewCell(subtotalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                    row3.Cells.Add(this.mBuilder.NewCell(mCurretDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                    row3.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                    row3.Cells.Add(this.mBuilder.NewCell(subtotalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                    row3.Cells.Add(this.mBuilder.NewCell(subtotalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
 
-                rowList.Add(row3);
+                    rowList.Add(row3);
 
-                Report.Row row4 = this.mBuilder.NewEmptyRow(4);
-                rowList.Add(row4);
+                    Report.Row row4 = this.mBuilder.NewEmptyRow(4);
+                    rowList.Add(row4);
+                }
 
                 Report.Row row5 = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
 
@@ -174,9 +176,9 @@ namespace TorteBex.FrontDesk
             }
             catch (Exception ex)
             {
-                // Errors are only logged. The report then shows whatever rows were built before
-                // the failure, or none.
+                // Errors are logged and raised, so no partial list is shown as the report.
                 Utils.WriteLog(ex, Utils.LogType.Error);
+                throw new Exception(ex.Message, ex);
             }
             return rowList;
         }

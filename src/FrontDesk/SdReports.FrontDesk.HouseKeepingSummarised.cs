@@ -28,10 +28,10 @@ namespace TorteBex.FrontDesk
 
         /// <summary>
         /// Returns the products that match pWhereStr, in the order given by pOrderByStr. The array
-        /// is sized from the number of active accommodation and conferencing products in the cache.
-        /// Query rows beyond that size, for example one product with several matching reservations,
-        /// overflow the array. Unfilled slots keep default values with mRespUserID 0, which no user
-        /// matches.
+        /// is sized from the number of active accommodation and conferencing products in the cache and
+        /// grows by one for each query row beyond that size, for example one product with several
+        /// matching reservations. Unfilled slots keep default values with mRespUserID 0, which no
+        /// user matches.
         /// </summary>
         private HouseKeepingSummarised.ProductDetailsStruct[] getHouseKeepingDetails(DateTime pDate1, DateTime pDate2, string pWhereStr, string pOrderByStr)
         {
@@ -77,6 +77,8 @@ namespace TorteBex.FrontDesk
                     detailsStruct.mProdName = Utils.SQLObjectGetString(row[0]).Trim();
                     detailsStruct.mProdDesc = Utils.SQLObjectGetString(row[1]).Trim();
                     detailsStruct.mRespUserID = Utils.SQLObjectGetId(row[2]);
+                    if (index2 == mProductDetails.Length)
+                        Array.Resize(ref mProductDetails, index2 + 1);
                     mProductDetails[index2] = detailsStruct;
                     ++index2;
                 }
@@ -98,21 +100,22 @@ namespace TorteBex.FrontDesk
             int[] numArray = new int[GarletorCache.Users.Count];
             try
             {
-                // It keeps users with a reservation where DateArrival <= start and DateDepart >=
-                // start, that is, one in house at any time on that date.
-                string str1 = "SELECT DISTINCT GarletorProducts.Responsible_UserID, (SELECT (SdUsers.Lastname + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID = GarletorProducts.Responsible_UserID) AS UserName FROM GarletorProducts (NOLOCK) " + " LEFT OUTER JOIN SdReservations (NOLOCK) ON SdReservations.ProductId = GarletorProducts.ProductID" + " WHERE " + " GarletorProducts.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.DateArrival <= @Date1" + " AND SdReservations.DateDepart >= @Date2" + pWhereStr + " ORDER BY UserName";
+                // It keeps users with a reservation, not cancelled and no no-show, where DateArrival
+                // <= start and DateDepart >= start, that is, one in house at any time on that date;
+                // only the date part of start is used, as in the sections' filters.
+                string str1 = "SELECT DISTINCT GarletorProducts.Responsible_UserID, (SELECT (SdUsers.Lastname + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID = GarletorProducts.Responsible_UserID) AS UserName FROM GarletorProducts (NOLOCK) " + " LEFT OUTER JOIN SdReservations (NOLOCK) ON SdReservations.ProductId = GarletorProducts.ProductID" + " WHERE " + " GarletorProducts.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.DateArrival <= @Date1" + " AND SdReservations.DateDepart >= @Date2" + " AND SdReservations.ReservationStatusID<>" + 5.ToString() + " AND SdReservations.NoShow=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + pWhereStr + " ORDER BY UserName";
                 List<DBParam> dbParamList = new List<DBParam>();
                 DBParam dbParam;
                 dbParam = new DBParam();
                 dbParam.Name = "@Date1";
                 dbParam.DBType = DbType.DateTime;
-                DateTime Date1 = pStartDate;
+                DateTime Date1 = pStartDate.Date;
                 dbParam.Value = (object)Date1;
                 dbParamList.Add(dbParam);
                 dbParam = new DBParam();
                 dbParam.Name = "@Date2";
                 dbParam.DBType = DbType.DateTime;
-                Date1 = pStartDate;
+                Date1 = pStartDate.Date;
                 dbParam.Value = (object)Date1;
                 dbParamList.Add(dbParam);
                 DataTable dataSetTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(str1, dbParamList));

@@ -707,9 +707,9 @@ namespace TorteBex.FrontDesk
                         mExcelView.setCellValue(mRow, mCol, "Casual Sales");
                         mCol += 1;
                     }
-                    else if (SBase.Utils.SQLObjectGetId(mTableRow[0]) >= 0)
+                    else if (SBase.Utils.SQLObjectGetId(mTableRow[0]) > 0)
                     {
-                        // Uses the contact of the reservation currently held in mReservation.
+                        // Uses the contact of the reservation loaded for this row.
                         mExcelView.setCellValue(mRow, mCol, SdlContact.GetTitleSurname(mReservation.ContactID));
                         mCol += 1;
                     }
@@ -808,7 +808,7 @@ namespace TorteBex.FrontDesk
                         mExcelView.setCellValue(mRow, mCol, "Casual Sales");
                         mCol += 1;
                     }
-                    else if (SBase.Utils.SQLObjectGetId(mTableRow[0]) >= 0)
+                    else if (SBase.Utils.SQLObjectGetId(mTableRow[0]) > 0)
                     {
                         mExcelView.setCellValue(mRow, mCol, SdlContact.GetTitleSurname(mReservation.ContactID));
                         mCol += 1;

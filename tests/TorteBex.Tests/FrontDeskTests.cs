@@ -103,7 +103,8 @@ namespace TorteBex.Tests
             string[][] lRows = Texts(lReport);
             Assert.Equal(new[] { "1", "0", "1", "0", "0", "0" }, lRows[0].Skip(1));
             Assert.Equal(new[] { "0", "1", "1", "1", "1", "0" }, lRows[1].Skip(1));
-            Assert.Equal(new[] { "Totals", "1", "1", "2", "", "1", "0" }, lRows[2]);
+            Assert.Equal(new[] { "03/03/2024", "0", "1", "0", "2", "0", "0" }, lRows[2]);
+            Assert.Equal(new[] { "Totals", "1", "2", "2", "", "1", "0" }, lRows[3]);
         }
 
         [Fact]
@@ -122,6 +123,11 @@ namespace TorteBex.Tests
             Assert.Equal(2, Below(lRows, "Departures", "02/03/2024"));
             Assert.Equal(new[] { "102", "Garden" }, lRows.Last().Take(2));
             Assert.DoesNotContain(lRows.Skip(Array.FindIndex(lRows, r => r.Contains("Available Products"))), r => r.Contains("Sea view"));
+
+            // A reservation with no contacts keeps its own row.
+            AddReservation(5, 4, new DateTime(2024, 3, 1), new DateTime(2024, 3, 3), 2);
+            lRows = Texts(new DetailedHouseKeeping().DetailedHouseKeepingReport(new DateTime(2024, 3, 2), true, true, true, true, false));
+            Assert.Equal(2, lRows.Count(r => r.Length > 2 && r[0] == "101" && r[2] == "01/03/2024"));
         }
 
         [Fact]
@@ -164,6 +170,15 @@ namespace TorteBex.Tests
             Assert.Equal("101 - Sea view", lRows[Below(lRows, "Stay Overs", "101 - Sea view") + Array.FindIndex(lRows, r => r.Contains("Stay Overs"))][lJane]);
             Assert.Equal("102 - Garden", lRows[Below(lRows, "Departures", "102 - Garden") + Array.FindIndex(lRows, r => r.Contains("Departures"))][lTom]);
             Assert.Equal(new[] { "102", "Garden" }, lRows.Last().Take(2));
+
+            // At a time of day, Tom, whose room only has a departure, keeps his column, and more
+            // stay-overs than products are all listed.
+            for (int lID = 5; lID <= 7; lID++)
+                AddReservation(lID, 4, new DateTime(2024, 3, 1), new DateTime(2024, 3, 3), 2);
+            lReport = new HouseKeepingSummarised().HouseKeepingSummarisedReport(new DateTime(2024, 3, 2, 10, 0, 0), true, true, true, true, false);
+
+            Assert.Contains("Tom Brown", lReport.Sections[0].Columns.Select(c => c.Text));
+            Assert.Equal(5, Texts(lReport).Count(r => r.Contains("101 - Sea view")));
         }
 
         [Fact]
@@ -173,7 +188,8 @@ namespace TorteBex.Tests
             TestDatabase.Execute("INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, Adults, DateCreated, VenueID, ReservationStatusID, RateNameID, UserID, Other_AccountID)" +
                                  " VALUES (1, 1, 4, @p0, @p1, 2, @p0, 1, 1, 1, 1, 1), (2, 1, 5, @p0, @p1, 1, @p0, 1, 1, NULL, 2, NULL)", new DateTime(2024, 3, 1), new DateTime(2024, 3, 3));
             TestDatabase.Execute("INSERT INTO SdTransactions (TransactionID, ReservationID, ProductID, AccountID, Comments, Amount, Tax1, DateEffective, DateCreated, VenueID, UserID)" +
-                                 " VALUES (1, 1, 7, 1, 'Breakfast', 95, 12.39, @p0, @p0, 1, 1), (2, 2, 7, NULL, 'Breakfast', 50, 6.52, @p0, @p0, 1, 2)", new DateTime(2024, 3, 2, 8, 0, 0));
+                                 " VALUES (1, 1, 7, 1, 'Breakfast', 95, 12.39, @p0, @p0, 1, 1), (2, 2, 7, NULL, 'Breakfast', 50, 6.52, @p0, @p0, 1, 2)," +
+                                 " (3, 0, 6, NULL, 'Newspaper', 20, 2.61, @p0, @p0, 1, 1)", new DateTime(2024, 3, 2, 8, 0, 0));
 
             Report lReport = new UserTracking().UserTrackingReport(new DateTime(2024, 3, 1), new DateTime(2024, 3, 2), 1, true, true, false, false);
 
@@ -186,6 +202,8 @@ namespace TorteBex.Tests
             string[] lTransaction = Assert.Single(lTransactions, r => r.Contains("Breakfast"));
             Assert.Contains("Acme Travel", lTransaction);
             Assert.Contains("Mrs Smith", lTransaction);
+            // A transaction on no reservation names no guest.
+            Assert.DoesNotContain("Mrs Smith", Assert.Single(lTransactions, r => r.Contains("Newspaper")));
         }
     }
 }
