@@ -135,14 +135,15 @@ namespace TorteBex.Accounting_Close_and_Post
                                 lNewRow.Cells.Add(mBuilder.NewCell(lSubItem.EffectiveDate, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                                 lNewRow.Cells.Add(mBuilder.NewCell(lSubItem.BankDate, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                                 lNewRow.Cells.Add(mBuilder.NewCell(lSubItem.CaptureDate, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                                // From here to Total Credit, each sub-row cell is the venue's
+                                // From here to Total Credit, each sub-row amount is the venue's
                                 // CurrencySymbol joined directly to the value's text, with no
-                                // space between. The symbol is read from the active venue in
-                                // GarletorCache at the time of printing.
+                                // space between; the tax percentage is a rate and has none. The
+                                // symbol is read from the active venue in GarletorCache at the
+                                // time of printing.
                                 lNewRow.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol +lSubItem.ExclTax, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                                 lNewRow.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol + lSubItem.Tax, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                                 lNewRow.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol + lSubItem.InclTax, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                                lNewRow.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol + lSubItem.TaxPercentage, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                                lNewRow.Cells.Add(mBuilder.NewCell(lSubItem.TaxPercentage, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                                 lNewRow.Cells.Add(mBuilder.NewCell(GarletorCache.ActiveVenue.CurrencySymbol + lSubItem.TotalCredit, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
                                 lData.Add(lNewRow);
                             }

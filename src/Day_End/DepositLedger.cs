@@ -91,16 +91,14 @@ namespace TorteBex.Day_End
                                                         0, ReportBuilder.HorizontalAlignment.left));
                 lRow.Cells.Add(mBuilder.NewCell(row.EffectiveDate, -1, Report.EntityTypeEnum.None, false, false, "", "",
                                                         0, ReportBuilder.HorizontalAlignment.left));
-                // Summary Dr and Cr cells are left-aligned, while the detail cells below are
-                // right-aligned to match their columns.
+                // Summary Dr and Cr cells are right-aligned, as the detail cells below are.
                 lRow.Cells.Add(mBuilder.NewCell(row.DR, -1, Report.EntityTypeEnum.None, false, false, "", "",
-                                                        0, ReportBuilder.HorizontalAlignment.left));
+                                                        0, ReportBuilder.HorizontalAlignment.right));
                 lRow.Cells.Add(mBuilder.NewCell(row.CR, -1, Report.EntityTypeEnum.None, false, false, "", "",
-                                                        0, ReportBuilder.HorizontalAlignment.left));
+                                                        0, ReportBuilder.HorizontalAlignment.right));
                 lRows.Add(lRow);
-                // Unlike the debtors and guest ledgers, there is no null check on Tag.Description
-                // before matching. A null description therefore matches any detail line whose
-                // SubRowDropDownName is also null.
+                // As in the debtors and guest ledgers, a summary row with no Tag.Description gets
+                // no detail lines.
                 foreach (List<DayEndAnalysisClass.DepositLedgerRow> itemdata in subitemdatarow)
                 {
 
@@ -109,7 +107,7 @@ namespace TorteBex.Day_End
 
                         // Matching is by name across every list in SubItemData, so a detail line
                         // can appear under more than one summary row if names repeat.
-                        if (row.Tag.Description == rowsdata.SubRowDropDownName)
+                        if (row.Tag.Description != null && row.Tag.Description == rowsdata.SubRowDropDownName)
                         {
                             lRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, rowsdata.FontBold, false,
                                                         "", "", 0, 30);

@@ -387,8 +387,8 @@ namespace TorteBex.Key_Statistics
                 lWhereStr += " AND SdReservations.Agent_AccountID IS NULL";
             }
 
-            // With the product option set, one product is selected, or all products when Product
-            // is -1 or below. Otherwise the product-type list decides.
+            // With the product option set, one product is selected; when Product is -1 or below,
+            // or without the option, the product-type list decides.
             if (ProductCheckBox)
             {
                 if (Product > -1)
@@ -496,9 +496,10 @@ namespace TorteBex.Key_Statistics
             if (GarletorCache.Products != null){
                 foreach (SdhProduct P in GarletorCache.Products){
                     if (P.IsActive && GarletorCache.IsAccommodation(P.ProductID) && !P.IsHidden){
-                        // The second condition keeps only products whose type appears in the list
-                        // with a TypeID above zero.
-                        if ((ProductCheckBox && (Product <= -1 || P.ProductID == Product)) || (!ProductCheckBox && pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0)){
+                        // With no single product chosen, only products whose type appears in the
+                        // list with a TypeID above zero count, or all when the option is set and the
+                        // list is empty, as in the queries.
+                        if ((ProductCheckBox && (Product <= -1 ? (pProductTypes.Count == 0 || pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0) : P.ProductID == Product)) || (!ProductCheckBox && pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0)){
                             totalRooms++;
                             // Beds come from the first active matching type. A product whose type
                             // is inactive still counts as a room but adds no beds.
@@ -690,10 +691,10 @@ namespace TorteBex.Key_Statistics
             mCol++;
             mExcelView.setCellValue(mRow, mCol++, (object)lAdultCount);
             mExcelView.setCellValue(mRow, mCol++, (object)lChildrenCount);
-            // Totals percentages divide the summed occupancy by the summed daily capacity. For
-            // example, 15 of 30 gives "50.00".
-            mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(lRoomCount) / Convert.ToDouble(lMaxRooms) * 100).ToString("0.00"));
-            mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(lAdultsAndChildrenCount) / Convert.ToDouble(lMaxPax) * 100).ToString("0.00"));
+            // Totals percentages divide the summed occupancy by the summed daily capacity, using 1
+            // when it is zero, as the daily rows do. For example, 15 of 30 gives "50.00".
+            mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(lRoomCount) / Convert.ToDouble((lMaxRooms == 0) ? 1 : lMaxRooms) * 100).ToString("0.00"));
+            mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(lAdultsAndChildrenCount) / Convert.ToDouble((lMaxPax == 0) ? 1 : lMaxPax) * 100).ToString("0.00"));
             mExcelView.setCellValue(mRow++, mCol, (object)lAccValue.ToString("0.00"));
         }
 

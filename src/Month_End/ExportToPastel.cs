@@ -88,6 +88,7 @@ namespace TorteBex.Month_End
             catch (IOException e) {
                 SBase.Utils.WriteLog("Paths: "+ l_directoryPath +" => "+l_zipPath, SBase.Utils.LogType.logDEBUG);
                 SBase.Utils.WriteLog(e, SBase.Utils.LogType.logDEBUG);
+                throw;
             }
 
 

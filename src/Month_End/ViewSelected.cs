@@ -1293,7 +1293,7 @@ namespace TorteBex.Month_End
                 DataTable tTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet1("SELECT CloseBalance FROM GarletorMonthEnds WHERE MonthEndID=" + tPreviousMonthEndID.ToString(), ""));
                 if (tTable.Rows.Count > 0)
                 {
-                    tTotal = Utils.SQLObjectGetId(tTable.Rows[0].ItemArray[0]);
+                    tTotal = Utils.SQLObjectGetDecimal(tTable.Rows[0].ItemArray[0]);
                 }
             }
             catch (Exception tEx)

@@ -100,11 +100,11 @@ namespace TorteBex.Revenue
             DateTime monthToDayToDate = mStartDate.Date.AddDays(1).AddSeconds(-1);
             // The financial year starts the day after the previous year end. With a year end of 30
             // Jun 2022, the year runs from 1 Jul 2021 up to the start date.
-            DateTime yearToDayFromDate = accountYearEnd.AddYears(-1).AddDays(1);
+            DateTime yearToDayFromDate = accountYearEnd.AddDays(1).AddYears(-1);
             DateTime yearToDayToDate = mStartDate.Date.AddDays(1).AddSeconds(-1);
             // Last year to date starts one financial year earlier. With a year end of 30 Jun 2022
             // it starts 1 Jul 2020 and ends on the same calendar day last year.
-            DateTime lastYearToDayFromDate = accountYearEnd.AddYears(-2).AddDays(1);
+            DateTime lastYearToDayFromDate = accountYearEnd.AddDays(1).AddYears(-2);
             DateTime lastToDayToDate = mStartDate.AddYears(-1).Date.AddDays(1).AddSeconds(-1);
 
             if (ProductTypes != null)

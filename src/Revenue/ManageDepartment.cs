@@ -653,9 +653,9 @@ namespace TorteBex.Revenue
                     if (type.IsActive && type.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.POS)
                     {
                         vCol = 3;
-                        // The ConsumedIndicator = false condition sits only inside the
-                        // CategoryID-set branch. Uncategorised rows are matched regardless of it.
-                        vWhere = " AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(false) + ") AND SdTransactions.ReservationID is not null AND SdTransactions.ProductID<>" + 3 + " AND SdTransactions.PosTabID IS NOT NULL AND (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + type.ProductTypeID + ")) OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + type.ProductTypeID + ") AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + "))";
+                        // Consumed charges are left out in both branches; they are counted under
+                        // Swopped in POS.
+                        vWhere = " AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(false) + ") AND SdTransactions.ReservationID is not null AND SdTransactions.ProductID<>" + 3 + " AND SdTransactions.PosTabID IS NOT NULL AND (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + type.ProductTypeID + ") AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + ") OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + type.ProductTypeID + ") AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + "))";
                         getTaxAmount(vSalesReconID, pPayByEff, pStartDate, pEndDate, vWhere, out t.ExclTax, out t.Tax, out t.InclTax);
                         if (t.ExclTax != 0)
                         {
@@ -676,7 +676,7 @@ namespace TorteBex.Revenue
                     if (type.IsActive && type.ProductTypeType == GarletorUtils.Enums.ProductTypeTypes.POS)
                     {
                         vCol = 3;
-                        vWhere = " AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(true) + ") AND SdTransactions.ReservationID is not null AND SdTransactions.ProductID<>" + 3 + " AND SdTransactions.PosTabID IS NOT NULL AND (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + type.ProductTypeID + ")) OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + type.ProductTypeID + ") AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + "))";
+                        vWhere = " AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(true) + ") AND SdTransactions.ReservationID is not null AND SdTransactions.ProductID<>" + 3 + " AND SdTransactions.PosTabID IS NOT NULL AND (((SdTransactions.CategoryID IS NULL) AND (GarletorProducts.ProductTypeID = " + type.ProductTypeID + ") AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + ") OR ((SdTransactions.CategoryID IS NOT NULL) AND (SdTransactions.CategoryID = " + type.ProductTypeID + ") AND ConsumedIndicator = " + DatabaseHandler.SQLBoolean(false) + "))";
                         getTaxAmount(vSalesReconID, pPayByEff, pStartDate, pEndDate, vWhere, out t.ExclTax, out t.Tax, out t.InclTax);
                         if (t.ExclTax != 0)
                         {
@@ -827,8 +827,7 @@ namespace TorteBex.Revenue
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
                 vRowIndex++;
-                // This passes vCol (1), so it bolds row 1 rather than the Expenses row.
-                vExcel.setRowFontBold(vCol);
+                vExcel.setRowFontBold(vRowIndex);
                 vExcel.setCellValue(vRowIndex, vCol++, "Expenses");
                 foreach (GarletorUtils.GarletorExpenseType type in GarletorUtils.GarletorCache.ExpenseTypes)
                 {
@@ -966,10 +965,8 @@ namespace TorteBex.Revenue
                     if (Pay.IsActive)
                     {
                         vCol = 3;
-                        // Unlike the accommodation line, DateEffective keeps its time here, so a
-                        // same-day payment with a later time falls into neither this line nor a
-                        // deposit.
-                        vWhere = " AND SdTransactions.PosTabID IS NULL AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(true) + ") AND SdTransactions.DateEffective <= SdTransactions.BankDate AND SdTransactions.PaymentTypeID = " + Pay.PaymentTypeID;
+                        // As on the accommodation line, only the date of DateEffective is compared.
+                        vWhere = " AND SdTransactions.PosTabID IS NULL AND SdTransactions.ReservationID in (select R.ReservationID from SdReservations R where R.IsConference=" + DatabaseHandler.SQLBoolean(true) + ") AND DATEADD(dd, 0, DATEDIFF(dd, 0, SdTransactions.DateEffective)) <= SdTransactions.BankDate AND SdTransactions.PaymentTypeID = " + Pay.PaymentTypeID;
                         getTaxAmount(vSalesReconID, pPayByEff, pStartDate, pEndDate, vWhere, out t.ExclTax, out t.Tax, out t.InclTax);
                         if (t.ExclTax != 0)
                         {

@@ -63,8 +63,7 @@ namespace TorteBex.SystemReports
             subTitles.Add("Employee Activity Log");
             subTitles.Add("Generates a log of all active employee(s) activities for user specified dates.");
             subTitles.Add("Log is divided into the categories: Reservation, System, Transaction, Conference & Stock.");
-            // Both report dates are set to the current time, not to pStartDate and pEndDate.
-            Report rReport = new Report("Employee Activity Log", new List<string>(), subTitles, DateTime.Now, DateTime.Now);
+            Report rReport = new Report("Employee Activity Log", new List<string>(), subTitles, pStartDate, pEndDate);
 
             // Five columns are added here. Every heading row and detail row below adds exactly
             // five cells in this same order, so a change to one must be made in both places.

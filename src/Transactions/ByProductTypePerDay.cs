@@ -110,7 +110,7 @@ namespace TorteBex.Transactions
 			mExcelView.setCellFontBold(mRow, mCol); 
 			mExcelView.setColWidth(mCol, 20);
 			mExcelView.setColAlignment(mCol, System.Windows.Forms.HorizontalAlignment.Right);
-			mExcelView.setCellValue(mRow, mCol, pDate.ToString());
+			mExcelView.setCellValue(mRow, mCol, pDate);
 			mCol ++;
 		}
 

@@ -102,12 +102,11 @@ namespace TorteBex.Transactions
         private void GetEffCasualSalesDetails (DateTime pStartDate, DateTime pEndDate, string pSelectStr, string pWhereStr, TypeSelectionConsts pTypeSelection)
         {
             int count = 0;
-            // Moves the end to the last second of the chosen day, so the whole day is included.
-            // For example, an end date of 05/03 10:00 becomes 05/03 23:59:59. Any sale in the
-            // final second after that is not caught.
+            // Moves the end to the start of the day after the chosen one, which the query keeps
+            // out, so the whole day is included. For example, an end date of 05/03 10:00 becomes
+            // 06/03 00:00.
             pEndDate = pEndDate.Date;
             pEndDate = pEndDate.AddDays(1);
-            pEndDate = pEndDate.AddSeconds(-1);
 
             try
             {
@@ -119,7 +118,7 @@ namespace TorteBex.Transactions
                 " (SELECT I.InvoiceID FROM SxInvoiceTransaction I WITH (NOLOCK) WHERE I.TransactionID = T.TransactionID AND I.IsCancelled = " + DatabaseHandler.SQLBoolean(false) + ") " +
                 " FROM SdTransactions T WHERE " +
                     "     T.DateEffective >= @StartDate AND " +
-                    "     T.DateEffective <= @EndDate AND " +
+                    "     T.DateEffective < @EndDate AND " +
                     "     T.Cancel_TransactionID IS NULL AND T.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + " " +
                 pWhereStr;
 

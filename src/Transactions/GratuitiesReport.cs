@@ -133,7 +133,7 @@ namespace TorteBex.Transactions
                         // This sets the format for the whole column 4 again on every row,
                         // replacing the header's format that included the time.
                         mExcelView.setColFormat(mCol, "dd/MM/yyyy");
-                        mExcelView.setCellValue(mRow, mCol++, tipInfo.DateEffective.ToString());
+                        mExcelView.setCellValue(mRow, mCol++, tipInfo.DateEffective);
                         mExcelView.setCellValue(mRow, mCol++, tipInfo.POSTerminal);
                         mExcelView.setCellValue(mRow, mCol++, tipInfo.Amount);
                     }

@@ -42,8 +42,12 @@ namespace TorteBex.Tests
             AddTransaction(1, "ProductID", 4, 115, 15, Day);
             AddTransaction(2, "ProductID", 7, 57.5m, 7.5m, Day);
             AddTransaction(3, "ProductID", 4, 230, 30, Day.AddDays(1));
+            // The venue's year ends in February, so 29 February 2024 lies in the year before.
+            AddTransaction(4, "ProductID", 4, 46, 6, new DateTime(2024, 2, 29));
 
             string[][] lRows = Texts(new ByProductType().ByProductTypeReport(Day));
+
+            Assert.Equal("R 115.00", lRows.First(r => r[0] == "Rooms")[9]);
 
             Assert.Equal(new[] { "R 100.00", "R 15.00", "R 115.00" }, lRows.First(r => r[0] == "Rooms").Skip(2).Take(3));
             Assert.Equal(new[] { "R 50.00", "R 7.50", "R 57.50" }, lRows.First(r => r[0] == "Restaurant").Skip(2).Take(3));
@@ -57,14 +61,20 @@ namespace TorteBex.Tests
             AddTransaction(2, "ProductID", 7, 57.5m, 7.5m, Day, null, null, true);
             AddTransaction(3, "PaymentTypeID", 2, 100, 0, Day);
             AddTransaction(4, "ExpenseTypeID", 2, 10, 0, Day);
+            // A consumed POS-tab charge on the room, counted once, and a conference payment made later in its bank date's day.
+            AddTransaction(5, "ProductID", 7, 23, 3, Day, 1, null, false, ", PosTabID, ConsumedIndicator", 1, true);
+            TestDatabase.Execute("INSERT INTO SdReservations (ReservationID, ContactID, ProductID, DateArrival, DateDepart, DateCreated, VenueID, ReservationStatusID, IsConference)" +
+                                 " VALUES (3, 1, 6, @p0, @p0, @p0, 1, 2, 1)", Day);
+            AddTransaction(6, "PaymentTypeID", 2, 40, 0, Day.AddHours(10), 3);
+            TestDatabase.Execute("UPDATE SdTransactions SET BankDate = @p0 WHERE TransactionID = 6", Day);
 
             string[][] lRows = Texts(new ManageDepartment().ManageDepartmentReport(Day, Day, true, false));
 
             Assert.Equal("100.00", lRows.Single(r => r[1] == "Rooms")[3]);
             Assert.Equal("50.00", lRows.Single(r => r[1] == "Casual Sales" && r[2] == "Restaurant")[3]);
-            Assert.Equal(new[] { "150.00", "22.50", "172.50" }, lRows.Single(r => r[0] == "Total Income").Skip(3));
+            Assert.Equal(new[] { "170.00", "25.50", "195.50" }, lRows.Single(r => r[0] == "Total Income").Skip(3));
             Assert.Equal(new[] { "Expenses", "", "Commission", "10.00" }, lRows.Single(r => r[0] == "Expenses").Take(4));
-            Assert.Equal("100.00", lRows.Single(r => r[2] == "EFT")[3]);
+            Assert.Equal(new[] { "100.00", "40.00" }, lRows.Where(r => r[2] == "EFT").Select(r => r[3]));
         }
 
         [Fact]
@@ -132,6 +142,11 @@ namespace TorteBex.Tests
             Assert.Equal(5, lOccupancy.RoomNights);
             Assert.Equal(8, lOccupancy.AdultNight);
             Assert.Equal(83.33m, Math.Round(lOccupancy.RoomOcc, 2));
+
+            // With the product option and no single product, only the listed types' rooms count.
+            OccupancyGraph.OccGraphStruct lConference = AllRooms();
+            lConference.ProductTypes.Add(new SdlUtils.Structs.TypeStruct { TypeID = 2 });
+            Assert.Equal(0, new OccupancyGraph(Day, Day, lConference).CalcOccupancyGraph(Day.AddDays(-1), Day.AddDays(1), lConference).TotalRooms);
 
             byte[] lBytes = new OccupancyGraph(Day.AddDays(-1), Day.AddDays(1), AllRooms()).GetBytes();
             using (MemoryStream lStream = new MemoryStream(lBytes))
