@@ -499,7 +499,7 @@ namespace TorteBex.Key_Statistics
                         // With no single product chosen, only products whose type appears in the
                         // list with a TypeID above zero count, or all when the option is set and the
                         // list is empty, as in the queries.
-                        if ((ProductCheckBox && (Product <= -1 ? (pProductTypes.Count == 0 || pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0) : P.ProductID == Product)) || (!ProductCheckBox && pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0)){
+                        if ((ProductCheckBox && Product > -1) ? P.ProductID == Product : ((ProductCheckBox && pProductTypes.Count == 0) || pProductTypes.Find(PT => PT.TypeID == P.ProductTypeID).TypeID > 0)){
                             totalRooms++;
                             // Beds come from the first active matching type. A product whose type
                             // is inactive still counts as a room but adds no beds.
