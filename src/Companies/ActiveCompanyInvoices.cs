@@ -2,6 +2,7 @@ using DatabaseHandlers;
 using SBase;
 using GarletorUtils;
 using GarletorUtils.Structs;
+using SdlUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -78,9 +79,9 @@ namespace TorteBex.Companies
                                             "" + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountID = SdInvoices.AccountID " +
                                                 " LEFT OUTER JOIN GarletorAccountTypes (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID = GarletorAccountTypes.AccountTypeID ";
 
-            // Only invoices linked to an account are included, and account types 2 and 7 are left
-            // out.
-            lAccountFilter = " AND SdInvoices.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + 2 + " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + 7;
+            // Only invoices linked to an account are included, and the Company and CompanyInvoice
+            // account types are left out.
+            lAccountFilter = " AND SdInvoices.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.Company + " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.CompanyInvoice;
             lReturn = getInvTransactions(pStartDate, pEndDate, lAccountFilter, lJoinStr, false, pByEffective);
             Report = ReportConverter.Converter.ConvertFromExcel(mExcelView, "Active Company Invoices", new List<string>(), pStartDate, pEndDate);
 

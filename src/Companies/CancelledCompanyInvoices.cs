@@ -2,6 +2,7 @@ using DatabaseHandlers;
 using SBase;
 using GarletorUtils;
 using GarletorUtils.Structs;
+using SdlUtils;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -42,8 +43,8 @@ namespace TorteBex.Companies
                                                 " LEFT OUTER JOIN GarletorAccountTypes (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID = GarletorAccountTypes.AccountTypeID ";
 
             // The filter is the same as in the active report: invoices must have an account,
-            // excluding account types 2 and 7.
-            lAccountFilter = " AND SdInvoices.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + 2 + " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + 7;
+            // excluding the Company and CompanyInvoice account types.
+            lAccountFilter = " AND SdInvoices.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.Company + " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.CompanyInvoice;
             this.getInvTransactions(pStartDate, pEndDate, lAccountFilter, lJoinStr, true, pDateFilter);
             return ReportConverter.Converter.ConvertFromExcel(mExcelView, "Detailed Cancelled Account Invoices", lStringValues, pStartDate, pEndDate);
         }

@@ -48,8 +48,8 @@ namespace TorteBex.Companies
             // Despite its name this holds further filters plus the ORDER BY, so it must be
             // appended last to the where text. It leaves out accounts whose type is Company or
             // CompanyInvoice.
-            orderByStr = " AND SdTransactions.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + SdlAccountTypes.Company.GetHashCode();
-            orderByStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <>  " + SdlAccountTypes.CompanyInvoice.GetHashCode() + " ORDER BY " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name ";
+            orderByStr = " AND SdTransactions.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.Company;
+            orderByStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <>  " + (int)SdlAccountTypes.CompanyInvoice + " ORDER BY " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name ";
 
             //goes through every payment type
             if (GarletorCache.PaymentTypes != null)
