@@ -95,7 +95,7 @@ namespace TorteBex.Companies
         private bool getInvTransactions(DateTime pStartDate, DateTime pEndDate, string pWhereStr, string pJoinStr, bool pIsCancelled, bool pByEffective)
         {
             bool lReturn = false;
-            decimal laStay = 0;
+            decimal lAmount = 0;
             int lLastInvoiceID = 0;
             int lInvoiceID = 0;
             decimal lInvTotal = 0;
@@ -178,9 +178,9 @@ namespace TorteBex.Companies
 
                     mExcelView.setCellValue(mRow, mCol, SBase.Utils.SQLObjectGetString(lDr[7]).Trim());
                     mCol++;
-                    laStay = SBase.Utils.SQLObjectGetDecimal(lDr[8]);
+                    lAmount = SBase.Utils.SQLObjectGetDecimal(lDr[8]);
 
-                    mExcelView.setCellValue(mRow, mCol, laStay);
+                    mExcelView.setCellValue(mRow, mCol, lAmount);
                     mCol++;
                     lInvTotal += SBase.Utils.SQLObjectGetDecimal(lDr[8]);
 

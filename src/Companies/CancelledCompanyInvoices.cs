@@ -51,7 +51,7 @@ namespace TorteBex.Companies
 
         private void getInvTransactions(DateTime pStartDate, DateTime pEndDate, string pWhereStr, string pJoinStr, bool pIsCancelled, int pDateFilter)
         {
-            decimal laStay = 0;
+            decimal lAmount = 0;
             int lLastInvoiceID = 0;
             int lInvoiceID = 0;
             decimal lInvTotal = 0;
@@ -139,10 +139,10 @@ namespace TorteBex.Companies
 
                     mExcelView.setCellValue(mRow, mCol, SBase.Utils.SQLObjectGetString(lDr[7]).Trim());
                     mCol++;
-                    laStay = SBase.Utils.SQLObjectGetDecimal(lDr[8]);
+                    lAmount = SBase.Utils.SQLObjectGetDecimal(lDr[8]);
                     mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
                     mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
-                    mExcelView.setCellValue(mRow, mCol, laStay);
+                    mExcelView.setCellValue(mRow, mCol, lAmount);
                     mCol++;
                     lInvTotal += SBase.Utils.SQLObjectGetDecimal(lDr[8]);
 

@@ -31,10 +31,10 @@ namespace TorteBex.Companies
         {
             mExcelView = new ClosedXML("Commissions Outstanding");
 
-            List<string> lParams = new List<string>();
-            lParams.Add("This report displays a list of all the outstanding commission amounts that are payable to the companies who made bookings on the current date, the " + DateTime.Today.Date.ToString("dd/MM/yyyy") + " and have/will invoice you for their commisions.");
-            lParams.Add("This occurs when a company makes a booking (and is entitled to a commission) and the guest pays the account.");
-            lParams.Add("Else, when one company makes the booking (and is entitled to the commission) and another company pays the account, this will also show on the report.");
+            List<string> lDescriptions = new List<string>();
+            lDescriptions.Add("This report displays a list of all the outstanding commission amounts that are payable to the companies who made bookings on the current date, the " + DateTime.Today.Date.ToString("dd/MM/yyyy") + " and have/will invoice you for their commisions.");
+            lDescriptions.Add("This occurs when a company makes a booking (and is entitled to a commission) and the guest pays the account.");
+            lDescriptions.Add("Else, when one company makes the booking (and is entitled to the commission) and another company pays the account, this will also show on the report.");
 
             mRow = 1;
             mCol = 1;
@@ -59,13 +59,13 @@ namespace TorteBex.Companies
                 mExcelView.setCellValue(mRow, 1, "No Values Returned");
             }
             
-            return Converter.ConvertFromExcel(mExcelView, "Commissions Outstanding", lParams, DateTime.Now, DateTime.Now);
+            return Converter.ConvertFromExcel(mExcelView, "Commissions Outstanding", lDescriptions, DateTime.Now, DateTime.Now);
         }
 
         private bool getCommDetails(DateTime pStartDate, DateTime pEndDate, string pWhereStr, bool pIsCancelled)
         {
-            decimal tempAmount = 0;
-            int tempRow = mRow;
+            decimal lAmount = 0;
+            int lStartRow = mRow;
             
             // Widens the end bound to the last second of its day, so a day passed as pEndDate
             // counts in full. From the caller, DateTime.MaxValue.AddDays(-1) becomes 9999-12-30
@@ -143,16 +143,16 @@ namespace TorteBex.Companies
                     // A null guest name shows as "Guest", since the contact subquery yields null
                     // when no contact is linked to the reservation.
                     mExcelView.setCellValue(mRow, mCol++, (Utils.SQLObjectGetString(lRow[8]) == null ? "Guest" : Utils.SQLObjectGetString(lRow[8]).Trim()));
-                    tempAmount = Utils.SQLObjectGetDecimal(lRow[9]);
+                    lAmount = Utils.SQLObjectGetDecimal(lRow[9]);
                     // Tax and amount are summed as rows are written, so the totals match exactly
                     // the lines on the sheet. printCommTotals resets both sums afterwards.
-                    mTotalUnInvTax += tempAmount;
+                    mTotalUnInvTax += lAmount;
                     mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
-                    mExcelView.setCellValue(mRow, mCol++, tempAmount);
-                    tempAmount = Utils.SQLObjectGetDecimal(lRow[10]);
-                    mTotalUnInvAmount += tempAmount;
+                    mExcelView.setCellValue(mRow, mCol++, lAmount);
+                    lAmount = Utils.SQLObjectGetDecimal(lRow[10]);
+                    mTotalUnInvAmount += lAmount;
                     mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
-                    mExcelView.setCellValue(mRow, mCol++, tempAmount);
+                    mExcelView.setCellValue(mRow, mCol++, lAmount);
                     mExcelView.setCellValue(mRow, mCol++, (Utils.SQLObjectGetString(lRow[11]) == null ? "n/a" : Utils.SQLObjectGetString(lRow[11]).Trim()));
                     mRow++;
                     mCol = 1;
@@ -167,7 +167,7 @@ namespace TorteBex.Companies
 
             // The row counter only moves when a line is written, so an unchanged counter means the
             // query returned no rows.
-            if (tempRow == mRow)
+            if (lStartRow == mRow)
             {
                 return false;
             }

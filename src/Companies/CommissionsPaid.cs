@@ -134,7 +134,7 @@ namespace TorteBex.Companies
         int mRow = 1, mCol = 1;
 
         /// <summary>
-        /// rget the commission transactions in the selected date range
+        /// get the commission transactions in the selected date range
         /// </summary>
         /// <param name="pStartDate">start date</param>
         /// <param name="pEndDate">end date</param>
@@ -144,7 +144,7 @@ namespace TorteBex.Companies
         private bool getCommDetails(DateTime pStartDate, DateTime pEndDate, string pWhereStr, bool pIsCancelled)
         {
             decimal amount = 0;
-            int pStartrow = mRow;
+            int startRow = mRow;
             // Extends the end date to 23:59:59 of that day so a whole end day is covered, e.g.
             // 12/03 becomes 12/03 23:59:59.
             pEndDate = pEndDate.Date.AddDays(1).AddSeconds(-1);
@@ -181,44 +181,44 @@ namespace TorteBex.Companies
             try
             {
                 //create the parameters to substitute
-                List<DBParam> param = new List<DBParam>();
-                DBParam param1 = new DBParam();
-                param1.Name = "@StartDate";
-                param1.DBType = DbType.DateTime;
-                param1.Value = pStartDate.Date;
-                param.Add(param1);
-                DBParam param2 = new DBParam();
-                param2.Name = "@EndDate";
-                param2.DBType = DbType.DateTime;
-                param2.Value = pEndDate;
-                param.Add(param2);
+                List<DBParam> parameters = new List<DBParam>();
+                DBParam startDateParam = new DBParam();
+                startDateParam.Name = "@StartDate";
+                startDateParam.DBType = DbType.DateTime;
+                startDateParam.Value = pStartDate.Date;
+                parameters.Add(startDateParam);
+                DBParam endDateParam = new DBParam();
+                endDateParam.Name = "@EndDate";
+                endDateParam.DBType = DbType.DateTime;
+                endDateParam.Value = pEndDate;
+                parameters.Add(endDateParam);
 
-                foreach (DataRow table in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlString, param)).Rows)
+                foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlString, parameters)).Rows)
                 {
                     //sort data into seperate columns in the table in the order they
                     //will appear in the report
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[0]) == null ? "n/a" : SBase.Utils.SQLObjectGetString(table[0]).Trim());
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(row[0]) == null ? "n/a" : SBase.Utils.SQLObjectGetString(row[0]).Trim());
                     // An invoice id of zero or less means no uncancelled invoice is linked, so the
                     // cell is left blank.
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(table[1]) <= 0 ? "" : Convert.ToString(SBase.Utils.SQLObjectGetId(table[1])));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(table[2]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(row[1]) <= 0 ? "" : Convert.ToString(SBase.Utils.SQLObjectGetId(row[1])));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(row[2]));
                     // The minimum SQL date marks a missing value, for example a stay with no
                     // reservation, and shows as n/a.
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[3]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[3]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[4]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[4]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[5]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[5]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[6]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[6]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[7]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(table[7]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[8]) == null ? "Guest" : SBase.Utils.SQLObjectGetString(table[8]).Trim());
-                    amount = SBase.Utils.SQLObjectGetDecimal(table[9]);
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[3]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(row[3]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[4]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(row[4]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[5]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(row[5]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[6]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(row[6]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[7]) == SqlDateTime.MinValue.Value ? "n/a" : (object)SBase.Utils.SQLObjectGetDateTime(row[7]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(row[8]) == null ? "Guest" : SBase.Utils.SQLObjectGetString(row[8]).Trim());
+                    amount = SBase.Utils.SQLObjectGetDecimal(row[9]);
                     // Tax and amount are added to running totals that printCommTotals writes out
                     // and then resets.
                     mTotalUnInvTax += amount;
                     mExcelView.setCellValue(mRow, mCol++, amount);
-                    amount = SBase.Utils.SQLObjectGetDecimal(table[10]);
+                    amount = SBase.Utils.SQLObjectGetDecimal(row[10]);
                     mTotalUnInvAmount += amount;
                     mExcelView.setCellValue(mRow, mCol++, amount);
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[11]) == null ? "n/a" : SBase.Utils.SQLObjectGetString(table[11]).Trim());
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(row[11]) == null ? "n/a" : SBase.Utils.SQLObjectGetString(row[11]).Trim());
                     mRow++;
                     mCol = 1;
                 }
@@ -231,7 +231,7 @@ namespace TorteBex.Companies
             }
 
             //check if there were any values returned
-            return pStartrow != mRow;
+            return startRow != mRow;
         }
     }
 }

@@ -39,29 +39,28 @@ namespace TorteBex.Companies
             mRow = 1;
             mCol = 1;
             decimal totalAmount = 0;
-            string orderByStr = "";
+            string filterAndOrderByStr = "";
             string joinStr = "";
             string whereStr = "";
             joinStr = " LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SdAccounts") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdAccounts") +
                       ".AccountID = SdTransactions.AccountID  LEFT OUTER JOIN SdlAccountTypes (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdAccounts") +
                       ".AccountTypeID = SdlAccountTypes.AccountTypeID ";
-            // Despite its name this holds further filters plus the ORDER BY, so it must be
-            // appended last to the where text. It leaves out accounts whose type is Company or
-            // CompanyInvoice.
-            orderByStr = " AND SdTransactions.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.Company;
-            orderByStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <>  " + (int)SdlAccountTypes.CompanyInvoice + " ORDER BY " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name ";
+            // Further filters plus the ORDER BY, so it must be appended last to the where text. It
+            // leaves out accounts whose type is Company or CompanyInvoice.
+            filterAndOrderByStr = " AND SdTransactions.AccountID IS NOT NULL  AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <> " + (int)SdlAccountTypes.Company;
+            filterAndOrderByStr += " AND " + GarletorCache.GetSharedTableName("SdAccounts") + ".AccountTypeID <>  " + (int)SdlAccountTypes.CompanyInvoice + " ORDER BY " + GarletorCache.GetSharedTableName("SdAccounts") + ".Name ";
 
             //goes through every payment type
             if (GarletorCache.PaymentTypes != null)
-                foreach (GarletorPaymentType paymentTypes in GarletorCache.PaymentTypes)
+                foreach (GarletorPaymentType paymentType in GarletorCache.PaymentTypes)
                 {
                     // Each payment type is queried on its own so that each gets its own header,
                     // rows and subtotal block.
-                    whereStr = " AND SdTransactions.PaymentTypeID = " + paymentTypes.PaymentTypeID.ToString();
+                    whereStr = " AND SdTransactions.PaymentTypeID = " + paymentType.PaymentTypeID.ToString();
                     //get the details of the transactions in the report                    
-                    totalAmount += getBankDateDetailsAmount(pStartDate, pEndDate, joinStr, whereStr + orderByStr, paymentTypes.Name);
+                    totalAmount += getBankDateDetailsAmount(pStartDate, pEndDate, joinStr, whereStr + filterAndOrderByStr, paymentType.Name);
                 }
-            //adds the grat totals if any values were found
+            //adds the grand totals if any values were found
             if (totalAmount != 0)
             {
                 mExcelView.setRowFontBold(mRow);
@@ -89,10 +88,10 @@ namespace TorteBex.Companies
             decimal amount = 0;
             decimal totalAmount = 0;
             // Set once any row is read, so a payment type with no rows prints no subtotal.
-            bool tempAdded = false;
+            bool rowsAdded = false;
             // Stays true until the first row has written the payment name and column headers, so a
             // type with no rows prints nothing at all.
-            bool tempAdded3 = true;
+            bool isFirstRow = true;
             // Extends the end date to the last second of that day, e.g. 31/01 becomes 31/01
             // 23:59:59, because BankDate is compared with <=.
             pEndDate = pEndDate.Date.AddDays(1).AddSeconds(-1);            
@@ -111,26 +110,26 @@ namespace TorteBex.Companies
                 sqlString += "AND SdTransactions.VenueID=" + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdTransactions.PaymentTypeID IS NOT NULL ";
                 sqlString += pWhereStr;                               
                 //creates and starts the array of query parameters
-                List<DBParam> param = new List<DBParam>();
-                DBParam param1 = new DBParam();
-                param1.Name = "@StartDate";
-                param1.DBType = DbType.DateTime;
-                param1.Value = pStartDate;
-                param.Add(param1);
-                DBParam param2 = new DBParam();
-                param2.Name = "@EndDate";
-                param2.DBType = DbType.DateTime;
-                param2.Value = pEndDate;
-                param.Add(param2);
+                List<DBParam> parameters = new List<DBParam>();
+                DBParam startDateParam = new DBParam();
+                startDateParam.Name = "@StartDate";
+                startDateParam.DBType = DbType.DateTime;
+                startDateParam.Value = pStartDate;
+                parameters.Add(startDateParam);
+                DBParam endDateParam = new DBParam();
+                endDateParam.Name = "@EndDate";
+                endDateParam.DBType = DbType.DateTime;
+                endDateParam.Value = pEndDate;
+                parameters.Add(endDateParam);
                 //goes through each row in the datatable
-                foreach (DataRow table in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlString, param)).Rows)
+                foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlString, parameters)).Rows)
                 {
                     
                     amount = 0;
                     mCol = 1;
-                    tempAdded = true;
+                    rowsAdded = true;
                     //adds everything required if it is the first row
-                    if (tempAdded3)
+                    if (isFirstRow)
                     {
                         mExcelView.setRowFontBold(mRow);
                         mExcelView.setColFontSize(mCol, 8);
@@ -189,27 +188,27 @@ namespace TorteBex.Companies
                         mExcelView.setCellValue(mRow++, mCol++, "User");
 
                         mCol = 1;
-                        tempAdded3 = false;
+                        isFirstRow = false;
                     }
                     //checks for null and adds value to the table
-                    if (SBase.Utils.SQLObjectGetId(table[0]) > 0)
-                        mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(table[0]));
+                    if (SBase.Utils.SQLObjectGetId(row[0]) > 0)
+                        mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetId(row[0]));
                     else
                         mCol = mCol + 1;
 
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[1]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[2]));
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(table[3]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[1]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[2]));
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetDateTime(row[3]));
                     // An empty account name is shown as Guest.
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[4]) == "" ? "Guest" : SBase.Utils.SQLObjectGetString(table[4]).Trim());
-                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(table[5]).Trim());
-                    amount = SBase.Utils.SQLObjectGetDecimal(table[6]);
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(row[4]) == "" ? "Guest" : SBase.Utils.SQLObjectGetString(row[4]).Trim());
+                    mExcelView.setCellValue(mRow, mCol++, SBase.Utils.SQLObjectGetString(row[5]).Trim());
+                    amount = SBase.Utils.SQLObjectGetDecimal(row[6]);
                     totalAmount = totalAmount + amount;
                     mExcelView.setCellValue(mRow, mCol++, amount);
-                    mExcelView.setCellValue(mRow++, mCol++, SBase.Utils.SQLObjectGetString(table[7]).Trim());
+                    mExcelView.setCellValue(mRow++, mCol++, SBase.Utils.SQLObjectGetString(row[7]).Trim());
                 }
                 
-                if (tempAdded)
+                if (rowsAdded)
                 {
                     mExcelView.setRowFontBold(mRow);
                     mExcelView.setCellValue(mRow, 1, "Total");
