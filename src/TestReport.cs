@@ -190,14 +190,14 @@ namespace TorteBex
                         while (tReader.Read())
                         {
                             // Create new Report.Row & Cells
-                            string pFullName = tDB.SQLGetString(tReader, 0) + " " + tDB.SQLGetString(tReader, 1);
+                            string vFullName = tDB.SQLGetString(tReader, 0) + " " + tDB.SQLGetString(tReader, 1);
                             DateTime vAnni = tDB.SQLGetDateTime(tReader, 2);
                             // Years is a plain year difference and ignores whether the date has
                             // passed yet this year.
                             int vYears = DateTime.Now.Year - vAnni.Year;
 
                             var tRow = mBuilder.NewRow(tDB.SQLGetId(tReader, 7), Report.EntityTypeEnum.Contact);
-                            tRow.Cells.Add(mBuilder.NewCell(pFullName));
+                            tRow.Cells.Add(mBuilder.NewCell(vFullName));
                             tRow.Cells.Add(mBuilder.NewCell(vAnni.ToShortDateString()));
                             tRow.Cells.Add(mBuilder.NewCell(vYears.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.right));
                             tRow.Cells.Add(mBuilder.NewCell(tDB.SQLGetString(tReader, 3)));

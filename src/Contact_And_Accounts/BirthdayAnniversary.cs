@@ -164,30 +164,30 @@ namespace TorteBex.Contact_And_Accounts
                 // Only the date part is sent; BETWEEN includes the end date itself.
                 lParameters.Add(new DBParam { Name = "@End", DBType = System.Data.DbType.DateTime, Value = pEndDate.Date });
 
-                using (DatabaseInterface.IDatabase idb = DatabaseHandler.GetDatabaseHandler(""))
+                using (DatabaseInterface.IDatabase lDatabase = DatabaseHandler.GetDatabaseHandler(""))
                 {
-                    idb.CreateCommand(lSql);
+                    lDatabase.CreateCommand(lSql);
                     foreach (DBParam lParam in lParameters)
                     {
-                        idb.AddParameter(lParam.Name, lParam.DBType, lParam.Value);
+                        lDatabase.AddParameter(lParam.Name, lParam.DBType, lParam.Value);
                     }
 
-                    using (System.Data.Common.DbDataReader ldr = idb.ExecuteReader())
+                    using (System.Data.Common.DbDataReader lDr = lDatabase.ExecuteReader())
                     {
-                        while (ldr.Read())
+                        while (lDr.Read())
                         {
-                            string lName = idb.SQLGetString(ldr, 0) + " " + idb.SQLGetString(ldr, 1);
-                            DateTime lAD = idb.SQLGetDateTime(ldr, 2);
+                            string lName = lDatabase.SQLGetString(lDr, 0) + " " + lDatabase.SQLGetString(lDr, 1);
+                            DateTime lAnniversaryDate = lDatabase.SQLGetDateTime(lDr, 2);
                             // Years are counted to the anniversary that falls in the range.
-                            int lYears = yearsOnAnniversary(lAD, pStartdate);
+                            int lYears = yearsOnAnniversary(lAnniversaryDate, pStartdate);
 
                             // Index 7 is ContactID, the last selected column.
-                            Report.Row lRow = mBuilder.NewRow(idb.SQLGetId(ldr, 7), Report.EntityTypeEnum.Contact, false, false, "", "", 0, 30);
+                            Report.Row lRow = mBuilder.NewRow(lDatabase.SQLGetId(lDr, 7), Report.EntityTypeEnum.Contact, false, false, "", "", 0, 30);
                             lRow.Cells.Add(mBuilder.NewCell( lName, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                            lRow.Cells.Add(mBuilder.NewCell( lAD.ToShortDateString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                            lRow.Cells.Add(mBuilder.NewCell( lAnniversaryDate.ToShortDateString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
 
                             lRow.Cells.Add(mBuilder.NewCell( lYears.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
-                            lRow.Cells.Add(mBuilder.NewCell( idb.SQLGetString(ldr, 3), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                            lRow.Cells.Add(mBuilder.NewCell( lDatabase.SQLGetString(lDr, 3), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
 
                             lReturn.Add(lRow);
 

@@ -48,7 +48,7 @@ namespace TorteBex.Debtors
         }
 
         #region Public Methods
-        //function to process agead analysis report for debtors
+        //function to process aged analysis report for debtors
         public Report AgedAnalysisReport(DateTime pStartDate, bool pExcludeDeposits, bool pInclRetainCredit, bool pInclExpenses, bool pAll, bool pGuestOnly, bool pCompaniesOnly)
         {
             // Left unassigned until a debtor is shown, because initTag fills every field before
@@ -62,7 +62,7 @@ namespace TorteBex.Debtors
             decimal runBalance;
             List<string> infolist = new List<string>();
 
-            string _filename = "Debtors Aged Analysis";
+            string reportTitle = "Debtors Aged Analysis";
 
             //generate report information related to the report type
             infolist.Add("Debtors Aged Analysis");
@@ -148,9 +148,9 @@ namespace TorteBex.Debtors
                     if (pAll)
                         showDebtor = true;
                     else if (pGuestOnly)
-                        showDebtor = (debtor.accountID <= 0) ? true : false;
+                        showDebtor = debtor.accountID <= 0;
                     else if (pCompaniesOnly)
-                        showDebtor = (debtor.accountID > 0) ? true : false;
+                        showDebtor = debtor.accountID > 0;
                     
                     if (showDebtor)
                     {
@@ -234,7 +234,7 @@ namespace TorteBex.Debtors
 
             // The start date is passed as both ends of the range, since this report is as at a
             // single date.
-            return Converter.ConvertFromExcel(mExcelView, _filename, infolist, pStartDate, pStartDate);
+            return Converter.ConvertFromExcel(mExcelView, reportTitle, infolist, pStartDate, pStartDate);
         }
         #endregion
 

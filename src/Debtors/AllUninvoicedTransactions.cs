@@ -61,28 +61,28 @@ namespace TorteBex.Debtors
         /// </summary>
         void printUninvoicedTrans(DateTime pStartDate, DateTime pEndDate, bool pCharges, bool pExpenses, bool pPayments)
         {
-            string psSelectString = "";
-            string psWhereString = "";
-            string psJoinString = "";
-            string psOrderString = "";
-            string psTypeString = "";
+            string selectString = "";
+            string whereString = "";
+            string joinString = "";
+            string orderString = "";
+            string typeString = "";
 
             // Limits the list to transactions that belong to a company account or a reservation.
-            psWhereString = " AND (SdTransactions.AccountID IS NOT NULL OR SdTransactions.ReservationID IS NOT NULL) ";
-            psOrderString = " ORDER BY SdTransactions.DateEffective";
+            whereString = " AND (SdTransactions.AccountID IS NOT NULL OR SdTransactions.ReservationID IS NOT NULL) ";
+            orderString = " ORDER BY SdTransactions.DateEffective";
 
             //product type transactions
             if (pCharges)
             {
                 // The subquery must return a single column followed by a trailing comma, because
                 // it is spliced into the middle of the main SELECT list.
-                psSelectString = "(SELECT (GarletorProducts.Name + ' - ' + GarletorProducts.Description) FROM GarletorProducts WITH (NOLOCK) WHERE GarletorProducts.ProductID = SdTransactions.ProductID) AS Product, ";
-                psTypeString = " AND SdTransactions.ProductID IS NOT NULL ";
+                selectString = "(SELECT (GarletorProducts.Name + ' - ' + GarletorProducts.Description) FROM GarletorProducts WITH (NOLOCK) WHERE GarletorProducts.ProductID = SdTransactions.ProductID) AS Product, ";
+                typeString = " AND SdTransactions.ProductID IS NOT NULL ";
                 printUninvoicedHeader("Charges");
 
                 // The cancelled flag is false, so only transactions on non-cancelled invoices
                 // count as invoiced; transactions found only on cancelled invoices are listed.
-                if (UninvoicedTransactions(pStartDate, pEndDate, psSelectString, psWhereString + psTypeString, psJoinString, psOrderString, false))
+                if (UninvoicedTransactions(pStartDate, pEndDate, selectString, whereString + typeString, joinString, orderString, false))
                     printUninvoicedTotals();
                 else
                 {
@@ -98,12 +98,12 @@ namespace TorteBex.Debtors
             //expense type transactions
             if (pExpenses)
             {
-                psSelectString = "(SELECT GarletorExpenseTypes.Name FROM GarletorExpenseTypes WITH (NOLOCK) WHERE GarletorExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID) AS Expense, ";
-                psTypeString = " AND SdTransactions.ExpenseTypeID IS NOT NULL ";
+                selectString = "(SELECT GarletorExpenseTypes.Name FROM GarletorExpenseTypes WITH (NOLOCK) WHERE GarletorExpenseTypes.ExpenseTypeID = SdTransactions.ExpenseTypeID) AS Expense, ";
+                typeString = " AND SdTransactions.ExpenseTypeID IS NOT NULL ";
 
                 printUninvoicedHeader("Expenses");
 
-                if (UninvoicedTransactions(pStartDate, pEndDate, psSelectString, psWhereString + psTypeString, psJoinString, psOrderString, false))
+                if (UninvoicedTransactions(pStartDate, pEndDate, selectString, whereString + typeString, joinString, orderString, false))
                     printUninvoicedTotals();
                 else
                 {
@@ -117,12 +117,12 @@ namespace TorteBex.Debtors
             //payment type transactions
             if (pPayments)
             {
-                psSelectString = "(SELECT GarletorPaymentTypes.Name FROM GarletorPaymentTypes WITH (NOLOCK) WHERE GarletorPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID) AS Payment, ";
-                psTypeString = " AND SdTransactions.PaymentTypeID IS NOT NULL ";
+                selectString = "(SELECT GarletorPaymentTypes.Name FROM GarletorPaymentTypes WITH (NOLOCK) WHERE GarletorPaymentTypes.PaymentTypeID = SdTransactions.PaymentTypeID) AS Payment, ";
+                typeString = " AND SdTransactions.PaymentTypeID IS NOT NULL ";
 
                 printUninvoicedHeader("Payments");
 
-                if (UninvoicedTransactions(pStartDate, pEndDate, psSelectString, psWhereString + psTypeString, psJoinString, psOrderString, false))
+                if (UninvoicedTransactions(pStartDate, pEndDate, selectString, whereString + typeString, joinString, orderString, false))
                     printUninvoicedTotals();
                 else
                 {
@@ -216,7 +216,7 @@ namespace TorteBex.Debtors
             decimal amount = 0.0m;
             // The starting row is recorded so that a section returning no rows can be detected
             // afterwards.
-            int lLineCount = mRow;
+            int lStartRow = mRow;
             string query;
 
             //build the query
@@ -330,7 +330,7 @@ namespace TorteBex.Debtors
                 throw new System.Exception(ex.Message, ex);
             }
             // False means no rows were printed, which the caller shows as "No Values Returned".
-            if (lLineCount == mRow)
+            if (lStartRow == mRow)
                 return false;
             else
                 return true;

@@ -43,10 +43,10 @@ namespace TorteBex.Debtors
         //function to process credit balances report
         public Report CreditBalancesReport(DateTime pStartDate)
         {
-            string _filename;
+            string reportTitle;
             List<string> infolist = new List<string>();
 
-            _filename = "Credit Balances";
+            reportTitle = "Credit Balances";
 
             infolist.Add("Credit Balances");
             // The same start date serves as the as-at date and as both ends of the range given to
@@ -199,7 +199,7 @@ namespace TorteBex.Debtors
             mExcelView.setRowFontBold(mRow);
             mExcelView.setRowFontSize(mRow, 10);
             
-            return Converter.ConvertFromExcel(mExcelView, _filename, infolist, pStartDate, pStartDate);
+            return Converter.ConvertFromExcel(mExcelView, reportTitle, infolist, pStartDate, pStartDate);
         }
         #endregion
 

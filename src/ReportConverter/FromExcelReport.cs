@@ -124,7 +124,7 @@ namespace TorteBex.ReportConverter
                 {
                     // Every imported row gets the same fixed settings: no entity, not bold, no
                     // colours and height 30. The look of each row comes from its cells instead.
-                    Report.Row lRow1 = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, false, false, "", "", 0, 30);
+                    Report.Row lReportRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, false, false, "", "", 0, 30);
                     foreach (IXLCell lCell in lRow.Cells().ToList())
                     {
                         string lCellText = lCell.GetFormattedString();
@@ -136,9 +136,9 @@ namespace TorteBex.ReportConverter
                         ReportBuilder.HorizontalAlignment lCellAlignment = getCellAlignment(lCell);
                         getCellColor(lCell.Style.Font, lCell.Style.Fill, out string lFontColor, out string lBackColor);
                         Report.Cell lReportCell = mBuilder.NewCell(lCellText, -1, Report.EntityTypeEnum.None, lCellBold, lCellUnderline, lFontColor, lBackColor, lCellWidth, lCellAlignment);
-                        lRow1.Cells.Add(lReportCell);
+                        lReportRow.Cells.Add(lReportCell);
                     }
-                    lSection.Rows.Add(lRow1);
+                    lSection.Rows.Add(lReportRow);
                 }
             }
             return lSection;
