@@ -46,7 +46,6 @@ namespace TorteBex
 
                     using (DbDataAdapter loAdapter = loDataBase.CreateAdapter())
                     {
-                        dsDataSet = new DataSet();
                         loAdapter.Fill(dsDataSet);
                     }
                 }

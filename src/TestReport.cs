@@ -49,35 +49,35 @@ namespace TorteBex
             //========================================
             // Add the birthdays table
             //========================================
-            Report.Section tTable = mBuilder.NewSection();
-            tTable.Columns.Add(mBuilder.NewColumn("First Name"));
-            tTable.Columns.Add(mBuilder.NewColumn("Birth Date"));
-            tTable.Columns.Add(mBuilder.NewColumn("Age", true, false, "", "", 0, 0, 0, ReportBuilder.HorizontalAlignment.right));
-            tTable.Columns.Add(mBuilder.NewColumn("Email Address"));
+            Report.Section tBirthdaysTable = mBuilder.NewSection();
+            tBirthdaysTable.Columns.Add(mBuilder.NewColumn("First Name"));
+            tBirthdaysTable.Columns.Add(mBuilder.NewColumn("Birth Date"));
+            tBirthdaysTable.Columns.Add(mBuilder.NewColumn("Age", true, false, "", "", 0, 0, 0, ReportBuilder.HorizontalAlignment.right));
+            tBirthdaysTable.Columns.Add(mBuilder.NewColumn("Email Address"));
 
-            tTable.Rows.AddRange(loadBirthdays(tStart, tFinish));
+            tBirthdaysTable.Rows.AddRange(loadBirthdays(tStart, tFinish));
             // The same query runs a second time, and all of its rows are nested under the first
             // row as sub-rows. The guard skips this when the first query returned nothing.
-            if (tTable.Rows != null && tTable.Rows.Count > 0) tTable.Rows[0].SubRows.AddRange(loadBirthdays(tStart, tFinish));
+            if (tBirthdaysTable.Rows != null && tBirthdaysTable.Rows.Count > 0) tBirthdaysTable.Rows[0].SubRows.AddRange(loadBirthdays(tStart, tFinish));
 
-            tReport.AddSection(tTable);
+            tReport.AddSection(tBirthdaysTable);
 
             //========================================
             // Add the anniversaries table and page
             //========================================
-            Report.Section tTable2 = mBuilder.NewSection();
-            tTable2.Columns.Add(mBuilder.NewColumn("First Name"));
-            tTable2.Columns.Add(mBuilder.NewColumn("Anniversary Date"));
-            tTable2.Columns.Add(mBuilder.NewColumn("Years", true, false, "", "", 0, 0, 0, ReportBuilder.HorizontalAlignment.right));
-            tTable2.Columns.Add(mBuilder.NewColumn("Email Address"));
+            Report.Section tAnniversariesTable = mBuilder.NewSection();
+            tAnniversariesTable.Columns.Add(mBuilder.NewColumn("First Name"));
+            tAnniversariesTable.Columns.Add(mBuilder.NewColumn("Anniversary Date"));
+            tAnniversariesTable.Columns.Add(mBuilder.NewColumn("Years", true, false, "", "", 0, 0, 0, ReportBuilder.HorizontalAlignment.right));
+            tAnniversariesTable.Columns.Add(mBuilder.NewColumn("Email Address"));
 
-            tTable2.Rows.AddRange(loadAnniversaries(tStart, tFinish));
-            if (tTable2.Rows != null && tTable2.Rows.Count > 0) tTable2.Rows[0].SubRows.AddRange(loadAnniversaries(tStart, tFinish));
+            tAnniversariesTable.Rows.AddRange(loadAnniversaries(tStart, tFinish));
+            if (tAnniversariesTable.Rows != null && tAnniversariesTable.Rows.Count > 0) tAnniversariesTable.Rows[0].SubRows.AddRange(loadAnniversaries(tStart, tFinish));
 
-            tReport.AddSection(tTable2);
+            tReport.AddSection(tAnniversariesTable);
             // The same section struct goes both in Sections and on the "Anniversaries" page. Its
             // Rows list is shared, so the data appears in both places.
-            tReport.AddPage("Anniversaries", tTable2);
+            tReport.AddPage("Anniversaries", tAnniversariesTable);
 
             return tReport;
         }
