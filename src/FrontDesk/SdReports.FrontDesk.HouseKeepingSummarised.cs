@@ -35,10 +35,10 @@ namespace TorteBex.FrontDesk
         /// </summary>
         private HouseKeepingSummarised.ProductDetailsStruct[] getHouseKeepingDetails(DateTime pDate1, DateTime pDate2, string pWhereStr, string pOrderByStr)
         {
-            HouseKeepingSummarised.ProductDetailsStruct[] mProductDetails = null;
+            HouseKeepingSummarised.ProductDetailsStruct[] productDetails = null;
             HouseKeepingSummarised.ProductDetailsStruct detailsStruct;
-            int index1 = 0;
-            int index2 = 0;
+            int productCount = 0;
+            int detailsCount = 0;
             foreach (SdhProductType productType in GarletorCache.ProductTypes)
             {
                 if (productType.IsActive && (productType.ProductTypeType == Enums.ProductTypeTypes.Accommodation || productType.ProductTypeType == Enums.ProductTypeTypes.Conferencing))
@@ -46,16 +46,16 @@ namespace TorteBex.FrontDesk
                     foreach (SdhProduct product in GarletorCache.Products)
                     {
                         if (product.IsActive && product.ProductTypeID == productType.ProductTypeID)
-                            ++index1;
+                            ++productCount;
                     }
                 }
             }
-            mProductDetails = new HouseKeepingSummarised.ProductDetailsStruct[index1];
+            productDetails = new HouseKeepingSummarised.ProductDetailsStruct[productCount];
             try
             {
-                // ReservationStatusID 5 is always excluded, as are no-shows. pWhereStr supplies
+                // Cancelled reservations are always excluded, as are no-shows. pWhereStr supplies
                 // the date and status filter for each section.
-                string str1 = "SELECT GarletorProducts.Name,GarletorProducts.Description,GarletorProducts.Responsible_UserID " + " FROM GarletorProducts (NOLOCK) " + " LEFT OUTER JOIN SdReservations (NOLOCK) ON SdReservations.ProductID = GarletorProducts.ProductID" + " WHERE " + " GarletorProducts.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID<>" + 5.ToString() + " AND SdReservations.NoShow=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + pWhereStr + pOrderByStr;
+                string sqlString = "SELECT GarletorProducts.Name,GarletorProducts.Description,GarletorProducts.Responsible_UserID " + " FROM GarletorProducts (NOLOCK) " + " LEFT OUTER JOIN SdReservations (NOLOCK) ON SdReservations.ProductID = GarletorProducts.ProductID" + " WHERE " + " GarletorProducts.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled + " AND SdReservations.NoShow=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + pWhereStr + pOrderByStr;
                 List<DBParam> dbParamList = new List<DBParam>();
                 DBParam dbParam;
                 dbParam = new DBParam();
@@ -63,31 +63,29 @@ namespace TorteBex.FrontDesk
                 dbParam.DBType = DbType.DateTime;
                 // Only the date part is used for @Date1 and @Date2, so the section filters compare
                 // at midnight.
-                DateTime date = pDate1.Date;
-                dbParam.Value = (object)date;
+                dbParam.Value = pDate1.Date;
                 dbParamList.Add(dbParam);
                 dbParam = new DBParam();
                 dbParam.Name = "@Date2";
                 dbParam.DBType = DbType.DateTime;
-                date = pDate2.Date;
-                dbParam.Value = (object)date;
+                dbParam.Value = pDate2.Date;
                 dbParamList.Add(dbParam);
-                foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(str1, dbParamList)).Rows)
+                foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlString, dbParamList)).Rows)
                 {
                     detailsStruct.mProdName = Utils.SQLObjectGetString(row[0]).Trim();
                     detailsStruct.mProdDesc = Utils.SQLObjectGetString(row[1]).Trim();
                     detailsStruct.mRespUserID = Utils.SQLObjectGetId(row[2]);
-                    if (index2 == mProductDetails.Length)
-                        Array.Resize(ref mProductDetails, index2 + 1);
-                    mProductDetails[index2] = detailsStruct;
-                    ++index2;
+                    if (detailsCount == productDetails.Length)
+                        Array.Resize(ref productDetails, detailsCount + 1);
+                    productDetails[detailsCount] = detailsStruct;
+                    ++detailsCount;
                 }
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message, ex);
             }
-            return mProductDetails;
+            return productDetails;
         }
         /// <summary>
         /// Returns the distinct responsible user IDs ordered by user name, padded with 0 up to the
@@ -96,40 +94,38 @@ namespace TorteBex.FrontDesk
         /// </summary>
         private int[] getDistinctRespUsers(string pWhereStr, DateTime pStartDate)
         {
-            int index1 = 0;
-            int[] numArray = new int[GarletorCache.Users.Count];
+            int userCount = 0;
+            int[] respUsers = new int[GarletorCache.Users.Count];
             try
             {
                 // It keeps users with a reservation, not cancelled and no no-show, where DateArrival
                 // <= start and DateDepart >= start, that is, one in house at any time on that date;
                 // only the date part of start is used, as in the sections' filters.
-                string str1 = "SELECT DISTINCT GarletorProducts.Responsible_UserID, (SELECT (SdUsers.Lastname + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID = GarletorProducts.Responsible_UserID) AS UserName FROM GarletorProducts (NOLOCK) " + " LEFT OUTER JOIN SdReservations (NOLOCK) ON SdReservations.ProductId = GarletorProducts.ProductID" + " WHERE " + " GarletorProducts.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.DateArrival <= @Date1" + " AND SdReservations.DateDepart >= @Date2" + " AND SdReservations.ReservationStatusID<>" + 5.ToString() + " AND SdReservations.NoShow=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + pWhereStr + " ORDER BY UserName";
+                string sqlString = "SELECT DISTINCT GarletorProducts.Responsible_UserID, (SELECT (SdUsers.Lastname + SdUsers.Firstname) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID = GarletorProducts.Responsible_UserID) AS UserName FROM GarletorProducts (NOLOCK) " + " LEFT OUTER JOIN SdReservations (NOLOCK) ON SdReservations.ProductId = GarletorProducts.ProductID" + " WHERE " + " GarletorProducts.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID.ToString() + " AND SdReservations.DateArrival <= @Date1" + " AND SdReservations.DateDepart >= @Date2" + " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled + " AND SdReservations.NoShow=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + pWhereStr + " ORDER BY UserName";
                 List<DBParam> dbParamList = new List<DBParam>();
                 DBParam dbParam;
                 dbParam = new DBParam();
                 dbParam.Name = "@Date1";
                 dbParam.DBType = DbType.DateTime;
-                DateTime Date1 = pStartDate.Date;
-                dbParam.Value = (object)Date1;
+                dbParam.Value = pStartDate.Date;
                 dbParamList.Add(dbParam);
                 dbParam = new DBParam();
                 dbParam.Name = "@Date2";
                 dbParam.DBType = DbType.DateTime;
-                Date1 = pStartDate.Date;
-                dbParam.Value = (object)Date1;
+                dbParam.Value = pStartDate.Date;
                 dbParamList.Add(dbParam);
-                DataTable dataSetTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(str1, dbParamList));
+                DataTable dataSetTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlString, dbParamList));
                 foreach (DataRow row in dataSetTable.Rows)
                 {
-                    numArray[index1] = Utils.SQLObjectGetId(row[0]);
-                    ++index1;
+                    respUsers[userCount] = Utils.SQLObjectGetId(row[0]);
+                    ++userCount;
                 }
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message, ex);
             }
-            return numArray;
+            return respUsers;
         }
         /// <summary>
         /// Writes one column per responsible user, starting at the current mCol, and then one more
@@ -139,24 +135,24 @@ namespace TorteBex.FrontDesk
         /// </summary>
         private int printHouseKeepingSum(int pStartRow, int[] pRespUsers, string pWhereStr, string pOrderByStr, DateTime pStartDate)
         {
-            int mRow = this.mRow;
-            HouseKeepingSummarised.ProductDetailsStruct[] mProductDetails = this.getHouseKeepingDetails(pStartDate, pStartDate, pWhereStr, pOrderByStr);
+            int lastRow = this.mRow;
+            HouseKeepingSummarised.ProductDetailsStruct[] productDetails = this.getHouseKeepingDetails(pStartDate, pStartDate, pWhereStr, pOrderByStr);
             if (pRespUsers != null)
             {
-                int num1 = 0;
-                while (num1 < pRespUsers.Length)
+                int userIndex = 0;
+                while (userIndex < pRespUsers.Length)
                 {
-                    if (pRespUsers[num1] > 0)
+                    if (pRespUsers[userIndex] > 0)
                     {
-                        foreach (HouseKeepingSummarised.ProductDetailsStruct detailsStruct in mProductDetails)
+                        foreach (HouseKeepingSummarised.ProductDetailsStruct detailsStruct in productDetails)
                         {
-                            if (pRespUsers[num1] == detailsStruct.mRespUserID)
+                            if (pRespUsers[userIndex] == detailsStruct.mRespUserID)
                             {
-                                this.mExcelView.setCellValue(this.mRow, this.mCol, (object)(detailsStruct.mProdName + " - " + detailsStruct.mProdDesc));
-                                // The local mRow tracks the deepest row across all columns, while
+                                this.mExcelView.setCellValue(this.mRow, this.mCol, detailsStruct.mProdName + " - " + detailsStruct.mProdDesc);
+                                // The local lastRow tracks the deepest row across all columns, while
                                 // this.mRow is reset for each column.
-                                if (mRow < this.mRow)
-                                    mRow = this.mRow;
+                                if (lastRow < this.mRow)
+                                    lastRow = this.mRow;
                                 ++this.mRow;
                             }
                         }
@@ -165,35 +161,35 @@ namespace TorteBex.FrontDesk
                         // matches the header row built in HouseKeepingSummarisedReport.
                         this.mRow = pStartRow;
                     }
-                    ++num1;
+                    ++userIndex;
                 }
-                foreach (HouseKeepingSummarised.ProductDetailsStruct detailsStruct in mProductDetails)
+                foreach (HouseKeepingSummarised.ProductDetailsStruct detailsStruct in productDetails)
                 {
                     if (detailsStruct.mRespUserID == -1)
                     {
-                        this.mExcelView.setCellValue(this.mRow, this.mCol, (object)(detailsStruct.mProdName + " - " + detailsStruct.mProdDesc));
-                        if (mRow < this.mRow)
-                            mRow = this.mRow;
+                        this.mExcelView.setCellValue(this.mRow, this.mCol, detailsStruct.mProdName + " - " + detailsStruct.mProdDesc);
+                        if (lastRow < this.mRow)
+                            lastRow = this.mRow;
                         ++this.mRow;
                     }
                 }
                 ++this.mCol;
                 this.mRow = pStartRow;
             }
-            return mRow;
+            return lastRow;
         }
         /// <summary>
         /// Every section uses a single day, pStartDate. The user columns in row 1 and the product
-        /// columns below must follow the same pRespUsers order.
+        /// columns below must follow the same respUsers order.
         /// </summary>
         public Report HouseKeepingSummarisedReport(DateTime pStartDate, bool pArrivals, bool pRoomingList, bool pDepartures, bool pAvailableProducts, bool pCheckResStatus)
         {
-            string pWhereStr = "";
-            string pOrderByStr = "";
-            int pStartRow = 0;
-            int index1 = 0;
-            int[] pRespUsers = this.getDistinctRespUsers(" AND GarletorProducts.Responsible_UserID IS NOT NULL ", pStartDate);
-            List<int> numArray = null;
+            string whereStr = "";
+            string orderByStr = "";
+            int lastRow = 0;
+            int productID = 0;
+            int[] respUsers = this.getDistinctRespUsers(" AND GarletorProducts.Responsible_UserID IS NOT NULL ", pStartDate);
+            List<int> reservationCounts = null;
             string reportTitle = "Sumarised Housekeeping";
             List<string> detailedDescription = new List<string>();
             detailedDescription.Add("Sumarised Housekeeping");
@@ -204,16 +200,16 @@ namespace TorteBex.FrontDesk
             this.mCol = 2;
             this.mExcelView.setColWidth(1, 20);
             this.mExcelView.setRowFontBold(this.mRow);
-            if (pRespUsers != null)
+            if (respUsers != null)
             {
-                int index2 = 0;
-                while (index2 < pRespUsers.Length)
+                int userIndex = 0;
+                while (userIndex < respUsers.Length)
                 {
-                    if (pRespUsers[index2] > 0)
+                    if (respUsers[userIndex] > 0)
                     {
                         foreach (GarletorUser user in GarletorCache.Users)
                         {
-                            if (pRespUsers[index2] == user.UserID)
+                            if (respUsers[userIndex] == user.UserID)
                             {
                                 this.mExcelView.setColAlignment(this.mCol, HorizontalAlignment.Left);
                                 this.mExcelView.setColFontSize(this.mCol, 8);
@@ -223,7 +219,7 @@ namespace TorteBex.FrontDesk
                             }
                         }
                     }
-                    ++index2;
+                    ++userIndex;
                 }
             }
             if (pRoomingList)
@@ -235,14 +231,14 @@ namespace TorteBex.FrontDesk
                 // A stay-over has DateDepart after the day. With status checking on, a guest
                 // arriving that day also counts, but only with status 2. With status checking off,
                 // the arrival must be before the day.
-                pWhereStr = " AND SdReservations.DateDepart>@Date1 AND SdReservations.DateArrival" + (pCheckResStatus ? "<=" : "<") + "@Date2";
+                whereStr = " AND SdReservations.DateDepart>@Date1 AND SdReservations.DateArrival" + (pCheckResStatus ? "<=" : "<") + "@Date2";
                 if (pCheckResStatus)
-                    pWhereStr = pWhereStr + " AND SdReservations.ReservationStatusID=" + 2.ToString();
-                pOrderByStr = " Order By GarletorProducts.DispSequence";
+                    whereStr = whereStr + " AND SdReservations.ReservationStatusID=" + (int)ReservationStatusTypes.InHouse;
+                orderByStr = " Order By GarletorProducts.DispSequence";
                 // The section ends at the row returned for its longest column, and the next
                 // section starts one row below that.
-                pStartRow = this.printHouseKeepingSum(this.mRow, pRespUsers, pWhereStr, pOrderByStr, pStartDate);
-                this.mRow = pStartRow;
+                lastRow = this.printHouseKeepingSum(this.mRow, respUsers, whereStr, orderByStr, pStartDate);
+                this.mRow = lastRow;
                 ++this.mRow;
             }
             if (pArrivals)
@@ -254,13 +250,13 @@ namespace TorteBex.FrontDesk
                 this.mExcelView.setColFontSize(this.mCol, 8);
                 this.mExcelView.setCellValue(this.mRow, 1, "Arrivals");
                 ++this.mRow;
-                pWhereStr = " AND SdReservations.DateArrival=@Date1";
+                whereStr = " AND SdReservations.DateArrival=@Date1";
                 // With status checking on, arrivals are limited to status IDs below 2.
                 if (pCheckResStatus)
-                    pWhereStr = pWhereStr + " AND SdReservations.ReservationStatusID<" + 2.ToString();
-                pOrderByStr = " Order By GarletorProducts.DispSequence";
-                pStartRow = this.printHouseKeepingSum(this.mRow, pRespUsers, pWhereStr, pOrderByStr, pStartDate);
-                this.mRow = pStartRow;
+                    whereStr = whereStr + " AND SdReservations.ReservationStatusID<" + (int)ReservationStatusTypes.InHouse;
+                orderByStr = " Order By GarletorProducts.DispSequence";
+                lastRow = this.printHouseKeepingSum(this.mRow, respUsers, whereStr, orderByStr, pStartDate);
+                this.mRow = lastRow;
                 ++this.mRow;
             }
             if (pDepartures)
@@ -272,12 +268,12 @@ namespace TorteBex.FrontDesk
                 this.mExcelView.setColFontSize(this.mCol, 8);
                 this.mExcelView.setCellValue(this.mRow, 1, "Departures");
                 ++this.mRow;
-                pWhereStr = " AND SdReservations.DateDepart=@Date2";
+                whereStr = " AND SdReservations.DateDepart=@Date2";
                 if (pCheckResStatus)
-                    pWhereStr = pWhereStr + " AND SdReservations.ReservationStatusID=" + 2.ToString();
-                pOrderByStr = " Order By GarletorProducts.DispSequence";
-                pStartRow = this.printHouseKeepingSum(this.mRow, pRespUsers, pWhereStr, pOrderByStr, pStartDate);
-                this.mRow = pStartRow;
+                    whereStr = whereStr + " AND SdReservations.ReservationStatusID=" + (int)ReservationStatusTypes.InHouse;
+                orderByStr = " Order By GarletorProducts.DispSequence";
+                lastRow = this.printHouseKeepingSum(this.mRow, respUsers, whereStr, orderByStr, pStartDate);
+                this.mRow = lastRow;
                 ++this.mRow;
                 ++this.mRow;
             }
@@ -289,27 +285,26 @@ namespace TorteBex.FrontDesk
                 this.mExcelView.setColFontSize(this.mCol, 8);
                 this.mExcelView.setCellValue(this.mRow, 1, "Available Products");
                 ++this.mRow;
-                DateTime endDate = pStartDate;
                 // The count covers the one day from pStartDate to the next day. The list is read
                 // by index alongside GarletorCache.Products, so both must be in the same order.
                 // The index guard stops at the shorter of the two lists.
-                numArray = GarletorCache.ActiveVenue.CountReservationsOnAllProducts(pStartDate, endDate.AddDays(1.0), "", "", -1);
-                if (numArray != null && numArray != null)
+                reservationCounts = GarletorCache.ActiveVenue.CountReservationsOnAllProducts(pStartDate, pStartDate.AddDays(1.0), "", "", -1);
+                if (reservationCounts != null)
                 {
-                    for (int index2 = 0; index2 < numArray.Count; ++index2)
+                    for (int productIndex = 0; productIndex < reservationCounts.Count; ++productIndex)
                     {
-                        if (index2 < GarletorCache.Products.Count)
+                        if (productIndex < GarletorCache.Products.Count)
                         {
-                            index1 = GarletorCache.Products[index2].ProductID;
+                            productID = GarletorCache.Products[productIndex].ProductID;
                             // A product is listed as free only when it has no reservations on that
                             // day, is accommodation and is active.
-                            if (numArray[index2] == 0 && GarletorCache.IsAccommodation(index1) && GarletorCache.Products[index2].IsActive)
+                            if (reservationCounts[productIndex] == 0 && GarletorCache.IsAccommodation(productID) && GarletorCache.Products[productIndex].IsActive)
                             {
                                 this.mCol = 1;
                                 this.mExcelView.setColAlignment(this.mCol, HorizontalAlignment.Left);
                                 this.mExcelView.setColFontSize(this.mCol, 8);
-                                this.mExcelView.setCellValue(this.mRow, this.mCol++, (object)GarletorCache.Products[index2].Name);
-                                this.mExcelView.setCellValue(this.mRow++, this.mCol, (object)GarletorCache.Products[index2].Description);
+                                this.mExcelView.setCellValue(this.mRow, this.mCol++, GarletorCache.Products[productIndex].Name);
+                                this.mExcelView.setCellValue(this.mRow++, this.mCol, GarletorCache.Products[productIndex].Description);
                             }
                         }
                     }
