@@ -61,16 +61,16 @@ namespace TorteBex.FrontDesk
             DateTime effDate = DateTime.Today;
 
             int days;
-            int Achv = 0;
-            int Achd = 0;
-            int Acha = 0;
-            List<int> productsarray;
-            DataSet dt = null;
-            int Avail = 0;
+            int arrivals = 0;
+            int departures = 0;
+            int inHouse = 0;
+            List<int> reservationCounts;
+            DataSet resultSet = null;
+            int vacant = 0;
             int TotArrivals = 0;
             int TotDepatures = 0;
             int TotInhouse = 0;
-            int MealCatID = 0;
+            int mealCount = 0;
             int noMealCategories = 0;
 
             // Only columns 1 to 8 get widths and alignment; any meal-category columns past the
@@ -105,11 +105,11 @@ namespace TorteBex.FrontDesk
             mExcelView.setCellValue(mRow, mCol++, "Inhouse");
             mExcelView.setCellValue(mRow, mCol++, "Vacant");
 
-            foreach (GarletorMealCategory i in GarletorCache.MealCategories)
+            foreach (GarletorMealCategory mealCategory in GarletorCache.MealCategories)
             {
-                if (i.IsActive)
+                if (mealCategory.IsActive)
                 {
-                    mExcelView.setCellValue(mRow, mCol++, i.Description.ToString());
+                    mExcelView.setCellValue(mRow, mCol++, mealCategory.Description);
                     noMealCategories++;
                 }
             }
@@ -141,9 +141,9 @@ namespace TorteBex.FrontDesk
                     " AND SdReservations.DateDepart>@Date1 AND SdReservations.DateArrival < @Date1 AND SdReservations.ReservationStatusID<>" +
                     (int)ReservationStatusTypes.Cancelled + ") AS Inhouse,";
 
-                foreach (GarletorMealCategory i in GarletorCache.MealCategories)
+                foreach (GarletorMealCategory mealCategory in GarletorCache.MealCategories)
                 {
-                    if (i.IsActive)
+                    if (mealCategory.IsActive)
                     {
                         // Both bounds compare against the same @Date1, so only transactions whose
                         // DateEffective equals the midnight value exactly are counted; later times
@@ -152,7 +152,7 @@ namespace TorteBex.FrontDesk
                              "WHERE SdTransactions.DateEffective>=@Date1 " +
                              "AND SdTransactions.DateEffective<=@Date1 AND SdTransactions.ProductID IS NOT NULL AND SdTransactions.Cancel_TransactionID IS NULL " +
                              "AND GarletorProducts.MealCategoryID IS NOT NULL AND GarletorProducts.MealCategoryID = " +
-                             i.MealCategoryID + " ),";
+                             mealCategory.MealCategoryID + " ),";
                     }
                 }
                 // Drops the trailing comma left either by the last meal subquery or, with no
@@ -189,50 +189,50 @@ namespace TorteBex.FrontDesk
                 dbParam.Value = mEndDate;
                 dbParams.Add(dbParam);
 
-                dt = HelperClass.GetDataSet2(sqlString, dbParams);
+                resultSet = HelperClass.GetDataSet2(sqlString, dbParams);
 
-                if (dt != null)
+                if (resultSet != null)
                 {
-                    if (dt.Tables.Count > 0)
+                    if (resultSet.Tables.Count > 0)
                     {
-                        foreach (DataTable i in dt.Tables)
+                        foreach (DataTable dayTable in resultSet.Tables)
                         {
-                            foreach (System.Data.DataRow dr in i.Rows)
+                            foreach (System.Data.DataRow dr in dayTable.Rows)
                             {
-                                int oarry = 0;
+                                int column = 0;
 
                                 // Column order follows the SELECT: date, arrivals, departures,
                                 // in-house, then one count per active meal category.
-                                effDate = (DateTime) Utils.SQLObjectGetDateTime(dr[oarry++]);
-                                Achv = (int) Utils.SQLObjectGetId(dr[oarry++]);
-                                Achd = (int) Utils.SQLObjectGetId(dr[oarry++]);
-                                Acha = (int) Utils.SQLObjectGetId(dr[oarry++]);
+                                effDate = Utils.SQLObjectGetDateTime(dr[column++]);
+                                arrivals = Utils.SQLObjectGetId(dr[column++]);
+                                departures = Utils.SQLObjectGetId(dr[column++]);
+                                inHouse = Utils.SQLObjectGetId(dr[column++]);
 
-                                TotArrivals += Achv;
-                                TotDepatures += Achd;
-                                TotInhouse += Acha;
+                                TotArrivals += arrivals;
+                                TotDepatures += departures;
+                                TotInhouse += inHouse;
 
                                 // The returned list is read by position against
                                 // GarletorCache.Products, so the two must share the same order;
                                 // entries beyond the product cache are ignored.
-                                productsarray =
+                                reservationCounts =
                                     GarletorCache.ActiveVenue.CountReservationsOnAllProducts(effDate, effDate.AddDays(1), "",
                                         "", -1);
-                                if (productsarray != null)
+                                if (reservationCounts != null)
                                 {
-                                    for (int i2 = 0; i2 < productsarray.Count; i2++)
+                                    for (int productIndex = 0; productIndex < reservationCounts.Count; productIndex++)
                                     {
-                                        if (i2 < GarletorCache.Products.Count)
+                                        if (productIndex < GarletorCache.Products.Count)
                                         {
-                                            int prodid = GarletorCache.Products[i2].ProductID;
+                                            int productID = GarletorCache.Products[productIndex].ProductID;
                                             // A room counts as vacant for the day when it has no
                                             // reservations, is an accommodation product and is
                                             // active.
-                                            if (productsarray[i2] == 0 &&
-                                                GarletorCache.IsAccommodation(prodid) == true &&
-                                                GarletorCache.Products[i2].IsActive)
+                                            if (reservationCounts[productIndex] == 0 &&
+                                                GarletorCache.IsAccommodation(productID) &&
+                                                GarletorCache.Products[productIndex].IsActive)
                                             {
-                                                Avail++;
+                                                vacant++;
                                             }
                                         }
                                     }
@@ -242,19 +242,19 @@ namespace TorteBex.FrontDesk
                                 mExcelView.setRowWrapText(mRow);
 
                                 mExcelView.setCellValue(mRow, mCol++, effDate);
-                                mExcelView.setCellValue(mRow, mCol++, Achv.ToString());
-                                mExcelView.setCellValue(mRow, mCol++, Achd.ToString());
-                                mExcelView.setCellValue(mRow, mCol++, Acha.ToString());
-                                mExcelView.setCellValue(mRow, mCol++, Avail.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, arrivals.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, departures.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, inHouse.ToString());
+                                mExcelView.setCellValue(mRow, mCol++, vacant.ToString());
 
-                                for (int i2 = 0; i2 < noMealCategories; i2++)
+                                for (int mealIndex = 0; mealIndex < noMealCategories; mealIndex++)
                                 {
-                                    MealCatID = (int) Utils.SQLObjectGetId(dr[oarry++].ToString());
-                                    mExcelView.setCellValue(mRow, mCol++, MealCatID);
+                                    mealCount = Utils.SQLObjectGetId(dr[column++].ToString());
+                                    mExcelView.setCellValue(mRow, mCol++, mealCount);
                                 }
-                                // Avail is cleared after each row, so the vacant count is per day
-                                // and does not accumulate.
-                                Avail = 0;
+                                // Cleared after each row, so the vacant count is per day and does not
+                                // accumulate.
+                                vacant = 0;
                                 mRow++;
                             }
                         }
@@ -267,9 +267,9 @@ namespace TorteBex.FrontDesk
                         mExcelView.setCellValue(mRow, 3, TotDepatures);
                         mExcelView.setCellValue(mRow, 4, TotInhouse);
 
-                        for (int i2 = 0; i2 < noMealCategories; i2++)
+                        for (int mealIndex = 0; mealIndex < noMealCategories; mealIndex++)
                         {
-                            mExcelView.setCellSumFormula(mRow, 6 + i2, rowTotals, 6 + i2, mRow - 1, 6 + i2, 0);
+                            mExcelView.setCellSumFormula(mRow, 6 + mealIndex, rowTotals, 6 + mealIndex, mRow - 1, 6 + mealIndex, 0);
                         }
 
                         mRow++;
