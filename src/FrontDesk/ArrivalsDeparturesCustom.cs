@@ -11,27 +11,27 @@ namespace TorteBex.FrontDesk
 
     public class ArrivalsDeparturesCustom
     {
-        private int tmpNights;
-        private int tmpAdults;
-        private int tmpChildren;
+        private int mNights;
+        private int mAdults;
+        private int mChildren;
         private ClosedXML mExcelView;
         private int mCol;
         private int mRow;
 
         public Report ArrivalsDeparturesCustomReport(DateTime pStartDate, DateTime pEndDate, bool pResStatus, bool pArrivals, bool pDepartures)
         {
-            string tmpTitle;
-            List<string> tmpSettings = new List<string>();
+            string reportTitle;
+            List<string> reportDescription = new List<string>();
 
-            tmpTitle = "Arrivals and Departures (Custom)";
-            tmpSettings.Add("This report generates a list of all reservations where the arrival or departure date falls on or between the user specified time period.");
-            tmpSettings.Add("If the 'Check Reservation Statuses' check box is ticked, the report will only display in house arrivals and departures.");
-            tmpSettings.Add("User is given the option of displaying further additional columns.");
+            reportTitle = "Arrivals and Departures (Custom)";
+            reportDescription.Add("This report generates a list of all reservations where the arrival or departure date falls on or between the user specified time period.");
+            reportDescription.Add("If the 'Check Reservation Statuses' check box is ticked, the report will only display in house arrivals and departures.");
+            reportDescription.Add("User is given the option of displaying further additional columns.");
 
             this.mExcelView = new ClosedXML("Arrivals and Departures (Custom)");
             
-            string str = "";
-            string order = "";
+            string whereStr = "";
+            string orderByStr = "";
 
             this.mRow = 1;
             // Row 1 stays empty, so the first section title starts on row 2.
@@ -39,24 +39,24 @@ namespace TorteBex.FrontDesk
             this.mCol = 1;
             if (pArrivals)
             {
-                // Reservations with status 5 are already excluded inside getReservations.
+                // Cancelled reservations are already excluded inside getReservations.
                 // Repeating that condition here changes nothing.
-                str = " AND SdReservations.DateArrival>=@Date1 AND SdReservations.DateArrival<=@Date2 AND SdReservations.ReservationStatusID<>" + 5;
+                whereStr = " AND SdReservations.DateArrival>=@Date1 AND SdReservations.DateArrival<=@Date2 AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled;
                 if (pResStatus)
                 {
                     // Arrivals limited by status keep only IDs below 2, while departures keep only
                     // ID 2. The two sections use different status rules.
-                    str = str + " AND SdReservations.ReservationStatusID<" + 2;
+                    whereStr = whereStr + " AND SdReservations.ReservationStatusID<" + (int)ReservationStatusTypes.InHouse;
                 }
                 // Under GROUP BY, every plain SdReservations column used by the SELECT must also
                 // appear in this list. A column added to the SELECT without being added here makes
                 // the query fail. The departures branch has its own copy of this list.
-                order = " Group by SdReservations.GroupName,SdReservations.DateArrival, SdReservations.DateDepart, SdReservations.ProductID, SdReservations.ContactID, SdReservations.ReservationID, SdReservations.Adults  , SdReservations.Child1, SdReservations.Child2, SdReservations.Child3, SdReservations.StartTime, SdReservations.ETA, SdReservations.Is24Hours, SdReservations.ETD, SdReservations.EndTime  , SdReservations.RateNameID, SdReservations.Other_AccountID,SdReservations.Agent_AccountID  , SdReservations.UserField1, SdReservations.ReservationText3ID, SdReservations.UserField3,SdReservations.Remarks,SdReservations.BalanceGuest,SdReservations.BalanceCompany,SdReservations.Responsible_UserID  , SdReservations.ReservationStatusID,SdReservations.MarketCategoryID,SdReservations.ReservationReasonID,SdReservations.DateCreated,SdReservations.Conf_ReservationID,SdReservations.IsConfRoom  Order By SdReservations.DateArrival ASC, SdReservations.DateDepart ASC";
+                orderByStr = " Group by SdReservations.GroupName,SdReservations.DateArrival, SdReservations.DateDepart, SdReservations.ProductID, SdReservations.ContactID, SdReservations.ReservationID, SdReservations.Adults  , SdReservations.Child1, SdReservations.Child2, SdReservations.Child3, SdReservations.StartTime, SdReservations.ETA, SdReservations.Is24Hours, SdReservations.ETD, SdReservations.EndTime  , SdReservations.RateNameID, SdReservations.Other_AccountID,SdReservations.Agent_AccountID  , SdReservations.UserField1, SdReservations.ReservationText3ID, SdReservations.UserField3,SdReservations.Remarks,SdReservations.BalanceGuest,SdReservations.BalanceCompany,SdReservations.Responsible_UserID  , SdReservations.ReservationStatusID,SdReservations.MarketCategoryID,SdReservations.ReservationReasonID,SdReservations.DateCreated,SdReservations.Conf_ReservationID,SdReservations.IsConfRoom  Order By SdReservations.DateArrival ASC, SdReservations.DateDepart ASC";
                 this.mExcelView.setRowFontBold(this.mRow);
                 this.mExcelView.setCellValue(this.mRow, this.mCol, "Arrivals");
                 this.mRow++;
                 this.printHouseListHeader();
-                this.getReservations(pStartDate, pEndDate, true, str, order);
+                this.getReservations(pStartDate, pEndDate, true, whereStr, orderByStr);
 
                 // getReservations leaves mRow two rows past the last data row (or past the header
                 // when there are none), and this step steps back one. Totals then sit directly under
@@ -66,8 +66,8 @@ namespace TorteBex.FrontDesk
                 // Columns 5, 6 and 7 are Mobile, Adults and Children in the header layout. The
                 // label sits just left of the two counts.
                 this.mExcelView.setCellValue(this.mRow, 5, "Totals");
-                this.mExcelView.setCellValue(this.mRow, 6, this.tmpAdults);
-                this.mExcelView.setCellValue(this.mRow, 7, this.tmpChildren);
+                this.mExcelView.setCellValue(this.mRow, 6, this.mAdults);
+                this.mExcelView.setCellValue(this.mRow, 7, this.mChildren);
                 // This leaves one blank row after the totals, before the next section's title.
                 this.mRow++;
                 this.mCol = 1;
@@ -77,25 +77,25 @@ namespace TorteBex.FrontDesk
 
             if (pDepartures)
             {
-                str = " AND SdReservations.DateDepart>=@Date1 AND SdReservations.DateDepart<=@Date2 AND SdReservations.ReservationStatusID<>" + 5;
+                whereStr = " AND SdReservations.DateDepart>=@Date1 AND SdReservations.DateDepart<=@Date2 AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled;
                 if (pResStatus)
                 {
-                    str = str + " AND SdReservations.ReservationStatusID=" + 2;
+                    whereStr = whereStr + " AND SdReservations.ReservationStatusID=" + (int)ReservationStatusTypes.InHouse;
                 }
-                order = " Group by SdReservations.GroupName,SdReservations.DateArrival, SdReservations.DateDepart, SdReservations.ProductID, SdReservations.ContactID, SdReservations.ReservationID, SdReservations.Adults  , SdReservations.Child1, SdReservations.Child2, SdReservations.Child3, SdReservations.StartTime, SdReservations.ETA, SdReservations.Is24Hours, SdReservations.ETD, SdReservations.EndTime  ,SdReservations.RateNameID, SdReservations.Other_AccountID,SdReservations.Agent_AccountID  , SdReservations.UserField1, SdReservations.ReservationText3ID, SdReservations.UserField3,SdReservations.Remarks,SdReservations.BalanceGuest,SdReservations.BalanceCompany,SdReservations.Responsible_UserID  , SdReservations.ReservationStatusID,SdReservations.MarketCategoryID,SdReservations.ReservationReasonID,SdReservations.DateCreated,SdReservations.Conf_ReservationID,SdReservations.IsConfRoom  Order By SdReservations.DateArrival ASC, SdReservations.DateDepart ASC";
+                orderByStr = " Group by SdReservations.GroupName,SdReservations.DateArrival, SdReservations.DateDepart, SdReservations.ProductID, SdReservations.ContactID, SdReservations.ReservationID, SdReservations.Adults  , SdReservations.Child1, SdReservations.Child2, SdReservations.Child3, SdReservations.StartTime, SdReservations.ETA, SdReservations.Is24Hours, SdReservations.ETD, SdReservations.EndTime  ,SdReservations.RateNameID, SdReservations.Other_AccountID,SdReservations.Agent_AccountID  , SdReservations.UserField1, SdReservations.ReservationText3ID, SdReservations.UserField3,SdReservations.Remarks,SdReservations.BalanceGuest,SdReservations.BalanceCompany,SdReservations.Responsible_UserID  , SdReservations.ReservationStatusID,SdReservations.MarketCategoryID,SdReservations.ReservationReasonID,SdReservations.DateCreated,SdReservations.Conf_ReservationID,SdReservations.IsConfRoom  Order By SdReservations.DateArrival ASC, SdReservations.DateDepart ASC";
                 this.mExcelView.setRowFontBold(this.mRow);
                 this.mExcelView.setCellValue(this.mRow, this.mCol, "Departures");
                 this.mRow++;
                 this.printHouseListHeader();
                 // Both sections ask for active reservations only. No-shows are always left out by
                 // getReservations.
-                this.getReservations(pStartDate, pEndDate, true, str, order);
+                this.getReservations(pStartDate, pEndDate, true, whereStr, orderByStr);
 
                 this.mRow--;
                 this.mExcelView.setRowFontBold(this.mRow);
                 this.mExcelView.setCellValue(this.mRow, 5, "Totals");
-                this.mExcelView.setCellValue(this.mRow, 6, this.tmpAdults);
-                this.mExcelView.setCellValue(this.mRow, 7, this.tmpChildren);
+                this.mExcelView.setCellValue(this.mRow, 6, this.mAdults);
+                this.mExcelView.setCellValue(this.mRow, 7, this.mChildren);
                 this.mRow++;
                 this.mCol = 1;
 
@@ -103,7 +103,7 @@ namespace TorteBex.FrontDesk
 
             // The workbook is handed to the converter together with the title, the explanatory
             // settings text and the requested date range.
-            return Converter.ConvertFromExcel(mExcelView, tmpTitle, tmpSettings, pStartDate, pEndDate);
+            return Converter.ConvertFromExcel(mExcelView, reportTitle, reportDescription, pStartDate, pEndDate);
         }
 
         /// <summary>
@@ -179,26 +179,24 @@ namespace TorteBex.FrontDesk
 
         private void getReservations(DateTime pDate1, DateTime pDate2, bool pIsActive, string pWhereStr, string pOrderByStr)
         {
-            int mCol;
-            bool re = false;
-            this.tmpNights = 0;
+            this.mNights = 0;
             this.mCol = 1;
 
             try
             {
-                string SelectString;
+                string selectString;
                 List<DBParam> lstParams;
                 DBParam param;
 
                 // Totals are reset on each call. Arrivals and departures therefore each show only
                 // their own sums.
-                this.tmpAdults = this.tmpChildren = 0;
+                this.mAdults = this.mChildren = 0;
                 // The result is read by position, so the column order in this SELECT is the
                 // contract with the row reader below. For example, row[30] is the guest full name,
                 // 31 the mobile number, 32 the product name, 33 the market category name, 18
                 // UserField3, 20 the remarks and 14 the group name. Adding or removing a column
                 // ahead of any of these shifts every later index.
-                SelectString = "SELECT SdReservations.ReservationID,SdReservations.ProductID,SdReservations.ContactID,SdReservations.DateArrival,SdReservations.DateDepart,SdReservations.Adults,SdReservations.Child1,SdReservations.Child2,SdReservations.Child3,CASE WHEN Is24Hours=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " THEN ETA ELSE SdReservations.StartTime END,CASE WHEN Is24Hours=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " THEN ETD ELSE SdReservations.EndTime END,SdReservations.RateNameID,SdReservations.Other_AccountID,SdReservations.Agent_AccountID,SdReservations.GroupName,(SELECT TOP 1 " + GarletorCache.GetSharedTableName("SlCountries") + ".Name FROM " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID = (SELECT " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID) )AS Country, SdReservations.UserField1,(SELECT T.Name FROM GarletorReservationText3s T (NOLOCK) WHERE T.ReservationText3ID=SdReservations.ReservationText3ID),SdReservations.UserField3,(Select TOP 1 Postings from GarletorProducts (NOLOCK) where GarletorProducts.ProductID = SdReservations.ProductID),(case when IsConfRoom = 1 then(select remarks from SdReservations R1 where R1.Conf_ReservationID = SdReservations.Conf_ReservationID and IsConference = 1) else Remarks end),BalanceGuest AS gbalance,BalanceCompany AS cbalance,(SELECT TOP 1 (ISNULL(SdUsers.Firstname,'') + ' ' + ISNULL(SdUsers.Lastname,'')) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID = SdReservations.Responsible_UserID) AS RespEmp,(SELECT TOP 1 GarletorReservationStatuses.Description FROM GarletorReservationStatuses WHERE GarletorReservationStatuses.ReservationStatusID = SdReservations.ReservationStatusID AND SdReservations.ReservationStatusID IS NOT NULL ) AS ReservationStatus, (SELECT TOP 1 Name FROM GarletorMarketCategories WHERE GarletorMarketCategories.MarketCategoryID = SdReservations.MarketCategoryID AND SdReservations.MarketCategoryID IS NOT NULL ) AS MarketCat,(SELECT TOP 1 reason.Description FROM GarletorReservationReasons AS reason WHERE reason.ReservationReasonID=SdReservations.ReservationReasonID) AS ResReason,(SELECT TOP 1 " + GarletorCache.GetSharedTableName("SdContacts") + ".EmailAddress FROM " + GarletorCache.GetSharedTableName("SdContacts") + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID), (SELECT COUNT(*) FROM SxReservationContacts (NOLOCK) WHERE SxReservationContacts.ContactID=SdReservations.ContactID AND SxReservationContacts.ReservationID NOT IN (SELECT ReservationID FROM SdReservations R (NOLOCK) WHERE R.IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " OR NoShow =" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")), SdReservations.DateCreated, (SELECT TOP 1 " + GarletorCache.GetSharedTableName("SdContacts") + ".Firstname + ' ' + " + GarletorCache.GetSharedTableName("SdContacts") + ".Lastname FROM " + GarletorCache.GetSharedTableName("SdContacts") + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID),  (SELECT " + GarletorCache.GetSharedTableName("SdContacts") + ".TelNumberCell FROM " + GarletorCache.GetSharedTableName("SdContacts") + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID),  (Select Name FROM GarletorProducts (NOLOCK) WHERE GarletorProducts.ProductID = SdReservations.ProductID), (Select MC.Name FROM GarletorMarketCategories MC WHERE SdReservations.MarketCategoryID = MC.MarketCategoryID) FROM SdReservations (NOLOCK)  LEFT OUTER JOIN GarletorProducts (NOLOCK) ON SdReservations.ProductID = GarletorProducts.ProductID WHERE  SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.NoShow= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID<>" + 5 + " AND SdReservations.ProductID IS NOT NULL" + pWhereStr + pOrderByStr;
+                selectString = "SELECT SdReservations.ReservationID,SdReservations.ProductID,SdReservations.ContactID,SdReservations.DateArrival,SdReservations.DateDepart,SdReservations.Adults,SdReservations.Child1,SdReservations.Child2,SdReservations.Child3,CASE WHEN Is24Hours=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " THEN ETA ELSE SdReservations.StartTime END,CASE WHEN Is24Hours=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + " THEN ETD ELSE SdReservations.EndTime END,SdReservations.RateNameID,SdReservations.Other_AccountID,SdReservations.Agent_AccountID,SdReservations.GroupName,(SELECT TOP 1 " + GarletorCache.GetSharedTableName("SlCountries") + ".Name FROM " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID = (SELECT " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID) )AS Country, SdReservations.UserField1,(SELECT T.Name FROM GarletorReservationText3s T (NOLOCK) WHERE T.ReservationText3ID=SdReservations.ReservationText3ID),SdReservations.UserField3,(Select TOP 1 Postings from GarletorProducts (NOLOCK) where GarletorProducts.ProductID = SdReservations.ProductID),(case when IsConfRoom = 1 then(select remarks from SdReservations R1 where R1.Conf_ReservationID = SdReservations.Conf_ReservationID and IsConference = 1) else Remarks end),BalanceGuest AS gbalance,BalanceCompany AS cbalance,(SELECT TOP 1 (ISNULL(SdUsers.Firstname,'') + ' ' + ISNULL(SdUsers.Lastname,'')) FROM SdUsers (NOLOCK) WHERE SdUsers.UserID = SdReservations.Responsible_UserID) AS RespEmp,(SELECT TOP 1 GarletorReservationStatuses.Description FROM GarletorReservationStatuses WHERE GarletorReservationStatuses.ReservationStatusID = SdReservations.ReservationStatusID AND SdReservations.ReservationStatusID IS NOT NULL ) AS ReservationStatus, (SELECT TOP 1 Name FROM GarletorMarketCategories WHERE GarletorMarketCategories.MarketCategoryID = SdReservations.MarketCategoryID AND SdReservations.MarketCategoryID IS NOT NULL ) AS MarketCat,(SELECT TOP 1 reason.Description FROM GarletorReservationReasons AS reason WHERE reason.ReservationReasonID=SdReservations.ReservationReasonID) AS ResReason,(SELECT TOP 1 " + GarletorCache.GetSharedTableName("SdContacts") + ".EmailAddress FROM " + GarletorCache.GetSharedTableName("SdContacts") + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID), (SELECT COUNT(*) FROM SxReservationContacts (NOLOCK) WHERE SxReservationContacts.ContactID=SdReservations.ContactID AND SxReservationContacts.ReservationID NOT IN (SELECT ReservationID FROM SdReservations R (NOLOCK) WHERE R.IsActive=" + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " OR NoShow =" + DatabaseHandlers.DatabaseHandler.SQLBoolean(true) + ")), SdReservations.DateCreated, (SELECT TOP 1 " + GarletorCache.GetSharedTableName("SdContacts") + ".Firstname + ' ' + " + GarletorCache.GetSharedTableName("SdContacts") + ".Lastname FROM " + GarletorCache.GetSharedTableName("SdContacts") + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID),  (SELECT " + GarletorCache.GetSharedTableName("SdContacts") + ".TelNumberCell FROM " + GarletorCache.GetSharedTableName("SdContacts") + " WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".ContactID = SdReservations.ContactID),  (Select Name FROM GarletorProducts (NOLOCK) WHERE GarletorProducts.ProductID = SdReservations.ProductID), (Select MC.Name FROM GarletorMarketCategories MC WHERE SdReservations.MarketCategoryID = MC.MarketCategoryID) FROM SdReservations (NOLOCK)  LEFT OUTER JOIN GarletorProducts (NOLOCK) ON SdReservations.ProductID = GarletorProducts.ProductID WHERE  SdReservations.IsActive= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(pIsActive) + " AND SdReservations.NoShow= " + DatabaseHandlers.DatabaseHandler.SQLBoolean(false) + " AND SdReservations.VenueID= " + GarletorCache.ActiveVenue.VenueID + " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled + " AND SdReservations.ProductID IS NOT NULL" + pWhereStr + pOrderByStr;
                 lstParams = new List<DBParam>();
                 param = new DBParam();
                 param.Name = "@Date1";
@@ -213,36 +211,31 @@ namespace TorteBex.FrontDesk
                 param.DBType = DbType.DateTime;
                 param.Value = pDate2.Date;
                 lstParams.Add(param);
-                foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(SelectString, lstParams)).Rows)
+                foreach (DataRow row in HelperClass.GetDataSetTable(HelperClass.GetDataSet2(selectString, lstParams)).Rows)
                 {
-                    re = true;
-                    Utils.SQLObjectGetId(row[0]);
                     this.mExcelView.setRowWrapText(this.mRow);
                     // Dates are written as preformatted text. The dd/MM/yyyy column format set in
                     // the header therefore does not apply to them.
                     this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDateTime(row[3]).ToString("dd/MM/yyyy"));
                     this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetDateTime(row[4]).ToString("dd/MM/yyyy"));
-                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[0x20]));
+                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[32]));
                     this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[30]));
-                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[0x1f]));
+                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[31]));
                     this.mExcelView.setCellValue(this.mRow, this.mCol++, Convert.ToInt16(row[5]));
                     // The Children column is the sum of the three child counts. For example, 1 + 0
                     // + 2 gives 3. Convert.ToInt16 throws on a DBNull, so every child column and
                     // Adults must be non-null.
-                    this.mExcelView.setCellValue(this.mRow, this.mCol++, ((Convert.ToInt16(row[6]) + Convert.ToInt16(row[7])) + Convert.ToInt16(row[8])));
+                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Convert.ToInt16(row[6]) + Convert.ToInt16(row[7]) + Convert.ToInt16(row[8]));
                     this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[14]));
-                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[0x12]));
+                    this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[18]));
                     this.mExcelView.setCellValue(this.mRow, this.mCol++, Utils.SQLObjectGetString(row[20]));
                     // mRow moves to the next line only on the last cell, so all eleven cells of
                     // one reservation share a row.
-                    this.mExcelView.setCellValue(this.mRow++, this.mCol++, Utils.SQLObjectGetString(row[0x21]));
+                    this.mExcelView.setCellValue(this.mRow++, this.mCol++, Utils.SQLObjectGetString(row[33]));
                     // The running totals use the same values written to the Adults and Children
                     // cells, so each section's totals equal the column sums.
-                    this.tmpAdults += Convert.ToInt16(row[5]);
-                    this.tmpChildren += (Convert.ToInt16(row[6]) + Convert.ToInt16(row[7])) + Convert.ToInt16(row[8]);
-                    mCol = this.mRow;
-                    this.mCol = 1;
-                    this.mRow = mCol;
+                    this.mAdults += Convert.ToInt16(row[5]);
+                    this.mChildren += Convert.ToInt16(row[6]) + Convert.ToInt16(row[7]) + Convert.ToInt16(row[8]);
                     this.mCol = 1;
                 }
                 this.mRow++;
