@@ -23,19 +23,19 @@ namespace TorteBex.FrontDesk
         }
         public Report GroupPaxListReport(DateTime pStartDate, DateTime pEndDate)
         {
-            List<string> pDetailedDescription = new List<string>();
-            pDetailedDescription.Add("Group Pax List");
-            pDetailedDescription.Add("This report generates a list of all group pax numbers associated with Stay Over Reservations, that fall within the user specified time period.");
+            List<string> detailedDescription = new List<string>();
+            detailedDescription.Add("Group Pax List");
+            detailedDescription.Add("This report generates a list of all group pax numbers associated with Stay Over Reservations, that fall within the user specified time period.");
 
-            Report groupPaxList = new Report("Group Pax List", new List<string>(), pDetailedDescription, pStartDate, pEndDate);
+            Report groupPaxList = new Report("Group Pax List", new List<string>(), detailedDescription, pStartDate, pEndDate);
 
-            Report.Section sec1 = this.mBuilder.NewSection();
-            sec1.Columns.Add(this.mBuilder.NewColumn("Date", true, false, "", "", 0, 0, 20, ReportBuilder.HorizontalAlignment.left));
-            sec1.Columns.Add(this.mBuilder.NewColumn("Group Name", true, false, "", "", 0, 0, 30, ReportBuilder.HorizontalAlignment.left));
-            sec1.Columns.Add(this.mBuilder.NewColumn("Pax", true, false, "", "", 0, 0, 20, ReportBuilder.HorizontalAlignment.center));
-            sec1.Columns.Add(this.mBuilder.NewColumn("RN", true, false, "", "", 0, 0, 200, ReportBuilder.HorizontalAlignment.center));
-            sec1.Rows.AddRange(this.GetPaxListGroupReport(pStartDate, pEndDate));
-            groupPaxList.AddSection(sec1);
+            Report.Section section = this.mBuilder.NewSection();
+            section.Columns.Add(this.mBuilder.NewColumn("Date", true, false, "", "", 0, 0, 20, ReportBuilder.HorizontalAlignment.left));
+            section.Columns.Add(this.mBuilder.NewColumn("Group Name", true, false, "", "", 0, 0, 30, ReportBuilder.HorizontalAlignment.left));
+            section.Columns.Add(this.mBuilder.NewColumn("Pax", true, false, "", "", 0, 0, 20, ReportBuilder.HorizontalAlignment.center));
+            section.Columns.Add(this.mBuilder.NewColumn("RN", true, false, "", "", 0, 0, 200, ReportBuilder.HorizontalAlignment.center));
+            section.Rows.AddRange(this.GetPaxListGroupReport(pStartDate, pEndDate));
+            groupPaxList.AddSection(section);
             return groupPaxList;
         }
         private struct groupPaxDetails
@@ -49,7 +49,7 @@ namespace TorteBex.FrontDesk
         {
             GroupPaxList.groupPaxDetails item;
             List<GroupPaxList.groupPaxDetails> listGroups = new List<GroupPaxList.groupPaxDetails>();
-            DateTime mCurretDate = SqlDateTime.MinValue.Value;
+            DateTime currentDate = SqlDateTime.MinValue.Value;
 
             int subtotalpax = 0;
             int subtotalrns = 0;
@@ -71,12 +71,12 @@ namespace TorteBex.FrontDesk
                 parStart.DBType = DbType.DateTime;
                 // Only the date part is passed, so the loop steps through midnights and the time
                 // of day the caller picked has no effect.
-                parStart.Value = (object)pStartdate.Date;
+                parStart.Value = pStartdate.Date;
                 sqlPar.Add(parStart);
                 DBParam parEnd = new DBParam();
                 parEnd.Name = "@EndDate";
                 parEnd.DBType = DbType.DateTime;
-                parEnd.Value = (object)pEndDate.Date;
+                parEnd.Value = pEndDate.Date;
                 sqlPar.Add(parEnd);
                 // Each day is its own table, so every table is read in order. This keeps the rows
                 // grouped by date, which the subtotal logic below depends on.
@@ -100,9 +100,9 @@ namespace TorteBex.FrontDesk
                 HelperClass.GetDataSetTable(HelperClass.GetDataSet2(sqlQry, sqlPar));
                 foreach (GroupPaxList.groupPaxDetails grpLstRecord in listGroups)
                 {
-                    // A change of date closes the previous day's block. mCurretDate starts at the
+                    // A change of date closes the previous day's block. currentDate starts at the
                     // SQL minimum date, so the first record always counts as a change.
-                    if (grpLstRecord.CurrentDate != mCurretDate)
+                    if (grpLstRecord.CurrentDate != currentDate)
                     {
                         // The first date change has no previous day to total, so it only records
                         // the date and skips the subtotal row.
@@ -112,21 +112,21 @@ namespace TorteBex.FrontDesk
                             // The bold subtotal row carries the date that just ended, a blank
                             // group cell, and that day's pax and room-night sums, followed by a
                             // blank spacer row.
-                            Report.Row row1 = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
+                            Report.Row subtotalRow = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
 
-                            row1.Cells.Add(this.mBuilder.NewCell(mCurretDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                            row1.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                            row1.Cells.Add(this.mBuilder.NewCell(subtotalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
-                            row1.Cells.Add(this.mBuilder.NewCell(subtotalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                            subtotalRow.Cells.Add(this.mBuilder.NewCell(currentDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                            subtotalRow.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                            subtotalRow.Cells.Add(this.mBuilder.NewCell(subtotalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                            subtotalRow.Cells.Add(this.mBuilder.NewCell(subtotalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
 
-                            rowList.Add(row1);
+                            rowList.Add(subtotalRow);
 
-                            Report.Row row2 = this.mBuilder.NewEmptyRow(4);
-                            rowList.Add(row2);
+                            Report.Row spacerRow = this.mBuilder.NewEmptyRow(4);
+                            rowList.Add(spacerRow);
                         }
                         else
                             firstrecord = false;
-                        mCurretDate = grpLstRecord.CurrentDate;
+                        currentDate = grpLstRecord.CurrentDate;
                         subtotalpax = 0;
                         subtotalrns = 0;
                     }
@@ -152,27 +152,27 @@ namespace TorteBex.FrontDesk
                 // subtotal is written here, when there were any rows.
                 if (!firstrecord)
                 {
-                    Report.Row row3 = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
+                    Report.Row subtotalRow = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
 
-                    row3.Cells.Add(this.mBuilder.NewCell(mCurretDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                    row3.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                    row3.Cells.Add(this.mBuilder.NewCell(subtotalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
-                    row3.Cells.Add(this.mBuilder.NewCell(subtotalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                    subtotalRow.Cells.Add(this.mBuilder.NewCell(currentDate.ToString("dd/MM/yyyy"), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                    subtotalRow.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                    subtotalRow.Cells.Add(this.mBuilder.NewCell(subtotalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                    subtotalRow.Cells.Add(this.mBuilder.NewCell(subtotalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
 
-                    rowList.Add(row3);
+                    rowList.Add(subtotalRow);
 
-                    Report.Row row4 = this.mBuilder.NewEmptyRow(4);
-                    rowList.Add(row4);
+                    Report.Row spacerRow = this.mBuilder.NewEmptyRow(4);
+                    rowList.Add(spacerRow);
                 }
 
-                Report.Row row5 = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
+                Report.Row totalsRow = this.mBuilder.NewRow(-1, Report.EntityTypeEnum.None, true, false, "", "", 0, 30);
 
-                row5.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                row5.Cells.Add(this.mBuilder.NewCell("Totals :", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
-                row5.Cells.Add(this.mBuilder.NewCell(totalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
-                row5.Cells.Add(this.mBuilder.NewCell(totalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                totalsRow.Cells.Add(this.mBuilder.NewCell("", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                totalsRow.Cells.Add(this.mBuilder.NewCell("Totals :", -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.left));
+                totalsRow.Cells.Add(this.mBuilder.NewCell(totalpax.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
+                totalsRow.Cells.Add(this.mBuilder.NewCell(totalrns.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, ReportBuilder.HorizontalAlignment.center));
 
-                rowList.Add(row5);
+                rowList.Add(totalsRow);
             }
             catch (Exception ex)
             {
