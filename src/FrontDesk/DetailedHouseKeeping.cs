@@ -145,19 +145,19 @@ namespace TorteBex.FrontDesk
 
                 if (availableProds != null)
                 {
-                    for (int i2 = 0; i2 < availableProds.Count; i2++)
+                    for (int i = 0; i < availableProds.Count; i++)
                     {
                         // A product counts as available when it has an ID, no reservations in the
                         // window, is not a non-accommodation type and is active.
-                        if ((GarletorCache.ListIsNullOrEmpty(availableProds[i2].ProductID) == false) && (availableProds[i2].Count == 0))
+                        if ((GarletorCache.ListIsNullOrEmpty(availableProds[i].ProductID) == false) && (availableProds[i].Count == 0))
                         {
-                            SdhProduct oProdTemp = SdhProducts.GetProduct(availableProds[i2].ProductID[0]);
-                            if ((GarletorCache.IsTypeNonAccommodation(oProdTemp.ProductTypeID) == false) &&
-                                oProdTemp.IsActive)
+                            SdhProduct product = SdhProducts.GetProduct(availableProds[i].ProductID[0]);
+                            if ((GarletorCache.IsTypeNonAccommodation(product.ProductTypeID) == false) &&
+                                product.IsActive)
                             {
                                 mCol = 1;
-                                mExcelView.setCellValue(mRow, mCol++, oProdTemp.Name);
-                                mExcelView.setCellValue(mRow, mCol, oProdTemp.Description);
+                                mExcelView.setCellValue(mRow, mCol++, product.Name);
+                                mExcelView.setCellValue(mRow, mCol, product.Description);
                                 mRow++;
                             }
                         }

@@ -25,13 +25,13 @@ namespace TorteBex.FrontDesk
         /// </summary>
         public Report DetailedHouseKeepingCustomReport(DateTime pStartDate, bool pArrivals, bool pRoomingList, bool pDepartures, bool pAvailableProducts, bool pCheckResStatus)
         {
-            const string keySlRpt = "Housekeeping Report";
+            const string reportTitle = "Housekeeping Report";
             List<string> info = new List<string>() { "This is a combined list of the arrivals, departures, stayovers and available products where the arrival date falls on or after the user specified starting date.",
                                                      "The Report is based on reservation statuses.",
                                                      "If the 'Check Reservation Statuses' check box is ticked, the report will only display in house arrivals and departures.",
                                                      "Remarks on the reservations are included on this report."};
 
-            mExcelView = new ClosedXML(keySlRpt);
+            mExcelView = new ClosedXML(reportTitle);
 
             bool printedProdHeader = true;
             string whereStr = "";
@@ -138,7 +138,7 @@ namespace TorteBex.FrontDesk
                 }
             }
 
-            return Converter.ConvertFromExcel(mExcelView, keySlRpt, info, pStartDate, pStartDate);
+            return Converter.ConvertFromExcel(mExcelView, reportTitle, info, pStartDate, pStartDate);
         }
 
         /// <summary>

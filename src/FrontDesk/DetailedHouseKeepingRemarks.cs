@@ -25,13 +25,13 @@ namespace TorteBex.FrontDesk
         /// </summary>
         public Report DetailedHouseKeepingRemarksReport(DateTime pStartDate, bool pArrivals, bool pRoomingList, bool pDepartures, bool pAvailableProducts, bool pCheckResStatus)
         {
-            const string keySlRpt = "Housekeeping Report";
+            const string reportTitle = "Housekeeping Report";
             List<string> info = new List<string>() { "This is a combined list of the arrivals, departures, stayovers and available products where the arrival date falls on or after the user specified starting date.",
                                                      "The Report is based on reservation statuses.",
                                                      "If the 'Check Reservation Statuses' check box is ticked, the report will only display in house arrivals and departures.",
                                                      "Remarks on the reservations are included on this report."};
 
-            mExcelView = new ClosedXML(keySlRpt);
+            mExcelView = new ClosedXML(reportTitle);
 
             bool printedProdHeader = true;
             string whereStr = "";
@@ -159,7 +159,7 @@ namespace TorteBex.FrontDesk
                 }
             }
 
-            return Converter.ConvertFromExcel(mExcelView, keySlRpt, info, pStartDate, pStartDate);
+            return Converter.ConvertFromExcel(mExcelView, reportTitle, info, pStartDate, pStartDate);
         }
 
         /// <summary>
@@ -328,17 +328,16 @@ namespace TorteBex.FrontDesk
                     mExcelView.setCellValue(mRow, mCol, Utils.SQLObjectGetDateTime(dr[2]).ToString("dd/MM/yyyy"));
                     mCol++;
 
-                    // Despite its name, colOld holds a row number. Each contact is written on its
-                    // own row, starting at the reservation's row.
-                    int colOld = mRow;
+                    // Each contact is written on its own row, starting at the reservation's row.
+                    int contactRow = mRow;
 
                     foreach (GuestInfo guestInfo in SdhReservation.GetContactsArray(Utils.SQLObjectGetId(dr[3])))
                     {
-                        mExcelView.setCellValue(colOld, mCol, guestInfo.Name);
-                        mExcelView.setCellValue(colOld, mCol + 1, guestInfo.Cell);
-                        mExcelView.setCellValue(colOld, mCol + 2, guestInfo.Tel);
-                        mExcelView.setCellValue(colOld, mCol + 3, guestInfo.ContactText1);
-                        mExcelView.setCellValue(colOld++, mCol + 4, guestInfo.ContactText2);
+                        mExcelView.setCellValue(contactRow, mCol, guestInfo.Name);
+                        mExcelView.setCellValue(contactRow, mCol + 1, guestInfo.Cell);
+                        mExcelView.setCellValue(contactRow, mCol + 2, guestInfo.Tel);
+                        mExcelView.setCellValue(contactRow, mCol + 3, guestInfo.ContactText1);
+                        mExcelView.setCellValue(contactRow++, mCol + 4, guestInfo.ContactText2);
                     }
                     // Five columns are skipped in total (Guest, Mobile, Home Phone and the two
                     // venue fields), whether or not any contacts were written.
@@ -349,9 +348,9 @@ namespace TorteBex.FrontDesk
                     mCol++;
 
                     // The next reservation starts below the last contact row, and always at least
-                    // one row down. For example, at row 5 with 3 contacts, colOld reaches 8 and
+                    // one row down. For example, at row 5 with 3 contacts, contactRow reaches 8 and
                     // the next row is 8. With no contacts, the next row is 6.
-                    int colTemp = Math.Max(colOld, mRow + 1);
+                    int nextRow = Math.Max(contactRow, mRow + 1);
 
                     int fAdults = Convert.ToInt16(dr[4]);
                     int fChildren = Convert.ToInt16(dr[5]) + Convert.ToInt16(dr[6]) + Convert.ToInt16(dr[7]);
@@ -378,7 +377,7 @@ namespace TorteBex.FrontDesk
 
                     // mRow is moved only after all of this reservation's cells have been written,
                     // because those writes use the old row.
-                    mRow = colTemp;
+                    mRow = nextRow;
                     mCol = 1;
                 }
             }
