@@ -224,16 +224,14 @@ namespace TorteBex.FrontDesk
             }
 
             // Bookings sql parameters
-            List<DBParam> lReader = new List<DBParam>();
+            List<DBParam> lBookingParameters = new List<DBParam>();
             DBParam lP = new DBParam();
-
-            lP = new DBParam();
 
             lP.Name = "@StartDate";
             lP.DBType = DbType.DateTime;
             // The start bound is midnight of the chosen start day.
             lP.Value = pStartDate.Date;
-            lReader.Add(lP);
+            lBookingParameters.Add(lP);
             lP = new DBParam();
 
             lP.Name = "@EndDate";
@@ -241,13 +239,13 @@ namespace TorteBex.FrontDesk
             // This makes the end day inclusive. For example, an end date of 10 March becomes 10
             // March 23:59:59, so anything created during that day qualifies.
             lP.Value = pEndDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
-            lReader.Add(lP);
+            lBookingParameters.Add(lP);
              
             // Both queries run before anything is written to the sheet.
-            System.Data.DataTable lDataSet1 = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lSql, lReader));
+            System.Data.DataTable lBookings = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lSql, lBookingParameters));
 
             // Cancelled bookings sql
-            string lSql2 = "";
+            string lCancellationsSql = "";
 
             lTableGuests = GarletorCache.GetSharedTableName("SdContacts");
             // Cancellations result positions 0 to 14 are the same as in the bookings query.
@@ -259,7 +257,7 @@ namespace TorteBex.FrontDesk
             // condition. The auto-cancel pair is needed because the transaction text and the
             // reservation text differ for the same event. Only that exact pair of strings is
             // matched.
-            lSql2 = "SELECT SdReservations.ReservationID,(SELECT Description from GarletorProducts (NOLOCK) where ProductID = SdReservations.ProductID) as Description,SdReservations.DateArrival,SdReservations.DateDepart,(SELECT ISNULL(" + lTableGuests + ".Lastname,'') FROM " +
+            lCancellationsSql = "SELECT SdReservations.ReservationID,(SELECT Description from GarletorProducts (NOLOCK) where ProductID = SdReservations.ProductID) as Description,SdReservations.DateArrival,SdReservations.DateDepart,(SELECT ISNULL(" + lTableGuests + ".Lastname,'') FROM " +
                     lTableGuests + " (NOLOCK) WHERE " +
                     lTableGuests + ".Contactid=SdReservations.ContactID) AS guest,SdReservations.Adults,(SdReservations.Child1 + SdReservations.Child2 + SdReservations.Child3) AS children,(SELECT " +
                     GarletorCache.GetSharedTableName("SdAccounts") + ".Name FROM " +
@@ -269,54 +267,52 @@ namespace TorteBex.FrontDesk
             // Without pFilter the range applies to the cancel date, not the creation date.
             if (pFilter)
             {
-                lSql2 += "SdReservations.DateArrival>=@Start AND SdReservations.DateArrival<=@End";
+                lCancellationsSql += "SdReservations.DateArrival>=@Start AND SdReservations.DateArrival<=@End";
             }
             else
             {
-                lSql2 += "SdReservations.CancelDate>=@Start AND SdReservations.CancelDate<=@End";
+                lCancellationsSql += "SdReservations.CancelDate>=@Start AND SdReservations.CancelDate<=@End";
             }
 
             // IsActive false marks a cancellation here. The same no-show, conference-room and
             // closed-status exclusions as the bookings section also apply.
-            lSql2 += " AND SdReservations.IsActive =" + DatabaseHandler.SQLBoolean(false) +
+            lCancellationsSql += " AND SdReservations.IsActive =" + DatabaseHandler.SQLBoolean(false) +
                      " AND SdReservations.NoShow = " + DatabaseHandler.SQLBoolean(false) +
                      " AND SdReservations.IsConfRoom =" + DatabaseHandler.SQLBoolean(false) +
                      " AND SdReservations.ReservationStatusID !=" + (int)GarletorConstants.ReservationStatus.RESERVATION_CLOSED;
 
             if (pFilter)
             {
-                lSql2 += " ORDER BY SdReservations.DateArrival ASC";
+                lCancellationsSql += " ORDER BY SdReservations.DateArrival ASC";
             }
             else
             {
-                lSql2 += " ORDER BY SdReservations.CancelDate ASC";
+                lCancellationsSql += " ORDER BY SdReservations.CancelDate ASC";
             }
 
-            List<DBParam> lReader2 = new List<DBParam>();
+            List<DBParam> lCancellationParameters = new List<DBParam>();
             DBParam lP2 = new DBParam();
-
-            lP2 = new DBParam();
 
             lP2.Name = "@Start";
             lP2.DBType = DbType.DateTime;
             // These values are identical to the bookings bounds. They are carried in separate
             // parameter names and lists for the second query.
             lP2.Value = pStartDate.Date;
-            lReader2.Add(lP2);
+            lCancellationParameters.Add(lP2);
             lP2 = new DBParam();
 
             lP2.Name = "@End";
             lP2.DBType = DbType.DateTime;
             lP2.Value = pEndDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
-            lReader2.Add(lP2);
+            lCancellationParameters.Add(lP2);
 
-            System.Data.DataTable lDataSet = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lSql2, lReader2));
+            System.Data.DataTable lCancellations = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lCancellationsSql, lCancellationParameters));
 
             try
             {
                 // Moves past the column-title row so the first booking goes on the row below it.
                 mRow++;
-                foreach (System.Data.DataRow lRow in lDataSet1.Rows)
+                foreach (System.Data.DataRow lRow in lBookings.Rows)
                 {
                     mCol = 1;
                     mExcelView.setCellAlignment(mRow, mCol, HorizontalAlignment.Left);
@@ -402,7 +398,7 @@ namespace TorteBex.FrontDesk
                 printCancelledBookingsHeaderInfo();
                 // Moves past the cancellations column-title row to the first data row.
                 mCancelledRow++;
-                foreach (System.Data.DataRow lRow in lDataSet.Rows)
+                foreach (System.Data.DataRow lRow in lCancellations.Rows)
                 {
                     // Rows with an empty cancel reason are skipped and use no sheet row. The
                     // arrival-date mode can return such reservations.
