@@ -87,10 +87,10 @@ namespace TorteBex.FrontDesk
                 {
                     mWhere = " AND SdReservations.UserID = " + pEmployeeID;
                 }
-                // Rows with reservation status ID 5 are excluded from this list. The date bounds
+                // Cancelled reservations are excluded from this list. The date bounds
                 // come in as parameters @Date1 and @Date2, not as concatenated text.
                 mWhere += " AND SdReservations.DateCreated >= @Date1 AND SdReservations.DateCreated <= @Date2 " +
-                " AND SdReservations.ReservationStatusID<>" + 5.ToString() + " ";
+                " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled + " ";
 
                 // Sorts by arrival date, then by the product's display sequence from the joined
                 // SdlProducts table.
@@ -149,7 +149,7 @@ namespace TorteBex.FrontDesk
                     mWhere = " AND SdReservations.Cancel_UserID = " + pEmployeeID;
                 }
                 mWhere += " AND SdReservations.CancelDate >= @Date1 AND SdReservations.CancelDate <= @Date2 " +
-                " AND SdReservations.ReservationStatusID<>" + 5.ToString() + " ";
+                " AND SdReservations.ReservationStatusID<>" + (int)ReservationStatusTypes.Cancelled + " ";
 
                 mOrderBy = " Order By SdReservations.DateArrival,SdlProducts.DispSequence";
 
