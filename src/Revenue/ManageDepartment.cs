@@ -37,8 +37,8 @@ namespace TorteBex.Revenue
         /// <summary>
         /// Builds the report for pStartDate to pEndDate. pEffective chooses effective dates rather
         /// than bank dates for payment rows. pBank is not read here. Sections are written top to
-        /// bottom, and the totals of each section roll into the running vNetTotal_2, vTaxTotal_2
-        /// and vGrossTotal_2.
+        /// bottom, and the totals of each section roll into the running vReportNetTotal,
+        /// vReportTaxTotal and vReportGrossTotal.
         /// </summary>
         public Report ManageDepartmentReport(DateTime pStartDate, DateTime pEndDate, bool pEffective, bool pBank)
         {
@@ -69,9 +69,9 @@ namespace TorteBex.Revenue
             decimal vTotal = 0;
             decimal vGrossTotal = 0;
             decimal vTaxTotal = 0;
-            decimal vGrossTotal_2 = 0;
-            decimal vTaxTotal_2 = 0;
-            decimal vNetTotal_2 = 0;
+            decimal vReportGrossTotal = 0;
+            decimal vReportTaxTotal = 0;
+            decimal vReportNetTotal = 0;
 
             string vCurrencyFormat;
             string vWhere;
@@ -151,14 +151,14 @@ namespace TorteBex.Revenue
 
 
                 vCol = 1;
-                // The section accumulators are reset twice in a row. vNetTotal_2, vTaxTotal_2 and
-                // vGrossTotal_2 start the report-wide totals at zero here.
+                // The section accumulators are reset twice in a row. vReportNetTotal,
+                // vReportTaxTotal and vReportGrossTotal start the report-wide totals at zero here.
                 vTotal = 0;
                 vGrossTotal = 0;
                 vTaxTotal = 0;
-                vNetTotal_2 = 0;
-                vTaxTotal_2 = 0;
-                vGrossTotal_2 = 0;
+                vReportNetTotal = 0;
+                vReportTaxTotal = 0;
+                vReportGrossTotal = 0;
 
                 vCol = 4;
                 vRowIndex++;
@@ -173,9 +173,9 @@ namespace TorteBex.Revenue
                 vTotal = 0;
                 vGrossTotal = 0;
                 vTaxTotal = 0;
-                vNetTotal_2 = 0;
-                vTaxTotal_2 = 0;
-                vGrossTotal_2 = 0;
+                vReportNetTotal = 0;
+                vReportTaxTotal = 0;
+                vReportGrossTotal = 0;
                 vExcel.setCellValue(vRowIndex, vCol++, "Accommodation");
 
                 //Room Type
@@ -335,9 +335,9 @@ namespace TorteBex.Revenue
                 vCol = 1;
                 // The section figures are added to the report-wide totals before being reset.
                 // Reordering these lines would drop the section from the grand totals.
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 // The chained assignment sets vTotal and vTaxTotal to the just-zeroed vGrossTotal,
                 // which resets all three.
@@ -486,9 +486,9 @@ namespace TorteBex.Revenue
                 vExcel.setCellValue(vRowIndex++, vCol++, vTotal.ToString("0.00"));
 
                 vCol = 1;
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
 
@@ -604,9 +604,9 @@ namespace TorteBex.Revenue
                 vExcel.setCellValue(vRowIndex++, vCol++, vTotal.ToString("0.00"));
 
                 vCol = 1;
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
 
@@ -770,9 +770,9 @@ namespace TorteBex.Revenue
                 vExcel.setCellValue(vRowIndex++, vCol++, vTotal.ToString("0.00"));
 
                 vCol = 1;
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
 
@@ -798,9 +798,9 @@ namespace TorteBex.Revenue
                 vCol++;
 
 
-                vExcel.setCellValue(vRowIndex, vCol++, vNetTotal_2.ToString("0.00"));
-                vExcel.setCellValue(vRowIndex, vCol++, vTaxTotal_2.ToString("0.00"));
-                vExcel.setCellValue(vRowIndex++, vCol++, vGrossTotal_2.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex, vCol++, vReportNetTotal.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex, vCol++, vReportTaxTotal.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex++, vCol++, vReportGrossTotal.ToString("0.00"));
 
 
                 vCol = 1;
@@ -809,7 +809,7 @@ namespace TorteBex.Revenue
                 vExcel.setRowFontBold(1);
                 vExcel.setCellValue(1, vCol++, "Income");
                 vExcel.setCellFormat(1, vCol, vExcel.getCurrencyFormat());
-                vExcel.setCellValue(1, vCol, vGrossTotal_2.ToString("0.00"));
+                vExcel.setCellValue(1, vCol, vReportGrossTotal.ToString("0.00"));
 
                 #endregion
 
@@ -821,9 +821,9 @@ namespace TorteBex.Revenue
 
                 vCol = 1;
                 // The accumulators are already zero here, so this roll-up adds nothing.
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
                 vRowIndex++;
@@ -869,9 +869,9 @@ namespace TorteBex.Revenue
 
                 // Expenses are added to the grand totals with their stored sign. No negation is
                 // applied here.
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
 
@@ -1058,9 +1058,9 @@ namespace TorteBex.Revenue
 
                 vExcel.setCellValue(vRowIndex++, vCol++, vTotal.ToString("0.00"));
 
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
                 #endregion
@@ -1116,8 +1116,8 @@ namespace TorteBex.Revenue
 
 
                 vCol = 3;
-                // This line filters on payment type 20, not on an expense type.
-                vWhere = " AND SdTransactions.PaymentTypeID=" + 20;
+                // This line filters on the supplier payment type, not on an expense type.
+                vWhere = " AND SdTransactions.PaymentTypeID=" + (int)GarletorUtils.Enums.PaymentType.SUPPLIER;
                 getTaxAmount(vSalesReconID, pPayByEff, pStartDate, pEndDate, vWhere, out t.ExclTax, out t.Tax, out t.InclTax);
                 if (t.ExclTax != 0)
                 {
@@ -1140,9 +1140,9 @@ namespace TorteBex.Revenue
 
                 vRowIndex++;
 
-                vNetTotal_2 += vTotal;
-                vTaxTotal_2 += vTaxTotal;
-                vGrossTotal_2 += vGrossTotal;
+                vReportNetTotal += vTotal;
+                vReportTaxTotal += vTaxTotal;
+                vReportGrossTotal += vGrossTotal;
                 vGrossTotal = 0;
                 vTotal = vTaxTotal = vGrossTotal;
 
@@ -1163,9 +1163,9 @@ namespace TorteBex.Revenue
                 vCol++;
                 vCol++;
 
-                vExcel.setCellValue(vRowIndex, vCol++, vNetTotal_2.ToString("0.00"));
-                vExcel.setCellValue(vRowIndex, vCol++, vTaxTotal_2.ToString("0.00"));
-                vExcel.setCellValue(vRowIndex++, vCol++, vGrossTotal_2.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex, vCol++, vReportNetTotal.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex, vCol++, vReportTaxTotal.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex++, vCol++, vReportGrossTotal.ToString("0.00"));
                 vRowIndex++;
 
 
@@ -1180,9 +1180,9 @@ namespace TorteBex.Revenue
 
                 // The opening balance is added to the excl and incl figures but not to VAT. It is
                 // 0 unless a reconciliation ID is set.
-                vExcel.setCellValue(vRowIndex, vCol++, (vNetTotal_2 + vOpeningBalance).ToString("0.00"));
-                vExcel.setCellValue(vRowIndex, vCol++, vTaxTotal_2.ToString("0.00"));
-                vExcel.setCellValue(vRowIndex++, vCol++, (vGrossTotal_2 + vOpeningBalance).ToString("0.00"));
+                vExcel.setCellValue(vRowIndex, vCol++, (vReportNetTotal + vOpeningBalance).ToString("0.00"));
+                vExcel.setCellValue(vRowIndex, vCol++, vReportTaxTotal.ToString("0.00"));
+                vExcel.setCellValue(vRowIndex++, vCol++, (vReportGrossTotal + vOpeningBalance).ToString("0.00"));
 
                 
                 #endregion
@@ -1216,9 +1216,7 @@ namespace TorteBex.Revenue
             // Widens the end date to the last second of its day, so a period ending on a date
             // includes that whole day. Example: an end of 31 March 14:00 becomes 31 March
             // 23:59:59.
-            DateTime Temp = pEndDate.Date;
-            Temp = Temp.AddDays(1);
-            pEndDate = Temp.AddSeconds(-1);
+            pEndDate = pEndDate.Date.AddDays(1).AddSeconds(-1);
 
             // Out parameters must be assigned before any return or throw, and these zeros are the
             // result when the query yields no row.
