@@ -139,7 +139,7 @@ namespace TorteBex.Key_Statistics
             // and some hours. So Days is 2, and the array holds 3 days.
             OccItem[] lItemArray = new OccItem[(pEndDate - pStartDate).Days + 1];
             string lQuery;
-            string lQuery1;
+            string lRevenueQuery;
             int lIndex = 0;
             // The day being counted is this midnight plus the loop index, and it is passed as
             // @Date.
@@ -159,98 +159,98 @@ namespace TorteBex.Key_Statistics
                     // Revenue counts transactions that are not cancelled, fall exactly on the day
                     // and belong to both a product and a reservation. Because DateEffective must
                     // equal @Date, it has to carry no time part to match.
-                    lQuery1 = "SELECT SUM(Amount) FROM SdTransactions (NOLOCK) WHERE Cancel_TransactionID IS NULL AND DateEffective=@Date AND ProductID IS NOT NULL AND ReservationID IS NOT NULL";
+                    lRevenueQuery = "SELECT SUM(Amount) FROM SdTransactions (NOLOCK) WHERE Cancel_TransactionID IS NULL AND DateEffective=@Date AND ProductID IS NOT NULL AND ReservationID IS NOT NULL";
                     //Add where string
-                    string lWhereStr1 = string.Empty;
+                    string lReservationWhereStr = string.Empty;
                     // A value of -1 or below means no filter for this field.
                     if (Nationality > -1)
                     {
-                        lWhereStr1 += " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + Nationality.ToString() + " )";
+                        lReservationWhereStr += " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN " + GarletorCache.GetSharedTableName("SlCountries") + " (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + GarletorCache.GetSharedTableName("SlCountries") + ".CountryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".CountryID = " + Nationality.ToString() + " )";
                     }
 
                     if (ResType > -1)
                     {
-                        if (!string.IsNullOrEmpty(lWhereStr1))
+                        if (!string.IsNullOrEmpty(lReservationWhereStr))
                         {
-                            lWhereStr1 += " AND";
+                            lReservationWhereStr += " AND";
                         }
-                        lWhereStr1 += " SdReservations.ReservationTypeID = " + ResType.ToString();
+                        lReservationWhereStr += " SdReservations.ReservationTypeID = " + ResType.ToString();
                     }
 
                     if (ResStatus > -1)
                     {
-                        if (!string.IsNullOrEmpty(lWhereStr1))
+                        if (!string.IsNullOrEmpty(lReservationWhereStr))
                         {
-                            lWhereStr1 += " AND";
+                            lReservationWhereStr += " AND";
                         }
-                        lWhereStr1 += " SdReservations.ReservationStatusID = " + ResStatus.ToString();
+                        lReservationWhereStr += " SdReservations.ReservationStatusID = " + ResStatus.ToString();
                     }
 
                     if (UserCat > -1)
                     {
-                        if (!string.IsNullOrEmpty(lWhereStr1))
+                        if (!string.IsNullOrEmpty(lReservationWhereStr))
                         {
-                            lWhereStr1 += " AND";
+                            lReservationWhereStr += " AND";
                         }
-                        lWhereStr1 += " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + UserCat.ToString() + " )";
+                        lReservationWhereStr += " SdReservations.ContactID IN (SELECT ContactID FROM " + GarletorCache.GetSharedTableName("SdContacts") + " (NOLOCK) LEFT OUTER JOIN SdlMarketCategories (NOLOCK) ON " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID = SdlMarketCategories.MarketCategoryID WHERE " + GarletorCache.GetSharedTableName("SdContacts") + ".MarketCategoryID= " + UserCat.ToString() + " )";
                     }
 
                     if (Business > -1)
                     {
-                        if (!string.IsNullOrEmpty(lWhereStr1))
+                        if (!string.IsNullOrEmpty(lReservationWhereStr))
                         {
-                            lWhereStr1 += " AND";
+                            lReservationWhereStr += " AND";
                         }
-                        lWhereStr1 += " SdReservations.ReferalID = " + Business.ToString();
+                        lReservationWhereStr += " SdReservations.ReferalID = " + Business.ToString();
                     }
 
                     // For BookedBy and PayResp, -1 means no filter, a value above -1 filters on
                     // that account, and a value below -1 selects reservations with no account.
                     if (BookedBy != -1)
                     {
-                        if (!string.IsNullOrEmpty(lWhereStr1))
+                        if (!string.IsNullOrEmpty(lReservationWhereStr))
                         {
-                            lWhereStr1 += " AND";
+                            lReservationWhereStr += " AND";
                         }
                         if (BookedBy > -1)
                         {
-                            lWhereStr1 += " SdReservations.Other_AccountID = " + BookedBy.ToString();
+                            lReservationWhereStr += " SdReservations.Other_AccountID = " + BookedBy.ToString();
                         }
                         else
                         {
-                            lWhereStr1 += " SdReservations.Other_AccountID IS NULL";
+                            lReservationWhereStr += " SdReservations.Other_AccountID IS NULL";
                         }
                     }
 
                     if (PayResp != -1)
                     {
-                        if (!string.IsNullOrEmpty(lWhereStr1))
+                        if (!string.IsNullOrEmpty(lReservationWhereStr))
                         {
-                            lWhereStr1 += " AND";
+                            lReservationWhereStr += " AND";
                         }
                         if (PayResp > -1)
                         {
-                            lWhereStr1 += " SdReservations.Agent_AccountID = " + PayResp.ToString();
+                            lReservationWhereStr += " SdReservations.Agent_AccountID = " + PayResp.ToString();
                         }
                         else
                         {
-                            lWhereStr1 += " SdReservations.Agent_AccountID IS NULL";
+                            lReservationWhereStr += " SdReservations.Agent_AccountID IS NULL";
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(lWhereStr1))
+                    if (!string.IsNullOrEmpty(lReservationWhereStr))
                     {
-                        lQuery1 += " AND ReservationID IN (SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE " + lWhereStr1 + ")";
+                        lRevenueQuery += " AND ReservationID IN (SELECT ReservationID FROM SdReservations WITH (NOLOCK) WHERE " + lReservationWhereStr + ")";
                     }
                     // The no-show and product filters are appended after the reservation subquery.
-                    lQuery1 += pTransWhereStr;
+                    lRevenueQuery += pTransWhereStr;
 
                     // Columns 0 to 2 are the occupied rooms, adults and children of the day.
                     lQuery = " SELECT COUNT(*),SUM(SdReservations.Adults),SUM(SdReservations.Child1 + SdReservations.Child2 + SdReservations.Child3)";
 
                     // Columns 3 and 4 exist only when complimentary types are excluded. They hold
                     // the number of complimentary reservations and the sum of their room types'
-                    // MaxPax for the day, and line 260 reads them only in that case.
+                    // MaxPax for the day, and the row reader below reads them only in that case.
                     if (!checkBoxInclCompTypes)
                         lQuery = lQuery + ",(SELECT COUNT(*) FROM SdReservations AS subR (NOLOCK) WHERE ((subR.DateDepart>@Date AND subR.DateArrival<=@Date) OR (subR.DateDepart=@Date AND subR.DateArrival=@Date)) AND subR.IsActive=" + DatabaseHandler.SQLBoolean(true) + " AND subR.VenueID=" + GarletorCache.ActiveVenue.VenueID + " AND subR.NoShow=" + DatabaseHandler.SQLBoolean(false) + " AND subR.ReservationStatusID<>" + 5 + pResWhereStr.Replace("SdReservations.", "subR.")
                             + " AND subR.ReservationTypeID IN (SELECT SdlReservationTypes.ReservationTypeID FROM SdlReservationTypes (NOLOCK) WHERE SdlReservationTypes.IsComplimentary=" + DatabaseHandler.SQLBoolean(true) + " AND SdlReservationTypes.IsActive=" + DatabaseHandler.SQLBoolean(true) + ")),"
@@ -278,7 +278,7 @@ namespace TorteBex.Key_Statistics
                     lParam.Value = lDateIncr.AddDays(j);
                     lParams.Add(lParam);
                     DataTable lResultTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lQuery, lParams));
-                    DataTable lTransactTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lQuery1, lParams));
+                    DataTable lTransactTable = HelperClass.GetDataSetTable(HelperClass.GetDataSet2(lRevenueQuery, lParams));
 
                     // Defaults keep a day at zero guests with full capacity when the query returns
                     // no row.
@@ -599,13 +599,13 @@ namespace TorteBex.Key_Statistics
             mCol = 1;
             mRow = 47;
             mExcelView.setRowFontBold(mRow);
-            mExcelView.setCellValue(mRow, mCol, (object)"Date");
+            mExcelView.setCellValue(mRow, mCol, "Date");
             mExcelView.setColFormat(mCol, "dd/MM/yyyy");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Left);
             mExcelView.setColWidth(mCol++, 20);
 
-            mExcelView.setCellValue(mRow, mCol, (object)"Room Nights");
+            mExcelView.setCellValue(mRow, mCol, "Room Nights");
             mExcelView.setColFormat(mCol, "0");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
@@ -615,7 +615,7 @@ namespace TorteBex.Key_Statistics
             mExcelView.setColWidthHidden(mCol);
             mExcelView.setColFormat(mCol++, "0");
 
-            mExcelView.setCellValue(mRow, mCol, (object)"Bed Nights");
+            mExcelView.setCellValue(mRow, mCol, "Bed Nights");
             mExcelView.setColFormat(mCol, "0");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
@@ -625,31 +625,31 @@ namespace TorteBex.Key_Statistics
             mExcelView.setColWidthHidden(mCol);
             mExcelView.setColFormat(mCol++, "0");
 
-            mExcelView.setCellValue(mRow, mCol, (object)"Adults Per Night");
+            mExcelView.setCellValue(mRow, mCol, "Adults Per Night");
             mExcelView.setColFormat(mCol, "0");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 16);
 
-            mExcelView.setCellValue(mRow, mCol, (object)"Children Per Night");
+            mExcelView.setCellValue(mRow, mCol, "Children Per Night");
             mExcelView.setColFormat(mCol, "0");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 17);
 
-            mExcelView.setCellValue(mRow, mCol, (object)"Room Nights %");
+            mExcelView.setCellValue(mRow, mCol, "Room Nights %");
             mExcelView.setColFormat(mCol, "0.00");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 12);
 
-            mExcelView.setCellValue(mRow, mCol, (object)"Bed Nights %");
+            mExcelView.setCellValue(mRow, mCol, "Bed Nights %");
             mExcelView.setColFormat(mCol, "0.00");
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
             mExcelView.setColWidth(mCol++, 10);
 
-            mExcelView.setCellValue(mRow++, mCol, (object)"Acc Value");
+            mExcelView.setCellValue(mRow++, mCol, "Acc Value");
             mExcelView.setColFormat(mCol, mExcelView.getCurrencyFormat());
             mExcelView.setColFontSize(mCol, 8);
             mExcelView.setColAlignment(mCol, HorizontalAlignment.Right);
@@ -660,18 +660,18 @@ namespace TorteBex.Key_Statistics
 
                 // The date is written as text in dd/MM/yyyy form, and the column format is set to
                 // match.
-                mExcelView.setCellValue(mRow, mCol++, (object)mStartDate.AddDays(x).ToString("dd/MM/yyyy"));
-                mExcelView.setCellValue(mRow, mCol++, (object)pItemArray[x].mRooms);
-                mExcelView.setCellValue(mRow, mCol++, (object)(pItemArray[x].mMaxRooms - pItemArray[x].mRooms));
-                mExcelView.setCellValue(mRow, mCol++, (object)(pItemArray[x].mAdults + pItemArray[x].mChildren));
-                mExcelView.setCellValue(mRow, mCol++, (object)(pItemArray[x].mMaxPax - (pItemArray[x].mAdults + pItemArray[x].mChildren)));
-                mExcelView.setCellValue(mRow, mCol++, (object)pItemArray[x].mAdults);
-                mExcelView.setCellValue(mRow, mCol++, (object)pItemArray[x].mChildren);
+                mExcelView.setCellValue(mRow, mCol++, mStartDate.AddDays(x).ToString("dd/MM/yyyy"));
+                mExcelView.setCellValue(mRow, mCol++, pItemArray[x].mRooms);
+                mExcelView.setCellValue(mRow, mCol++, pItemArray[x].mMaxRooms - pItemArray[x].mRooms);
+                mExcelView.setCellValue(mRow, mCol++, pItemArray[x].mAdults + pItemArray[x].mChildren);
+                mExcelView.setCellValue(mRow, mCol++, pItemArray[x].mMaxPax - (pItemArray[x].mAdults + pItemArray[x].mChildren));
+                mExcelView.setCellValue(mRow, mCol++, pItemArray[x].mAdults);
+                mExcelView.setCellValue(mRow, mCol++, pItemArray[x].mChildren);
                 // Daily percentages are written as text with two decimals, using 1 when the
                 // capacity is zero.
-                mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(pItemArray[x].mRooms) / Convert.ToDouble((pItemArray[x].mMaxRooms == 0) ? 1 : pItemArray[x].mMaxRooms) * 100).ToString("0.00"));
-                mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble((pItemArray[x].mAdults + pItemArray[x].mChildren)) / Convert.ToDouble((pItemArray[x].mMaxPax == 0) ? 1 : pItemArray[x].mMaxPax) * 100).ToString("0.00"));
-                mExcelView.setCellValue(mRow++, mCol, (object)pItemArray[x].mAccValue.ToString("0.00"));
+                mExcelView.setCellValue(mRow, mCol++, (Convert.ToDouble(pItemArray[x].mRooms) / Convert.ToDouble((pItemArray[x].mMaxRooms == 0) ? 1 : pItemArray[x].mMaxRooms) * 100).ToString("0.00"));
+                mExcelView.setCellValue(mRow, mCol++, (Convert.ToDouble((pItemArray[x].mAdults + pItemArray[x].mChildren)) / Convert.ToDouble((pItemArray[x].mMaxPax == 0) ? 1 : pItemArray[x].mMaxPax) * 100).ToString("0.00"));
+                mExcelView.setCellValue(mRow++, mCol, pItemArray[x].mAccValue.ToString("0.00"));
 
                 lAdultCount += pItemArray[x].mAdults;
                 lChildrenCount += pItemArray[x].mChildren;
@@ -683,19 +683,19 @@ namespace TorteBex.Key_Statistics
             }
             mCol = 1;
             mExcelView.setRowFontBold(mRow);
-            mExcelView.setCellValue(mRow, mCol++, (object)"Grand Totals");
-            mExcelView.setCellValue(mRow, mCol++, (object)lRoomCount);
+            mExcelView.setCellValue(mRow, mCol++, "Grand Totals");
+            mExcelView.setCellValue(mRow, mCol++, lRoomCount);
             // The hidden free-room and free-bed columns are left blank in the totals row.
             mCol++;
-            mExcelView.setCellValue(mRow, mCol++, (object)lAdultsAndChildrenCount);
+            mExcelView.setCellValue(mRow, mCol++, lAdultsAndChildrenCount);
             mCol++;
-            mExcelView.setCellValue(mRow, mCol++, (object)lAdultCount);
-            mExcelView.setCellValue(mRow, mCol++, (object)lChildrenCount);
+            mExcelView.setCellValue(mRow, mCol++, lAdultCount);
+            mExcelView.setCellValue(mRow, mCol++, lChildrenCount);
             // Totals percentages divide the summed occupancy by the summed daily capacity, using 1
             // when it is zero, as the daily rows do. For example, 15 of 30 gives "50.00".
-            mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(lRoomCount) / Convert.ToDouble((lMaxRooms == 0) ? 1 : lMaxRooms) * 100).ToString("0.00"));
-            mExcelView.setCellValue(mRow, mCol++, (object)(Convert.ToDouble(lAdultsAndChildrenCount) / Convert.ToDouble((lMaxPax == 0) ? 1 : lMaxPax) * 100).ToString("0.00"));
-            mExcelView.setCellValue(mRow++, mCol, (object)lAccValue.ToString("0.00"));
+            mExcelView.setCellValue(mRow, mCol++, (Convert.ToDouble(lRoomCount) / Convert.ToDouble((lMaxRooms == 0) ? 1 : lMaxRooms) * 100).ToString("0.00"));
+            mExcelView.setCellValue(mRow, mCol++, (Convert.ToDouble(lAdultsAndChildrenCount) / Convert.ToDouble((lMaxPax == 0) ? 1 : lMaxPax) * 100).ToString("0.00"));
+            mExcelView.setCellValue(mRow++, mCol, lAccValue.ToString("0.00"));
         }
 
         private void printGraph()
