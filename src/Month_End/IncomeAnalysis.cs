@@ -254,7 +254,7 @@ namespace TorteBex.Month_End
         private void getIncomeAnalysis(DateTime monthEndDate, bool canFees, GarletorUtils.Enums.incomeTypes pType, GarletorUtils.GarletorPastelExport pExport, ref List<GarletorUtils.Structs.reportRow> pRows)
         {
 
-            int accountType = -1;
+            int productID = -1;
             string description = "";
             bool exists = false;
             GarletorUtils.Structs.reportRow curRow = new GarletorUtils.Structs.reportRow();
@@ -329,32 +329,32 @@ namespace TorteBex.Month_End
                 //go through each loaded transaction
                 foreach (System.Data.DataRow dr in dt.Rows)
                 {
-                    decimal pAmount = SBase.Utils.SQLObjectGetDecimal(dr[0]);
+                    decimal amount = SBase.Utils.SQLObjectGetDecimal(dr[0]);
                     //include only the transactions that are not zero, reversals are always included
-                    if (pType == GarletorUtils.Enums.incomeTypes.Reversals || pAmount != 0)
+                    if (pType == GarletorUtils.Enums.incomeTypes.Reversals || amount != 0)
                     {
-                        int pReservationID = SBase.Utils.SQLObjectGetId(dr[1]);
-                        int pAccountID = SBase.Utils.SQLObjectGetId(dr[2]);
-                        DateTime pArrivalDate = SBase.Utils.SQLObjectGetDateTime(dr[3]);
-                        DateTime pDepartureDate = SBase.Utils.SQLObjectGetDateTime(dr[4]);
-                        string pGuestName = SBase.Utils.SQLObjectGetString(dr[5]);
-                        string pAccountName = SBase.Utils.SQLObjectGetString(dr[6]);
+                        int reservationID = SBase.Utils.SQLObjectGetId(dr[1]);
+                        int accountID = SBase.Utils.SQLObjectGetId(dr[2]);
+                        DateTime arrivalDate = SBase.Utils.SQLObjectGetDateTime(dr[3]);
+                        DateTime departureDate = SBase.Utils.SQLObjectGetDateTime(dr[4]);
+                        string guestName = SBase.Utils.SQLObjectGetString(dr[5]);
+                        string accountName = SBase.Utils.SQLObjectGetString(dr[6]);
 
                         // A transaction with neither a reservation nor an account is labelled
                         // Casual Sales. One with only an account is labelled Debtor.
-                        if (pReservationID <= 0 && pAccountID <= 0)
+                        if (reservationID <= 0 && accountID <= 0)
                         {
-                            pGuestName = "Casual Sales";
-                            pAccountName = "Casual Sales";
+                            guestName = "Casual Sales";
+                            accountName = "Casual Sales";
                         }
-                        else if (pReservationID <= 0 && pAccountID > 0)
+                        else if (reservationID <= 0 && accountID > 0)
                         {
-                            pGuestName = "Debtor";
+                            guestName = "Debtor";
                         }
 
                         if (pType == GarletorUtils.Enums.incomeTypes.Charge)
                         {
-                            accountType = SBase.Utils.SQLObjectGetId(dr[7]);
+                            productID = SBase.Utils.SQLObjectGetId(dr[7]);
                         }
                         if (pType == GarletorUtils.Enums.incomeTypes.Reversals)
                         {
@@ -371,40 +371,40 @@ namespace TorteBex.Month_End
                             //Lets group the folios
                             for (int j = 0; j < pRows.Count; j++)
                             {
-                                curRow = (GarletorUtils.Structs.reportRow)pRows[j];
+                                curRow = pRows[j];
                                 // A match is either the same positive reservation or the same
                                 // reservation-and-account pair. The second case makes all casual
                                 // rows (0,0) merge together, and merges debtor rows per account.
-                                if (pReservationID > 0 && curRow.reservationID == pReservationID || (curRow.reservationID == pReservationID && curRow.accountID == pAccountID))
+                                if (reservationID > 0 && curRow.reservationID == reservationID || (curRow.reservationID == reservationID && curRow.accountID == accountID))
                                 {
                                     exists = true;
                                     if (pType == GarletorUtils.Enums.incomeTypes.Charge)
                                     {
                                         // A ProductID of 3 is booked as a cancellation fee. Any
                                         // other ProductID counts as sales.
-                                        if (accountType == 3)
+                                        if (productID == 3)
                                         {
-                                            curRow.canFee += pAmount;
+                                            curRow.canFee += amount;
                                             // reportRow is copied by value, so the changed copy
                                             // has to be written back to the list.
                                             pRows[j] = curRow;
                                         }
                                         else
                                         {
-                                            curRow.sales += pAmount;
+                                            curRow.sales += amount;
                                             pRows[j] = curRow;
                                         }
                                         break;
                                     }
                                     else if (pType == GarletorUtils.Enums.incomeTypes.Levies)
                                     {
-                                        curRow.levies += pAmount;
+                                        curRow.levies += amount;
                                         pRows[j] = curRow;
                                         break;
                                     }
                                     else if (pType == GarletorUtils.Enums.incomeTypes.Expense)
                                     {
-                                        curRow.expenses += pAmount;
+                                        curRow.expenses += amount;
                                         pRows[j] = curRow;
                                         break;
                                     }
@@ -417,12 +417,12 @@ namespace TorteBex.Month_End
                         {
                             // curRow may still hold the last row the scan looked at, so every
                             // field is reset here before the new row is filled in.
-                            curRow.reservationID = pReservationID;
-                            curRow.accountID = pAccountID;
-                            curRow.arrive = pArrivalDate;
-                            curRow.depart = pDepartureDate;
-                            curRow.guest = pGuestName;
-                            curRow.account = pAccountName;
+                            curRow.reservationID = reservationID;
+                            curRow.accountID = accountID;
+                            curRow.arrive = arrivalDate;
+                            curRow.depart = departureDate;
+                            curRow.guest = guestName;
+                            curRow.account = accountName;
                             curRow.description = description;
                             curRow.sales = 0;
                             curRow.levies = 0;
@@ -432,30 +432,30 @@ namespace TorteBex.Month_End
 
                             if (pType == GarletorUtils.Enums.incomeTypes.Reversals)
                             {
-                                curRow.GP = pAmount;
+                                curRow.GP = amount;
                                 pRows.Add(curRow);
                             }
                             else if (pType == GarletorUtils.Enums.incomeTypes.Charge)
                             {
-                                if (accountType == 3)
+                                if (productID == 3)
                                 {
-                                    curRow.canFee = pAmount;
+                                    curRow.canFee = amount;
                                     pRows.Add(curRow);
                                 }
                                 else
                                 {
-                                    curRow.sales = pAmount;
+                                    curRow.sales = amount;
                                     pRows.Add(curRow);
                                 }
                             }
                             else if (pType == GarletorUtils.Enums.incomeTypes.Levies)
                             {
-                                curRow.levies = pAmount;
+                                curRow.levies = amount;
                                 pRows.Add(curRow);
                             }
                             else if (pType == GarletorUtils.Enums.incomeTypes.Expense)
                             {
-                                curRow.expenses = pAmount;
+                                curRow.expenses = amount;
                                 pRows.Add(curRow);
                             }
                         }
