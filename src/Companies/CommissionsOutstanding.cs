@@ -39,10 +39,10 @@ namespace TorteBex.Companies
             mRow = 1;
             mCol = 1;
 
-            // Keeps unpaid expense lines of type CommissionPaid that are not cancelled and not on any
-            // live invoice, and only where the paying account differs from the agent account. Both
-            // accounts map null to -1, so a booking with neither account set compares equal and is
-            // left out.
+            // Keeps unpaid expense lines of type CommissionPaid that are not cancelled and not on
+            // any live invoice, and only where the paying account differs from the agent account.
+            // Both accounts map null to -1, so a booking with neither account set compares equal
+            // and is left out.
             string lWhereStr = " AND SdTransactions.IsIncome=" + DatabaseHandler.SQLBoolean(false) + " AND SdTransactions.ExpenseTypeID=" + (int)ExpenseTypes.CommissionPaid + " AND SdTransactions.CommissionPaid=" + DatabaseHandler.SQLBoolean(false) + " AND (SELECT isnull(Other_AccountID, -1) FROM SdReservations (NOLOCK) WHERE ReservationID = SdTransactions.ReservationID)<>(SELECT isnull(Agent_AccountID, -1) FROM SdReservations (NOLOCK) WHERE ReservationID = SdTransactions.ReservationID) AND SdTransactions.Cancel_TransactionID IS NULL AND SdTransactions.TransactionID NOT IN (SELECT SxInvoiceTransaction.TransactionID FROM SxInvoiceTransaction (NOLOCK) WHERE SxInvoiceTransaction.IsCancelled=" + DatabaseHandler.SQLBoolean(false) + ")";
 
             printCommHeader();

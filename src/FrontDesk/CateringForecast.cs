@@ -252,8 +252,8 @@ namespace TorteBex.FrontDesk
                                     mealCount = Utils.SQLObjectGetId(dr[column++].ToString());
                                     mExcelView.setCellValue(mRow, mCol++, mealCount);
                                 }
-                                // Cleared after each row, so the vacant count is per day and does not
-                                // accumulate.
+                                // Cleared after each row, so the vacant count is per day and
+                                // does not accumulate.
                                 vacant = 0;
                                 mRow++;
                             }

@@ -149,7 +149,7 @@ namespace TorteBex.FrontDesk
                             if (pRespUsers[userIndex] == detailsStruct.mRespUserID)
                             {
                                 this.mExcelView.setCellValue(this.mRow, this.mCol, detailsStruct.mProdName + " - " + detailsStruct.mProdDesc);
-                                // The local lastRow tracks the deepest row across all columns, while
+                                // lastRow tracks the deepest row across all columns, while
                                 // this.mRow is reset for each column.
                                 if (lastRow < this.mRow)
                                     lastRow = this.mRow;
